@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class FixedTimeSetter : MonoBehaviour
+{
+    void Start()
+    {
+        Time.fixedDeltaTime = 0.05f;
+    }
+}

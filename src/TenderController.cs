@@ -1,0 +1,220 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Mirror;
+using System;
+using TMPro;
+using UnityEngine.UI;
+
+public class TenderController : NetworkBehaviour
+{
+    public CanvasController CanvasController;
+    public ServerInfo ServerInfo;
+
+    Dictionary<string, int> TenderPrices = new Dictionary<string, int>();
+    Dictionary<string, string> TenderCurrentBidsID = new Dictionary<string, string>();
+
+    [SyncVar]
+    public string LastTenderTimer;
+    public readonly SyncDictionary<string, string> TenderCurrentBids = new SyncDictionary<string, string>();
+    public List<TenderObjectsS> TenderCurrentBidTMPSList = new List<TenderObjectsS>();
+    public Dictionary<string, TextMeshProUGUI> TenderCurrentBidTMPSDict = new Dictionary<string, TextMeshProUGUI>();
+    
+    public GameObject TenderBidResultGO;
+    public TextMeshProUGUI TenderBidResultTMP;
+
+    private void Awake()
+    {        
+        foreach (var item in TenderCurrentBidTMPSList)
+        {
+            TenderCurrentBidTMPSDict.Add(item.key, item.value);
+        }
+    }
+    private void Start()
+    {
+        _ = isServer;
+    }
+
+    [Server]
+    private void StartTender()
+    {
+        var newTime = DateTime.UtcNow;
+        newTime = newTime.AddMinutes(60);
+        LastTenderTimer = newTime.ToString();
+        InvokeRepeating("GiveItemsAndResetTender", 3600F, 3600F);
+    }
+
+    [Server]
+    public void GiveItemsAndResetTender()
+    {
+        foreach (KeyValuePair<string, string> kvp in TenderCurrentBidsID)
+        {
+            string tenderObjectName = kvp.Key;
+            string playerID = kvp.Value;
+            int quantity = TenderCurrentBidTMPSDict[tenderObjectName].transform.parent.GetComponent<TenderObject>().Quantity;
+            bool isOnServer = false;
+            GameObject player = GameObject.Find("P" + playerID);
+            if (player != null)
+            {
+                isOnServer = true;
+                player.GetComponent<Player>().RpcGiveItem(player.gameObject.GetComponent<NetworkIdentity>().connectionToClient, tenderObjectName, quantity);
+                player = null;
+            }
+        }
+        TenderPrices.Clear();
+        TenderCurrentBids.Clear();
+        TenderCurrentBidsID.Clear();
+
+        var newTime = DateTime.UtcNow;
+        newTime = newTime.AddMinutes(60);
+        LastTenderTimer = newTime.ToString();
+        ResetTenderRCP();
+    }
+
+    public void BidToTender(TenderObject tenderObject)
+    {
+        if (CanvasController.Player == null)
+            return;
+        if (int.Parse(tenderObject.Inputfield.text) <= 0 )
+            return;
+        string PlayerName = CanvasController.PPlayerC.Name;
+        string PlayerId = CanvasController.PPlayerC.Id.ToString();
+        string TenderObjectName = tenderObject.Name;
+        int BidPrice = int.Parse(tenderObject.Inputfield.text);
+
+        bool IsEnoughMoney;
+        if (tenderObject.PriceType == 1)
+            IsEnoughMoney = (CanvasController.PPlayerC.PriceChecker(BidPrice, 0) == 123456789);
+        else
+            IsEnoughMoney = (CanvasController.PPlayerC.PriceChecker(0, BidPrice) == 123456789);
+
+        if (!IsEnoughMoney)
+        {
+            TenderBidResultTMP.text = "Not enough money.";
+            TenderBidResultTMP.color = Color.yellow;
+            TenderBidResultGO.SetActive(true);
+            return;
+        }
+
+        if (tenderObject.PriceType == 1)
+        {
+            CanvasController.DatabaseController.Gold -= BidPrice;
+            CanvasController.DatabaseController.UpdateValue(ref CanvasController.DatabaseController.Gold, "Gold", "PrivateUpdate");
+        }
+        else
+        {
+            CanvasController.DatabaseController.Pearl -= BidPrice;
+            CanvasController.DatabaseController.UpdateValue(ref CanvasController.DatabaseController.Pearl, "Pearl", "PrivateUpdate");
+        }        
+        BidToTenderCMD(CanvasController.Player, PlayerName, PlayerId, TenderObjectName, BidPrice);
+        tenderObject.Inputfield.text = "";
+    }
+
+    [Command(requiresAuthority = false)]
+    void BidToTenderCMD(GameObject player, string playerName, string playerId, string tenderObjectName, int price)
+    {
+        BidToTenderSERVER(player, playerName, playerId, tenderObjectName, price);
+    }
+
+    [Server]
+    void BidToTenderSERVER(GameObject player, string playerName, string playerId, string tenderObjectName, int price)
+    {
+        if (TenderPrices.ContainsKey(tenderObjectName))
+        {
+            if (TenderPrices[tenderObjectName] < price)
+            {
+                if(playerId != TenderCurrentBidsID[tenderObjectName])
+                {                    
+                    foreach (GameObject player1 in GameObject.FindGameObjectsWithTag("Enemy"))
+                    {
+                        if (player1.GetComponent<Player>().Id.ToString() == TenderCurrentBidsID[tenderObjectName])
+                        {
+                            TenderBidLost(player1.GetComponent<NetworkIdentity>().connectionToClient, tenderObjectName);
+                            break;
+                        }
+                    }                    
+                }
+                    
+                TenderCurrentBids[tenderObjectName] = playerName;
+                TenderPrices[tenderObjectName] = price;
+                TenderCurrentBidsID[tenderObjectName] = playerId;                
+                UpdateTenderRCP(tenderObjectName, playerName);
+                if(player != null)
+                {
+                    TenderBidResult(player.GetComponent<NetworkIdentity>().connectionToClient, "S");
+                }
+            }
+            else
+            {
+                if(player != null)
+                {
+                    TenderBidResult(player.GetComponent<NetworkIdentity>().connectionToClient, "F");
+                }
+            }
+        }
+        else
+        {
+            TenderCurrentBids.Add(tenderObjectName, playerName);
+            TenderPrices.Add(tenderObjectName, price);
+            TenderCurrentBidsID.Add(tenderObjectName, playerId);
+            UpdateTenderRCP(tenderObjectName, playerName);
+            if (player != null)
+            {
+                TenderBidResult(player.GetComponent<NetworkIdentity>().connectionToClient, "S");
+            }
+        }
+    }
+    [ClientRpc]
+    public void UpdateTenderRCP(string tenderObjectName, string playerName)
+    {
+        TenderCurrentBidTMPSDict[tenderObjectName].text = playerName;
+    }
+
+    [ClientRpc]
+    public void ResetTenderRCP()
+    {
+        foreach(KeyValuePair<string, TextMeshProUGUI> item in TenderCurrentBidTMPSDict)
+        {
+            item.Value.text = "-";
+        }
+    }
+
+    [TargetRpc]
+    public void TenderBidResult(NetworkConnectionToClient conn, string result)
+    {
+        switch (result)
+        {
+            case "S":
+                {
+                    TenderBidResultTMP.text = CanvasController.Localize("YouWon");
+                    TenderBidResultTMP.color = Color.green;
+                    break;
+                }
+            case "F":
+                {
+                    TenderBidResultTMP.text = CanvasController.Localize("YouLost");
+                    TenderBidResultTMP.color = Color.red;
+                    break;
+                }
+        }
+        TenderBidResultGO.SetActive(true);
+    }
+
+    [TargetRpc]
+    public void TenderBidLost(NetworkConnectionToClient conn, string tenderObjectName)
+    {
+        CanvasController _canvasController = NetworkClient.localPlayer.GetComponent<CanvasController>();
+        _canvasController.KillInfoTextWriter(_canvasController.Localize("YouLostBid") + _canvasController.Localize(tenderObjectName));
+    }
+
+    public void CloseTenderBidResultGO()
+    {
+        TenderBidResultGO.SetActive(false);
+    }
+}
+
+[System.Serializable]
+public class TenderObjectsS
+{
+    public string key;
+    public TextMeshProUGUI value;
+}

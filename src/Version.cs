@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Version : MonoBehaviour
+{
+    public string VersionData;
+}
