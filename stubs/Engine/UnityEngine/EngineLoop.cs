@@ -1,0 +1,110 @@
+// Stand-in only (not Unity's): the frame loop that Unity's player runs, driven by the host and the tests.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace UnityEngine
+{
+    public static class EngineLoop
+    {
+        sealed class Invocation { public MonoBehaviour Target; public string Method; public float At; public float Repeat; }
+
+        static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly List<Invocation> invokes = new List<Invocation>();
+        static readonly List<(Object obj, float at)> doomed = new List<(Object, float)>();
+        static float fixedAccumulator;
+
+        public static bool QuitRequested { get; internal set; }
+
+        internal static void Register(MonoBehaviour mb) => behaviours.Add(mb);
+        internal static IEnumerable<MonoBehaviour> Behaviours => behaviours.Where(b => !b.destroyed && b.gameObject != null).ToList();
+
+        internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat) =>
+            invokes.Add(new Invocation { Target = target, Method = method, At = Time.time + time, Repeat = repeat });
+        internal static void CancelInvoke(MonoBehaviour target, string method) =>
+            invokes.RemoveAll(i => i.Target == (object)target && (method == null || i.Method == method));
+        internal static bool IsInvoking(MonoBehaviour target, string method) =>
+            invokes.Any(i => i.Target == (object)target && (method == null || i.Method == method));
+        internal static void QueueDestroy(Object obj, float delay) => doomed.Add((obj, Time.time + delay));
+
+        // One frame: Start, FixedUpdate steps with the 2D triggers, Update, coroutines, Invoke, LateUpdate, then the destroyed objects go.
+        public static void Frame(float deltaTime = 1f / 60f)
+        {
+            Time.Advance(deltaTime);
+            SynchronizationContextPump();
+            foreach (var b in Behaviours)
+                if (!b.started && b.awoken && b.isActiveAndEnabled) { b.started = true; Messages.Send(b, "Start"); }
+            fixedAccumulator += Time.deltaTime;
+            while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
+            {
+                fixedAccumulator -= Time.fixedDeltaTime;
+                Call("FixedUpdate");
+                Physics2D.Step();
+            }
+            Call("Update");
+            foreach (var b in Behaviours)
+                foreach (var c in b.routines.ToList()) c.Step();
+            foreach (var i in invokes.Where(i => i.At <= Time.time).ToList())
+            {
+                if (i.Target == null) { invokes.Remove(i); continue; }
+                if (i.Repeat >= 0f) i.At += Math.Max(i.Repeat, deltaTime); else invokes.Remove(i);
+                Messages.Send(i.Target, i.Method);
+            }
+            Call("LateUpdate");
+            foreach (var d in doomed.Where(d => d.at <= Time.time).ToList())
+            {
+                doomed.Remove(d);
+                if (d.obj) d.obj.DestroyNow();
+            }
+            behaviours.RemoveAll(b => b.destroyed);
+            Input.EndFrame();
+        }
+
+        static void Call(string message)
+        {
+            foreach (var b in Behaviours)
+                if (b.started && b.isActiveAndEnabled && Messages.Find(b.GetType(), message) != null) Messages.Send(b, message);
+        }
+
+        // Continuations of awaited tasks that were posted to the main thread run here, once a frame.
+        static readonly MainThreadContext context = new MainThreadContext();
+        static void SynchronizationContextPump()
+        {
+            if (SynchronizationContext.Current != context) SynchronizationContext.SetSynchronizationContext(context);
+            context.Run();
+        }
+
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            readonly Queue<(SendOrPostCallback, object)> queue = new Queue<(SendOrPostCallback, object)>();
+            public override void Post(SendOrPostCallback d, object state) { lock (queue) queue.Enqueue((d, state)); }
+            public void Run()
+            {
+                while (true)
+                {
+                    (SendOrPostCallback d, object s) item;
+                    lock (queue) { if (queue.Count == 0) return; item = queue.Dequeue(); }
+                    try { item.d(item.s); } catch (Exception e) { Debug.LogException(e); }
+                }
+            }
+        }
+
+        public static void Run(float seconds, float deltaTime = 1f / 60f)
+        {
+            float end = Time.time + seconds;
+            while (Time.time < end - deltaTime / 2f && !QuitRequested) Frame(deltaTime);
+        }
+
+        // Ends the scene: every object is destroyed and the loop's state starts over (the clock keeps running).
+        public static void Reset()
+        {
+            foreach (var g in GameObject.AllObjects.Where(g => g.transform.parent == null).ToList()) g.DestroyNow();
+            GameObject.ClearAll();
+            behaviours.Clear();
+            invokes.Clear();
+            doomed.Clear();
+            QuitRequested = false;
+        }
+    }
+}
