@@ -401,4 +401,7 @@ public class AdmiralController : NetworkBehaviour
         var canvasController = GameObject.Find("CanvasController").GetComponent<CanvasController>();
         canvasController.KillInfoTextWriter($"<color=#FFFF00>{canvasController.Localize("LastHitPrize", playerName, npcName)}</color>");
     }
+
+    // SyncVar accessors (what Mirror's weaver generates)
+    public int NetworkHp { get => Hp; set { if (Hp == value) return; int old = Hp; Hp = value; HpHook(old, value); } }
 }

@@ -33,7 +33,7 @@ public class AnnouncementsGame : MonoBehaviour
 
     IEnumerator GetAnnouncements()
     {
-        using (UnityWebRequest request = UnityWebRequest.Get("http://203.0.113.10:8080/api/announcements"))
+        using (UnityWebRequest request = UnityWebRequest.Get(CanvasController.ServerInfo.ServerIp + "api/announcements"))
         {
             yield return request.SendWebRequest();
 

@@ -736,10 +736,4 @@ public partial class AttackSystem : NetworkBehaviour
             CanvasController.DatabaseController.UpdateValue(ref CanvasController.DatabaseController.Hp, "Hp", "PrivateUpdate");
         }
     }
-
-    [Command]
-    private void RepairServer(GameObject player, int newHp)
-    {
-        PlayerDispatcher.ExecuteAll(player.GetComponent<Player>().netId, "UpdateHpVisuals", newHp);
-    }
 }

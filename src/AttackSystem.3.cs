@@ -789,7 +789,7 @@ public partial class AttackSystem : NetworkBehaviour
         int _plusFleetPercentage = 0;
         int _numberOfFleetPlayers = 0;
 
-        for (int i = 0; i < CanvasController.IslandController.IslandMaps.Count; i++)
+        for (int i = 0; i < CanvasController.IslandController.IslandMaps.Length; i++)
         {
             if (CanvasController.IslandController.IslandMaps[i].Tag == CanvasController.DatabaseController.Fleet)
             {

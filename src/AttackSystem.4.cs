@@ -359,7 +359,7 @@ public partial class AttackSystem : NetworkBehaviour
             Player shooterplayer = Shooter.GetComponent<Player>();
             Player targetplayer = Player.GetComponent<Player>();
 
-            PrizeDisplay(Shooter.GetComponent<NetworkIdentity>().connectionToClient, null, null);
+            PrizeDisplay(Shooter.GetComponent<NetworkIdentity>().connectionToClient, new List<string>(), new List<int>());
             StartCoroutine(DestroyPlayer(Player));
 
             string shooterName = "<color=#FFFF00>[" + shooterplayer.Fleet + "]</color> " + shooterplayer.Name;
@@ -381,106 +381,5 @@ public partial class AttackSystem : NetworkBehaviour
         {
             NetworkServer.Destroy(player);
         }
-    }
-
-    [TargetRpc]
-    public void TakeDamageRpc(NetworkConnectionToClient conn, GameObject Shooter, int damage)
-    {
-        if (PlayerPrefs.GetInt("DamageNum") == 1)
-        {
-            if (damage > 0)
-            {
-                GameObject DamageTMP = Instantiate(CanvasController.DiedDamage, Shooter.gameObject.transform, false);
-                DamageTMP.transform.SetParent(CanvasController.DamageCanvas.transform);
-                DamageTMP.transform.localScale = new Vector3(0.03f, 0.03f, 0.03f);
-                DamageTMP.transform.position = Shooter.transform.position;
-                DamageTMP.GetComponent<TMP_Text>().text = "- " + damage.ToString();
-            }
-            else if (damage == 0)
-            {
-                GameObject DamageTMP = Instantiate(CanvasController.DiedDamage, Shooter.gameObject.transform, false);
-                DamageTMP.transform.SetParent(CanvasController.DamageCanvas.transform);
-                DamageTMP.transform.localScale = new Vector3(0.03f, 0.03f, 0.03f);
-                DamageTMP.transform.position = new Vector2(99999, 99999);
-            }
-        }
-
-        return;
-    }
-
-
-    [Command]
-    private void FireControl(GameObject Player, GameObject Target, int Damage, int TargetType, bool isGunpowder, bool isCrit, float dist, int cannon_type)
-    {
-        Debug.Log("debugger: FireControl");
-        this.Player = Player.GetComponent<Player>();
-        Vector2 castedObject = Player.transform.position;
-        Vector2 targetPos = Target.transform.position;
-        if (dist > 6f)
-        {
-            FireFailed(Player.GetComponent<NetworkIdentity>().connectionToClient, this.gameObject, castedObject, targetPos);
-        }
-        else
-        {
-            NetworkIdentity covNetIdentifier = Player.GetComponent<NetworkIdentity>();
-
-            targetPos = ObjectHitController((Vector2)this.transform.position, targetPos);
-
-            
-            var randVal = UnityEngine.Random.Range(1f, 100f);
-            
-            var missVal = (1f - (0.5f * covNetIdentifier.GetComponent<Player>().Rulezz));
-            
-            if (isCrit == true)
-            {
-                missVal = missVal - 0.1f;
-            }
-            
-            if(missVal <= 0f)
-            {
-                missVal = 0.05f;
-            }
-
-            var missChance = 100f * missVal;
-
-            if (randVal > missChance)
-            {
-                TargetRpcHit(covNetIdentifier.connectionToClient, Player, Target, Damage, isCrit); // Oyuncunun kendi bilgisayarında o oyuncu için özel FireHit fonksiyonu çalıştırılıyor.
-                TargetRpcDamageHit(Target.GetComponent<NetworkIdentity>().connectionToClient, Target, Damage); // Hedefin bilgisayarında o hedef için özel FireDamageHit fonksiyonu çalıştırılıyor.
-                foreach (var player in Target.GetComponent<Player>().NetworkApparentWitnessPlayers)
-                {
-                    if ((player != null) && (player != covNetIdentifier.connectionToClient) && (player != Target.GetComponent<NetworkIdentity>().connectionToClient))
-                    {
-                        TargetRpcOtherHit(player, Player, Target, Damage, isCrit); // Diğer oyuncuların bilgisayarında o oyuncu tarafından gerçekleştirilen şut için özel FireHit fonksiyonu çalıştırılıyor.
-                    }
-                }
-            }
-            else
-            {
-                TargetRpcHit(covNetIdentifier.connectionToClient, Player, Target, 0, isCrit);
-                TargetRpcDamageHit(Target.GetComponent<NetworkIdentity>().connectionToClient, Target, 0);
-                foreach (var players in Target.GetComponent<Player>().NetworkApparentWitnessPlayers)
-                {
-                    if ((players != null) && (players != covNetIdentifier.connectionToClient) && (players != Target.GetComponent<NetworkIdentity>().connectionToClient))
-                    {
-                        TargetRpcOtherHit(players, Player, Target, 0, isCrit); // Diğer oyuncuların bilgisayarında o oyuncu tarafından gerçekleştirilen şut için özel FireHit fonksiyonu çalıştırılıyor.
-                    }
-                }
-            }
-
-        }
-    }
-
-    [TargetRpc]
-    private void FireFailed(NetworkConnectionToClient conn, GameObject g, Vector2 pos, Vector2 serverPlayerPos)
-    {
-        this.CanvasController.CreateRaycastForActualFireMissingRPC(pos, serverPlayerPos, g);
-    }
-
-    [TargetRpc]
-    private void RocketFailed(NetworkConnectionToClient conn, GameObject g, Vector2 pos, Vector2 serverPlayerPos)
-    {
-        this.CanvasController.CreateRaycastForActualRocketMissingRPC(pos, serverPlayerPos, g);
-        return;
     }
 }

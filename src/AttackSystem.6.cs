@@ -397,62 +397,6 @@ public partial class AttackSystem : NetworkBehaviour
     }
 
     [Command]
-    void SeizeVoidCMD(GameObject player , GameObject target)
-    {
-        player = gameObject;
-        Player seizer = player.GetComponent<Player>();
-        Player targetPlayer = target != null ? target.GetComponent<Player>() : null;
-        if (targetPlayer != null && target != player && seizer != null && seizer.Hp > 0 && targetPlayer.Hp > 0
-            && Vector2.Distance(transform.position , target.transform.position) < 0.03f
-            && targetPlayer.Hp <= targetPlayer.FullHp / 3)
-        {
-            // target reset vars
-            target.GetComponent<AttackSystem>().ResetTargetVariables();
-            SeizeVoidGetTargetGold(target.GetComponent<NetworkIdentity>().connectionToClient , target);
-        }
-        else
-        {
-            SeizeVoidFailedRPC(player.GetComponent<NetworkIdentity>().connectionToClient);
-        }
-    }
-
-    [TargetRpc]
-    void SeizeVoidGetTargetGold(NetworkConnectionToClient conn , GameObject player)
-    {
-        SeizeVoidSendTargetGoldToServer(player , (long) CanvasController.DatabaseController.Gold);
-    }
-
-    [Command]
-    void SeizeVoidSendTargetGoldToServer(GameObject player , long gold)
-    {
-        gold = 15000; // for debug ***********
-        SeizeVoidGetGold(player.GetComponent<NetworkIdentity>().connectionToClient , gold);
-        player.GetComponent<CanvasController>().DatabaseController.Gold1 += gold;
-        player.GetComponent<CanvasController>().DatabaseController.UpdateValue(ref player.GetComponent<CanvasController>().DatabaseController.Gold , "Gold" , "Broadcast");
-    }
-
-    [TargetRpc]
-    void SeizeVoidGetGold(NetworkConnectionToClient conn , long gold)
-    {
-        CanvasController.DatabaseController.Gold1 -= gold;
-        CanvasController.DatabaseController.UpdateValue(ref CanvasController.DatabaseController.Gold , "Gold" , "PrivateUpdate");
-    }
-
-    [Command]
-    void SeizeVoidFailedCMD(GameObject player)
-    {
-        SeizeVoidFailedRPC(player.GetComponent<NetworkIdentity>().connectionToClient);
-    }
-
-    [TargetRpc]
-    void SeizeVoidFailedRPC(NetworkConnectionToClient conn) // for AntiCheat
-    {
-        CanvasController.KillInfoTextWriter("Something went wrong!");
-        CanvasController.SeizeButton.interactable = true;
-        CanvasController.SeizeColor1();
-    }
-
-    [Command]
     private void RepairServer(GameObject player , int newHp)
     {
         Player self = gameObject.GetComponent<Player>();

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
 using static DatabaseController;
-using static IslandGeneratorController;
 
 public partial class AttackSystem : NetworkBehaviour
 {
@@ -35,7 +34,7 @@ public partial class AttackSystem : NetworkBehaviour
         if (_Player.GetComponent<AttackSystem>().isArmor == true)
         {
             // Save armor and refresh its counters
-            _Player.CanvasController.DatabaseController.UpdateValue(ref _Player.CanvasController.DatabaseController.Armor, "Armor", CanvasController.DatabaseController.Characters[_Player.CanvasController.DatabaseController.Character].CharName, "PrivateUpdate");
+            _Player.CanvasController.DatabaseController.UpdateValue(ref _Player.CanvasController.DatabaseController.Armor, "Armor", "PrivateUpdate");
             _Player.CanvasController.ArmorCountTMP.text = _Player.CanvasController.DatabaseController.Armor.ToString();
             _Player.CanvasController.ArmorCountTMPAndroid.text = _Player.CanvasController.DatabaseController.Armor.ToString();
         }
@@ -85,11 +84,11 @@ public partial class AttackSystem : NetworkBehaviour
                 _Player.CanvasController.DatabaseController.Armor--;
             }
 
-            _Player.CanvasController.DatabaseController.UpdateValue(ref _Player.CanvasController.DatabaseController.Armor, "Armor", CanvasController.DatabaseController.Characters[_Player.CanvasController.DatabaseController.Character].CharName, "PrivateUpdate");
+            _Player.CanvasController.DatabaseController.UpdateValue(ref _Player.CanvasController.DatabaseController.Armor, "Armor", "PrivateUpdate");
         }
 
         _Player.CanvasController.DatabaseController.Hp = (int)_Player.Hp - damage;
-        _Player.CanvasController.DatabaseController.UpdateValue(ref _Player.CanvasController.DatabaseController.Hp, "Hp", CanvasController.DatabaseController.Characters[_Player.CanvasController.DatabaseController.Character].CharName, "PrivateUpdate");
+        _Player.CanvasController.DatabaseController.UpdateValue(ref _Player.CanvasController.DatabaseController.Hp, "Hp", "PrivateUpdate");
     }
     #endregion
 

@@ -7,7 +7,7 @@ public partial class AttackSystem : NetworkBehaviour
 {
 
     [TargetRpc]
-    protected void PrizeDisplay(NetworkConnectionToClient conn, List<string> PrizeKeys, List<int> PrizeValues)
+    public void PrizeDisplay(NetworkConnectionToClient conn, List<string> PrizeKeys, List<int> PrizeValues)
     {
    
         if (CanvasController == null)
@@ -179,7 +179,7 @@ public partial class AttackSystem : NetworkBehaviour
     }
 
     [TargetRpc]
-    protected void GetAdmiralPrize(NetworkConnectionToClient conn, List<string> PrizeKeys, List<int> PrizeValues)
+    public void GetAdmiralPrize(NetworkConnectionToClient conn, List<string> PrizeKeys, List<int> PrizeValues)
     {
         
      
@@ -189,7 +189,7 @@ public partial class AttackSystem : NetworkBehaviour
     }
 
     [TargetRpc]
-    protected void GetAdmiralLastHitPrize(NetworkConnectionToClient conn, List<string> PrizeKeys, List<int> PrizeValues,string npcname)
+    public void GetAdmiralLastHitPrize(NetworkConnectionToClient conn, List<string> PrizeKeys, List<int> PrizeValues,string npcname)
     {
         
         CanvasController.KillInfoTextWriter(CanvasController.Localize("YouSank",npcname));

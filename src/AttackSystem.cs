@@ -228,4 +228,7 @@ public partial class AttackSystem : NetworkBehaviour
         if (CanvasController.SettingsAutoFire_bool) _shooting = true;
         else _shooting = false;
     }
+
+    // SyncVar accessors (what Mirror's weaver generates)
+    public bool NetworkisArmor { get => isArmor; set => isArmor = value; }
 }

@@ -3,13 +3,10 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine.SceneManagement;
 using Mirror;
-using cloudscriptpp;
 using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using LogicMachina;
-using PlayerAndEditor;
 using UnityEngine.Rendering;
 using Pathfinding;
 

@@ -1,6 +1,4 @@
 using System;
-using HttpRequest;
-using I2.Loc;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
@@ -8,10 +6,7 @@ using TMPro;
 using Mirror;
 using LeagueOfSea.Trade;
 using UnityEngine.Localization.Components;
-using UnityEngine.Rendering.PostProcessing;
-using GameAudio;
 using UnityEngine.EventSystems;
-using ElvoNia.Common.Client.Services.Entity;
 using UnityEngine.Events;
 #pragma warning disable CS4014
 

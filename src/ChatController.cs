@@ -327,7 +327,7 @@ public class ChatController : NetworkBehaviour
             channel = channel,
             message = message
         });
-        using (UnityWebRequest req = new UnityWebRequest("http://203.0.113.10:8080/api/chat/message", "POST"))
+        using (UnityWebRequest req = new UnityWebRequest(CanvasController.ServerInfo.ServerIp + "api/chat/message", "POST"))
         {
             byte[] bodyRaw = Encoding.UTF8.GetBytes(json);
             req.uploadHandler = new UploadHandlerRaw(bodyRaw);
@@ -613,4 +613,7 @@ public class ChatController : NetworkBehaviour
         GlobalChatINP.text = "";
         GlobalChatMessages.Clear();
     }
+
+    // SyncVar accessors (what Mirror's weaver generates)
+    public bool NetworkChatActivity { get => ChatActivity; set { if (ChatActivity == value) return; bool old = ChatActivity; ChatActivity = value; ChatActivityHook(old, value); } }
 }

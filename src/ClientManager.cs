@@ -462,7 +462,7 @@ public class ClientManager : NetworkBehaviour
         CanvasController.LoadingGOLogin.SetActive(true);
 
         // HTTP ile Register — WebSocket'ten bağımsız çalışır.
-        string url = "http://203.0.113.10:8080/api/player/register";
+        string url = CanvasController.ServerInfo.ServerIp + "api/player/register";
         string json = JsonConvert.SerializeObject(new { username = username, password = password, email = email });
         using (UnityWebRequest uwr = new UnityWebRequest(url, "POST"))
         {

@@ -59,7 +59,7 @@ public class ClientSocketController : MonoBehaviour
 
         CleanupWebSocket();
 
-        WebSocket = new WebSocket("ws://203.0.113.10:8080");
+        WebSocket = new WebSocket(CanvasController.ServerInfo.ServerIp.Replace("http", "ws"));
 
         onErrorHandler = (string e) =>
         {

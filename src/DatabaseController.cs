@@ -451,6 +451,15 @@ public partial class DatabaseController : NetworkBehaviour
         Json = (string)Json + newData + ";";
     }
 
+    public void UpdateValue<T>(ref T field, string name, string isVerified = "n")
+    {
+        string value = Convert.ToString(field, CultureInfo.InvariantCulture);
+        UpdateJson(name + ":" + value, isVerified);
+
+        if (int.TryParse(value, out int number))
+            CanvasValueUpdate(name, number);
+    }
+
     public void UpdateDataClient()
     {
         if (CanvasController.PPlayerC != null)

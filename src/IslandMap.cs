@@ -345,4 +345,7 @@ public class IslandMap : NetworkBehaviour
 
         CanvasController.KillInfoTextWriter(CanvasController.Localize("IslandUnderAttack", Map));
     }
+
+    // SyncVar accessors (what Mirror's weaver generates)
+    public string NetworkTag { get => Tag; set { if (Tag == value) return; string old = Tag; Tag = value; TagHook(old, value); } }
 }

@@ -189,4 +189,7 @@ public class NpcMovementController : NetworkBehaviour
         _waitingForPath = false;
         isStopped = false;
     }
+
+    // SyncVar accessors (what Mirror's weaver generates)
+    public bool NetworkisStopped { get => isStopped; set => isStopped = value; }
 }

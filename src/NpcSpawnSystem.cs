@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Mirror;
 using Pathfinding;
-using Test.Database.Controller;
 using UnityEngine;
 
 public class NpcSpawnSystem : NetworkBehaviour

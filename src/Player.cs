@@ -1034,4 +1034,16 @@ public class Player : NetworkBehaviour
     {
         Application.Quit();
     }
+
+    // SyncVar accessors (what Mirror's weaver generates)
+    public int NetworkId { get => Id; set { if (Id == value) return; int old = Id; Id = value; IdHook(old, value); } }
+    public string NetworkFleet { get => Fleet; set { if (Fleet == value) return; string old = Fleet; Fleet = value; NicknameHook(old, value); } }
+    public int NetworkRank { get => Rank; set { if (Rank == value) return; int old = Rank; Rank = value; RankHook(old, value); } }
+    public int NetworkBpRank { get => BpRank; set { if (BpRank == value) return; int old = BpRank; BpRank = value; BpRankHook(old, value); } }
+    public string NetworkName { get => Name; set { if (Name == value) return; string old = Name; Name = value; NicknameHook(old, value); } }
+    public string NetworkDesignName { get => DesignName; set { if (DesignName == value) return; string old = DesignName; DesignName = value; DesignHook(old, value); } }
+    public int NetworkFullHp { get => FullHp; set { if (FullHp == value) return; int old = FullHp; FullHp = value; FullHpHook(old, value); } }
+    public int NetworkHp { get => Hp; set { if (Hp == value) return; int old = Hp; Hp = value; HpHook(old, value); } }
+    public bool NetworkAdmin { get => Admin; set { if (Admin == value) return; bool old = Admin; Admin = value; AdminHook(old, value); } }
+    public string NetworkMap { get => Map; set { if (Map == value) return; string old = Map; Map = value; MapHook(old, value); } }
 }

@@ -1217,4 +1217,7 @@ private bool IsPointerOverUIObjectAndroid()
             CmdSetFullSpeed(newSpeed);
         }
     }
+
+    // SyncVar accessors (what Mirror's weaver generates)
+    public Vector2 NetworkDestination { get => Destination; set { if (Destination == value) return; Vector2 old = Destination; Destination = value; DestinationHook(old, value); } }
 }

@@ -345,4 +345,13 @@ public class TowerController : NetworkBehaviour
         else
             UpgradeAnim.SetActive(false);
     }
+
+    // SyncVar accessors (what Mirror's weaver generates)
+    public IslandMap NetworkIslandMap { get => IslandMap; set => IslandMap = value; }
+    public int NetworkFullHp { get => FullHp; set => FullHp = value; }
+    public int NetworkHp { get => Hp; set { if (Hp == value) return; int old = Hp; Hp = value; HpHook(old, value); } }
+    public string NetworkNumber { get => Number; set => Number = value; }
+    public int NetworkLevel { get => Level; set { if (Level == value) return; int old = Level; Level = value; LevelHook(old, value); } }
+    public int NetworkUpgradeLevel { get => UpgradeLevel; set => UpgradeLevel = value; }
+    public string NetworkUpgradeEndTime { get => UpgradeEndTime; set { if (UpgradeEndTime == value) return; string old = UpgradeEndTime; UpgradeEndTime = value; EndTimeHook(old, value); } }
 }

@@ -34,7 +34,7 @@ public class WebSocketController : MonoBehaviour
     {
         CleanupWebSocket(); // Before creating a new connection, close any existing connections.
 
-        WebSocket = new WebSocket("ws://203.0.113.10:8080");
+        WebSocket = new WebSocket(CanvasController.ServerInfo.ServerIp.Replace("http", "ws"));
 
         onErrorHandler = (e) =>
         {

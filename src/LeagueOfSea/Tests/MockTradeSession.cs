@@ -227,7 +227,7 @@ namespace LeagueOfSea.Tests
             }
 
             float dist = Vector2.Distance(sender.Position, target.Position);
-            if (dist > MaxTradeDistance + 0.0001f)
+            if (dist > MaxTradeDistance + 0.00001f)
             {
                 reason = $"Hedef gemi ticaret mesafesi dışında (Mesafe: {dist:F4} > {MaxTradeDistance})!";
                 return false;
@@ -268,7 +268,7 @@ namespace LeagueOfSea.Tests
             // Range is checked again at acceptance because ships can drift apart while the
             // invitation is pending.
             float dist = Vector2.Distance(PlayerA.Position, PlayerB.Position);
-            if (dist > MaxTradeDistance + 0.0001f)
+            if (dist > MaxTradeDistance + 0.00001f)
             {
                 State = TradeSessionState.Cancelled;
                 CancellationReason = "Gemi ticaret menzilinden çıktı.";
@@ -468,7 +468,7 @@ namespace LeagueOfSea.Tests
             }
 
             float dist = Vector2.Distance(PlayerA.Position, PlayerB.Position);
-            if (dist > MaxTradeDistance + 0.0001f)
+            if (dist > MaxTradeDistance + 0.00001f)
             {
                 // Any failed check cancels the session and clears both offers, so there is no
                 // retry after a failure.

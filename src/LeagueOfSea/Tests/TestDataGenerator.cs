@@ -16,14 +16,6 @@ namespace LeagueOfSea.Tests
         Tier4_RealWorldScenarios         // Production-like scenarios
     }
 
-    public enum TestStatus
-    {
-        Pass,
-        Fail,
-        Blocked,
-        Skipped
-    }
-
     /// <summary>
     /// Declaration order follows the trade stages. A default value is Uninitialized.
     /// </summary>

@@ -65,9 +65,9 @@ namespace NativeWebSocket
                 if (!uri.IsLoopback) throw new WebSocketException("Unable to connect to the remote server");
                 socket = new ClientWebSocket();
                 foreach (var h in headers) socket.Options.SetRequestHeader(h.Key, h.Value);
-                await socket.ConnectAsync(uri, cts.Token);
+                await socket.ConnectAsync(uri, cts.Token).ConfigureAwait(false);
                 events.Enqueue(() => OnOpen?.Invoke());
-                await Receive();
+                await Receive().ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -96,12 +96,12 @@ namespace NativeWebSocket
                     WebSocketReceiveResult r;
                     do
                     {
-                        r = await socket.ReceiveAsync(buffer, cts.Token);
+                        r = await socket.ReceiveAsync(buffer, cts.Token).ConfigureAwait(false);
                         ms.Write(buffer.Array, buffer.Offset, r.Count);
                     } while (!r.EndOfMessage);
                     if (r.MessageType == WebSocketMessageType.Close)
                     {
-                        await Close();
+                        await Close().ConfigureAwait(false);
                         closeCode = (WebSocketCloseCode)(int)(r.CloseStatus ?? WebSocketCloseStatus.Empty);
                         break;
                     }
@@ -124,15 +124,15 @@ namespace NativeWebSocket
         async Task Send(byte[] bytes, WebSocketMessageType type)
         {
             if (State != WebSocketState.Open) return;
-            await sendLock.WaitAsync();
-            try { await socket.SendAsync(new ArraySegment<byte>(bytes), type, true, cts.Token); }
+            await sendLock.WaitAsync().ConfigureAwait(false);
+            try { await socket.SendAsync(new ArraySegment<byte>(bytes), type, true, cts.Token).ConfigureAwait(false); }
             finally { sendLock.Release(); }
         }
 
         public async Task Close()
         {
             if (State == WebSocketState.Open)
-                await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, cts.Token);
+                await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, cts.Token).ConfigureAwait(false);
         }
 
         public void DispatchMessageQueue()

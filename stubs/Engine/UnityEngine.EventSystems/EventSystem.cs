@@ -42,8 +42,8 @@ namespace UnityEngine.EventSystems
                     Canvas canvas = go.GetComponentInParent<Canvas>();
                     if (canvas == null || !canvas.enabled || go.GetComponentsInParent<CanvasGroup>().Any(cg => cg.enabled && !cg.blocksRaycasts)) continue;
                     Canvas root = canvas.rootCanvas;
-                    Camera cam = root.renderMode == RenderMode.ScreenSpaceOverlay ? null : root.worldCamera;
-                    if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, cam)) continue;
+                    root.FitScreen();
+                    if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, root.EventCamera)) continue;
                     var path = new List<int>();
                     for (Transform t = go.transform; t != null; t = t.parent) path.Insert(0, t.GetSiblingIndex());
                     Canvas sorting = go.GetComponentsInParent<Canvas>().FirstOrDefault(c => c.overrideSorting || c.isRootCanvas) ?? root;
@@ -68,7 +68,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0, Right = 1 }
 
         public PointerEventData(EventSystem eventSystem) { }
 
@@ -81,14 +81,14 @@ namespace UnityEngine.EventSystems
         public RaycastResult pointerCurrentRaycast { get; set; }
         public bool eligibleForClick { get; set; }
 
-        // The camera of the pressed object's canvas; null for a screen-space overlay canvas, as Unity reports.
+        // The event camera of the pressed object's canvas; null for a screen-space overlay canvas, as Unity reports.
         public Camera pressEventCamera
         {
             get
             {
                 GameObject go = pointerPress != null ? pointerPress : pointerCurrentRaycast.gameObject;
                 Canvas c = go != null ? go.GetComponentInParent<Canvas>() : null;
-                return c == null || c.rootCanvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.rootCanvas.worldCamera;
+                return c == null ? null : c.rootCanvas.EventCamera;
             }
         }
     }

@@ -45,6 +45,10 @@ namespace UnityEngine.Localization.Settings
         public StringTable GetTable(TableReference tableReference) => emptyTable;
 
         public AsyncOperationHandle<string> GetLocalizedStringAsync(TableReference tableReference, TableEntryReference tableEntryReference, IList<object> arguments)
-            => new AsyncOperationHandle<string>(tableEntryReference.Key);
+            => new AsyncOperationHandle<string>(Missing(tableReference, tableEntryReference));
+
+        // No string table ships, so every entry is missing: Unity then answers with this text.
+        internal static string Missing(TableReference table, TableEntryReference entry) =>
+            "No translation found for '" + entry.Key + "' in " + table.TableCollectionName;
     }
 }

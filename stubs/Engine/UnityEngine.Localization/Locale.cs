@@ -1,4 +1,4 @@
-// Stand-in for Unity Localization's Locale, LocaleIdentifier and LocalizedString: no string table ships, so a string resolves to its entry's key.
+// Stand-in for Unity Localization's Locale, LocaleIdentifier and LocalizedString: no string table ships, so a string resolves to Unity's missing-entry text.
 using System.Collections.Generic;
 using UnityEngine.Localization.Tables;
 
@@ -30,6 +30,6 @@ namespace UnityEngine.Localization
         public IList<object> Arguments { get; set; }
         public bool IsEmpty => string.IsNullOrEmpty(TableReference.TableCollectionName) || (string.IsNullOrEmpty(TableEntryReference.Key) && TableEntryReference.KeyId == 0);
 
-        public string GetLocalizedString() => TableEntryReference.Key;
+        public string GetLocalizedString() => Settings.LocalizedStringDatabase.Missing(TableReference, TableEntryReference);
     }
 }

@@ -43,5 +43,6 @@ namespace UnityEngine.UI
 
     public class Outline : Shadow { }
     public class Mask : UIBehaviour { }
+    public class GraphicRaycaster : UIBehaviour { }
     public class RectMask2D : UIBehaviour { }
 }

@@ -119,6 +119,7 @@ namespace UnityEngine.UI
                 scale = Mathf.Pow(2f, Mathf.Lerp(logW, logH, matchWidthOrHeight));
             }
             if (canvas.scaleFactor != scale) canvas.scaleFactor = scale;
+            else canvas.FitScreen();
         }
     }
 }

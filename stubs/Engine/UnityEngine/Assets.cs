@@ -45,6 +45,7 @@ namespace UnityEngine
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public void Apply() { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public bool LoadImage(byte[] data) => false;
     }
 

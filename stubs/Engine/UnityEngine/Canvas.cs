@@ -25,16 +25,24 @@ namespace UnityEngine
             }
         }
 
+        // The camera events on this canvas are seen through, as Unity's graphic raycaster picks it: none for overlay.
+        internal Camera EventCamera => m_RenderMode == RenderMode.ScreenSpaceOverlay || m_RenderMode == RenderMode.ScreenSpaceCamera && worldCamera == null
+            ? null : worldCamera != null ? worldCamera : Camera.main;
+
         internal override void OnAdded() { gameObject.UseRectTransform(); FitScreen(); }
 
-        // A root overlay canvas spans the screen: its size is the screen over the scale factor, centred on the screen.
+        // A root overlay canvas spans the screen: its size is the screen over the scale factor, centred on the screen (refitted
+        // when the screen or the scale changed).
         internal void FitScreen()
         {
             if (m_RenderMode != RenderMode.ScreenSpaceOverlay || !isRootCanvas || !(transform is RectTransform rt)) return;
+            Vector2 size = new Vector2(Screen.width, Screen.height) / m_ScaleFactor;
+            if (rt.anchorMin == Vector2.zero && rt.anchorMax == Vector2.zero && rt.pivot == new Vector2(0.5f, 0.5f) && rt.sizeDelta == size && rt.localScale.x == m_ScaleFactor
+                && rt.anchoredPosition == new Vector2(Screen.width / 2f, Screen.height / 2f)) return;
             rt.anchorMin = Vector2.zero;
             rt.anchorMax = Vector2.zero;
             rt.pivot = new Vector2(0.5f, 0.5f);
-            rt.sizeDelta = new Vector2(Screen.width, Screen.height) / m_ScaleFactor;
+            rt.sizeDelta = size;
             rt.localScale = new Vector3(m_ScaleFactor, m_ScaleFactor, m_ScaleFactor);
             rt.anchoredPosition3D = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
         }

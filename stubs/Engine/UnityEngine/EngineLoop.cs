@@ -90,6 +90,13 @@ namespace UnityEngine
             }
         }
 
+        // A prefab: kept out of the scene (no messages, not found by look-ups); Instantiate makes live copies of it.
+        public static GameObject MakePrefab(GameObject go)
+        {
+            go.isAsset = true;
+            return go;
+        }
+
         public static void Run(float seconds, float deltaTime = 1f / 60f)
         {
             float end = Time.time + seconds;
@@ -101,6 +108,7 @@ namespace UnityEngine
         {
             foreach (var g in GameObject.AllObjects.Where(g => g.transform.parent == null).ToList()) g.DestroyNow();
             GameObject.ClearAll();
+            Mirror.NetworkManager.ResetStatics();
             behaviours.Clear();
             invokes.Clear();
             doomed.Clear();

@@ -8,11 +8,12 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         static readonly List<GameObject> all = new List<GameObject>();
-        internal static IEnumerable<GameObject> AllObjects => all.Where(g => !g.destroyed);
+        internal static IEnumerable<GameObject> AllObjects => all.Where(g => !g.destroyed && !g.transform.root.gameObject.isAsset);
         internal static void ClearAll() { foreach (var g in all.ToList()) g.destroyed = true; all.Clear(); }
 
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfField = true;
+        internal bool isAsset;
         string tagField = "Untagged";
 
         public GameObject() : this("New Game Object") { }
@@ -31,7 +32,7 @@ namespace UnityEngine
         public Transform transform => (Transform)components[0];
         public GameObject gameObject => this;
         public bool activeSelf => activeSelfField;
-        public bool activeInHierarchy => !destroyed && activeSelfField && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => !destroyed && !isAsset && activeSelfField && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public string tag { get => tagField; set => tagField = value ?? "Untagged"; }
         public int layer { get; set; }
         public bool isStatic { get; set; }

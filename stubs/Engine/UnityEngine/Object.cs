@@ -104,7 +104,7 @@ namespace UnityEngine
                 if (!includeInactive && !go.activeInHierarchy) continue;
                 if (go is T tg) { yield return tg; continue; }
                 foreach (var c in go.components.ToList())
-                    if (c is T tc && (includeInactive || !(c is Behaviour b) || b.enabled)) yield return tc;
+                    if (c is T tc) yield return tc;
             }
         }
         public static T FindObjectOfType<T>() where T : Object => Scene<T>(false).FirstOrDefault();

@@ -100,6 +100,7 @@ namespace UnityEngine
                 Vector3 ps = p == null ? Vector3.one : p.lossyScale;
                 localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             }
+            (this as RectTransform)?.Reparented(worldPositionStays);
             bool isActive = gameObject.activeInHierarchy;
             if (!wasActive && isActive) gameObject.Activate();
             else if (wasActive && !isActive) foreach (var g in before) foreach (var c in g.components.ToList()) if (c is MonoBehaviour mb) mb.Deactivated();
