@@ -97,10 +97,22 @@ namespace UnityEngine
             return go;
         }
 
-        public static void Run(float seconds, float deltaTime = 1f / 60f)
+        // Runs frames for the given seconds of game time, no faster than the wall clock, as the player does.
+        public static void Run(float seconds, float deltaTime = 1f / 60f) => RunUntil(() => false, seconds, deltaTime);
+
+        // Runs frames until the condition holds or the seconds have passed; true when it holds.
+        public static bool RunUntil(Func<bool> condition, float seconds, float deltaTime = 1f / 60f)
         {
-            float end = Time.time + seconds;
-            while (Time.time < end - deltaTime / 2f && !QuitRequested) Frame(deltaTime);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            float start = Time.time;
+            while (Time.time - start < seconds - deltaTime / 2f && !QuitRequested)
+            {
+                if (condition()) return true;
+                Frame(deltaTime);
+                int wait = (int)((Time.time - start) * 1000f - clock.ElapsedMilliseconds);
+                if (wait > 0) Thread.Sleep(wait);
+            }
+            return condition();
         }
 
         // Ends the scene: every object is destroyed and the loop's state starts over (the clock keeps running).

@@ -1,0 +1,32 @@
+// The prefabs of the scene: what the game instantiates and spawns, with the components the scripts get from them.
+using Mirror;
+using Pathfinding;
+using UnityEngine;
+
+namespace Host
+{
+    public static class Prefabs
+    {
+        public static GameObject Player { get; private set; }
+
+        public static void Build(CustomNetworkManager manager)
+        {
+            Player = EngineLoop.MakePrefab(new GameObject("Player"));
+            Player.AddComponent<NetworkIdentity>();
+            Player.AddComponent<SpriteRenderer>();
+            Player.AddComponent<CircleCollider2D>();
+            var ai = Player.AddComponent<AILerp>();
+            ai.canMove = false;
+            ai.updateRotation = false;
+            Player.AddComponent<Player>();
+            Player.AddComponent<AttackSystem>();
+            Player.AddComponent<PlayerMovementController>();
+            Player.AddComponent<PlayerMovementController2>();
+            Player.AddComponent<MapController>();
+            Player.AddComponent<CameraController>();
+            Player.AddComponent<CoordinateSystem>();
+            foreach (var c in Player.GetComponents<MonoBehaviour>()) Scene.Wire(c);
+            manager.playerPrefab = Player;
+        }
+    }
+}

@@ -1,0 +1,162 @@
+// The one scene of the game, built from the game's own classes as the editor's scene file would hold it.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Mirror;
+using UnityEngine;
+
+namespace Host
+{
+    public static class Scene
+    {
+        // The controllers that stand once in the scene, each on a GameObject named after it. The rest of the
+        // scene's objects are the inspector references of these, made on demand by Wire.
+        static readonly Type[] Controllers =
+        {
+            typeof(CanvasController), typeof(CanvasControllerNetwork), typeof(ClientManager), typeof(ServerManager),
+            typeof(DatabaseController), typeof(ClientSocketController), typeof(WebSocketController), typeof(ServerInfo),
+            typeof(ChatController), typeof(FleetController), typeof(QuestController), typeof(LogbookController),
+            typeof(LeaderboardController), typeof(IslandController), typeof(ShipVisibilityController), typeof(MapPositions),
+            typeof(DesignController), typeof(BallController), typeof(Inputfields), typeof(Version), typeof(PearlSpawnSystem),
+            typeof(NpcSpawnSystem), typeof(EventSpawnSystem), typeof(ResetController), typeof(TenderController),
+            typeof(LoginUIController), typeof(AnnouncementsGame), typeof(LanguageController), typeof(AntiCheat),
+            typeof(ServerRequestSender), typeof(MinimapController), typeof(TutorialController), typeof(MarketDiscountController),
+        };
+
+        // Components that belong to the player's ship or to other spawned things, never one of the scene's.
+        static readonly HashSet<Type> NotInScene = new HashSet<Type>
+        {
+            typeof(Player), typeof(AttackSystem), typeof(PlayerMovementController), typeof(PlayerMovementController2),
+            typeof(MapController), typeof(CameraController), typeof(CoordinateSystem),
+        };
+
+        public const string Version = "1.0";
+
+        static readonly Dictionary<string, GameObject> shared = new Dictionary<string, GameObject>();
+        static readonly Dictionary<Type, Component> singles = new Dictionary<Type, Component>();
+
+        static int depth;
+
+        public static CustomNetworkManager NetworkManager { get; private set; }
+
+        // Builds the scene and starts it: Awake and OnEnable run; Start follows on the first frame.
+        public static void Build(bool batchMode)
+        {
+            EngineLoop.Reset();
+            shared.Clear();
+            singles.Clear();
+            Application.isBatchMode = batchMode;
+
+            var roots = new List<GameObject>();
+            var manager = Root("NetworkManager", roots);
+            NetworkManager = manager.AddComponent<CustomNetworkManager>();
+            NetworkManager.KcpTransport = manager.AddComponent<KcpTransport>();
+            NetworkManager.transport = NetworkManager.KcpTransport;
+            manager.AddComponent<NetworkManagerHUD>().enabled = false;
+            singles[typeof(CustomNetworkManager)] = NetworkManager;
+            singles[typeof(NetworkManagerHUD)] = manager.GetComponent<NetworkManagerHUD>();
+
+            var camera = Root("Main Camera", roots);
+            camera.tag = "MainCamera";
+            singles[typeof(Camera)] = camera.AddComponent<Camera>();
+
+            foreach (var type in Controllers)
+            {
+                var go = Root(type.Name, roots);
+                if (typeof(NetworkBehaviour).IsAssignableFrom(type)) go.AddComponent<NetworkIdentity>();
+                singles[type] = go.AddComponent(type);
+            }
+            foreach (var c in singles.Values.ToList()) Wire(c);
+
+            Prefabs.Build(NetworkManager);
+            Settings();
+            foreach (var go in roots) go.SetActive(true);
+        }
+
+        // The player's build joins a game server that is already running, with its backend socket open; the Mirror
+        // stand-in works in one process, so that server starts here, before the first frame.
+        public static void StartLocalServer()
+        {
+            NetworkManager.StartServer();
+            Get<ClientSocketController>().InitializeWebSocket();
+        }
+
+        static GameObject Root(string name, List<GameObject> roots)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            roots.Add(go);
+            return go;
+        }
+
+        // The inspector values the scene gives its controllers.
+        static void Settings()
+        {
+            Get<Version>().VersionData = Version;
+            var pages = new[] { "LoginPage", "LoginMainPage" };
+            foreach (var name in pages) Shared(name).SetActive(true);
+        }
+
+        public static T Get<T>() where T : Component => (T)singles[typeof(T)];
+
+        public static GameObject Shared(string name)
+        {
+            if (!shared.TryGetValue(name, out var go))
+            {
+                go = new GameObject(name);
+                go.SetActive(false);
+                shared[name] = go;
+            }
+            return go;
+        }
+
+        // Fills what the inspector would hold: a controller of the scene for a controller's type, one shared
+        // object for a GameObject field of each name, a child with the component for a UI or engine
+        // component, a blank picture, and empty lists, strings and serializable values where Unity never has null.
+        public static void Wire(Component c)
+        {
+            for (Type t = c.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                    if (f.GetValue(c) is object v && !(v is UnityEngine.Object o && o == null)) continue;
+                    object value = Make(f.FieldType, f.Name, c);
+                    if (value != null) f.SetValue(c, value);
+                }
+        }
+
+        static object Make(Type type, string name, Component owner)
+        {
+            if (type == typeof(string)) return "";
+            if (type == typeof(GameObject)) return Under(Shared(name), owner);
+            if (type == typeof(Sprite)) return Resources.Load<Sprite>(name);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (singles.TryGetValue(type, out var single)) return single;
+                if (NotInScene.Contains(type) || type.IsAbstract || typeof(NetworkBehaviour).IsAssignableFrom(type)) return null;
+                if (type.Assembly != typeof(MonoBehaviour).Assembly && !IsUi(type)) return null;
+                if (depth > 2) return null;
+                var go = Under(new GameObject(name), owner);
+                go.SetActive(true);
+                var made = type == typeof(Transform) || type == typeof(RectTransform) ? (type == typeof(RectTransform) ? go.AddComponent<RectTransform>() : go.transform) : go.AddComponent(type);
+                if (made is MonoBehaviour mb && type.Assembly != typeof(MonoBehaviour).Assembly) { depth++; Wire(mb); depth--; }
+                return made;
+            }
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            if (type.IsClass && type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(type)) return Activator.CreateInstance(type);
+            return null;
+        }
+
+        // The project's small UI scripts that sit on a UI element of the scene.
+        static bool IsUi(Type type) => typeof(MonoBehaviour).IsAssignableFrom(type) && !typeof(NetworkBehaviour).IsAssignableFrom(type);
+
+        static GameObject Under(GameObject go, Component owner)
+        {
+            if (go.transform.parent == null) go.transform.SetParent(owner.transform, false);
+            return go;
+        }
+    }
+}

@@ -1,0 +1,63 @@
+// Test helpers: the backend stand-in on a free loopback port, and the scene that host/ builds, driven frame by frame.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public sealed class Backend : IDisposable
+    {
+        readonly Process process;
+        public readonly string Url;
+        public readonly System.Collections.Generic.List<string> Log = new System.Collections.Generic.List<string>();
+
+        public Backend(params string[] options)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            Url = $"http://127.0.0.1:{port}/";
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Backend.dll"));
+            info.ArgumentList.Add("--port");
+            info.ArgumentList.Add(port.ToString());
+            foreach (var o in options) info.ArgumentList.Add(o);
+            process = Process.Start(info);
+            while (!process.StandardOutput.ReadLine().Contains("backend stand-in on")) { }
+            new System.Threading.Thread(() => { string line; while ((line = process.StandardOutput.ReadLine()) != null) lock (Log) Log.Add(line); }) { IsBackground = true }.Start();
+            Environment.SetEnvironmentVariable("SERVER_URL", Url);
+        }
+
+        // An operator's line typed on the stand-in's standard input.
+        public void Type(string line) => process.StandardInput.WriteLine(line);
+
+        public void Dispose()
+        {
+            process.Kill();
+            process.WaitForExit();
+        }
+    }
+
+    public static class Game
+    {
+        // A fresh data folder (PlayerPrefs), then the scene as host/ builds it, with the game server of the same process.
+        public static void Start(bool batchMode = false, string dataPath = null)
+        {
+            Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory("los").FullName;
+            Host.Scene.Build(batchMode);
+            if (!batchMode) Host.Scene.StartLocalServer();
+        }
+
+        public static T Get<T>() where T : Component => Host.Scene.Get<T>();
+
+        public static void Until(Func<bool> condition, float seconds = 10f, string what = "the condition") =>
+            Assert.True(EngineLoop.RunUntil(condition, seconds), "timed out waiting for " + what);
+    }
+}
