@@ -61,6 +61,7 @@ namespace Host
             var camera = Root("Main Camera", roots);
             camera.tag = "MainCamera";
             singles[typeof(Camera)] = camera.AddComponent<Camera>();
+            singles[typeof(Cinemachine.CinemachineVirtualCamera)] = camera.AddComponent<Cinemachine.CinemachineVirtualCamera>();
 
             foreach (var type in Controllers)
             {
@@ -97,6 +98,23 @@ namespace Host
             Get<Version>().VersionData = Version;
             var pages = new[] { "LoginPage", "LoginMainPage" };
             foreach (var name in pages) Shared(name).SetActive(true);
+            var canvas = Get<CanvasController>();
+            Entries(canvas, canvas.CannonballList, "Hollowball", "Eliteball", "Fireworkball", "Healball");
+            Entries(canvas, canvas.HarpoonList, "Woodharpoon", "Eliteharpoon");
+            // The buttons' persistent listeners, as the editor wires them.
+            var client = Get<ClientManager>();
+            client.LoginButton.onClick.AddListener(client.Login);
+        }
+
+        // A menu's entries: UI elements named after what they stand for, each with its picture.
+        static void Entries(Component owner, List<GameObject> list, params string[] names)
+        {
+            foreach (var name in names)
+            {
+                var go = Under(new GameObject(name, typeof(RectTransform)), owner);
+                go.AddComponent<UnityEngine.UI.Image>().sprite = Resources.Load<Sprite>(name);
+                list.Add(go);
+            }
         }
 
         public static T Get<T>() where T : Component => (T)singles[typeof(T)];
@@ -121,7 +139,10 @@ namespace Host
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
-                    if (f.GetValue(c) is object v && !(v is UnityEngine.Object o && o == null)) continue;
+                    object v = f.GetValue(c);
+                    if (v is IList pictures && pictures.Count == 0 && Picture(f.FieldType))
+                        for (int i = 0; i < Pictures; i++) pictures.Add(Resources.Load<Sprite>(f.Name + i));
+                    if (v != null && !(v is UnityEngine.Object o && o == null)) continue;
                     object value = Make(f.FieldType, f.Name, c);
                     if (value != null) f.SetValue(c, value);
                 }
@@ -134,6 +155,8 @@ namespace Host
             if (type == typeof(Sprite)) return Resources.Load<Sprite>(name);
             if (typeof(Component).IsAssignableFrom(type))
             {
+                var own = owner.GetComponent(type);
+                if (own != null) return own;
                 if (singles.TryGetValue(type, out var single)) return single;
                 if (NotInScene.Contains(type) || type.IsAbstract || typeof(NetworkBehaviour).IsAssignableFrom(type)) return null;
                 if (type.Assembly != typeof(MonoBehaviour).Assembly && !IsUi(type)) return null;
@@ -144,10 +167,24 @@ namespace Host
                 if (made is MonoBehaviour mb && type.Assembly != typeof(MonoBehaviour).Assembly) { depth++; Wire(mb); depth--; }
                 return made;
             }
-            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), Picture(type) ? Pictures : 0).Fill(name);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (IList)Activator.CreateInstance(type);
+                if (Picture(type)) foreach (var p in Array.CreateInstance(typeof(Sprite), Pictures).Fill(name)) list.Add(p);
+                return list;
+            }
             if (type.IsClass && type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(type)) return Activator.CreateInstance(type);
             return null;
+        }
+
+        // Lists of pictures (ranks, designs, frames) hold blank placeholders, as many as any script indexes.
+        const int Pictures = 80;
+        static bool Picture(Type t) => t == typeof(Sprite[]) || t == typeof(List<Sprite>);
+        static Array Fill(this Array a, string name)
+        {
+            for (int i = 0; i < a.Length; i++) a.SetValue(Resources.Load<Sprite>(name + i), i);
+            return a;
         }
 
         // The project's small UI scripts that sit on a UI element of the scene.
