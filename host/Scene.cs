@@ -73,6 +73,12 @@ namespace Host
 
             Prefabs.Build(NetworkManager);
             Settings();
+            World.Setup();
+            Combat.Setup();
+            Economy.Setup();
+            Social.Setup();
+            Trade.Setup();
+            Progress.Setup();
             foreach (var go in roots) go.SetActive(true);
         }
 

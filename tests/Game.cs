@@ -57,6 +57,20 @@ namespace Tests
 
         public static T Get<T>() where T : Component => Host.Scene.Get<T>();
 
+        // A second player on the game server, joined through a second in-process connection. It has no client of
+        // its own, so what that client would send (its login data, then SetterCMD from its Player.Start) is sent here.
+        public static Player JoinSecondPlayer(int id, string name, Vector3 position, string map = "1/1", int hp = 20000)
+        {
+            var conn = Mirror.NetworkServer.ConnectLocalClient();
+            Mirror.NetworkServer.Receive(conn, new ClientDataMessage { Id = id, Nickname = name, Map = map, Position = position.x + "," + position.y + "," + position.z });
+            Mirror.NetworkManager.singleton.OnServerAddPlayer(conn, map, position);
+            var player = conn.identity.GetComponent<Player>();
+            typeof(Player).GetMethod("SetterCMD", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(player, new object[] { id, name, hp, hp, "Boat", map, "PrivateKeyForFunction", 0, false, 0 });
+            EngineLoop.Frame();
+            return player;
+        }
+
         public static void Until(Func<bool> condition, float seconds = 10f, string what = "the condition") =>
             Assert.True(EngineLoop.RunUntil(condition, seconds), "timed out waiting for " + what);
     }

@@ -34,7 +34,7 @@ namespace Mirror
         }
 
         // A message sent by a client, handled at once; as in Mirror, an unknown message or a handler's exception disconnects the sender.
-        internal static void Receive<T>(NetworkConnectionToClient conn, T msg)
+        public static void Receive<T>(NetworkConnectionToClient conn, T msg)
         {
             if (!handlers.TryGetValue(typeof(T), out var handler))
             {
