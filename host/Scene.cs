@@ -107,9 +107,16 @@ namespace Host
             var canvas = Get<CanvasController>();
             Entries(canvas, canvas.CannonballList, "Hollowball", "Eliteball", "Fireworkball", "Healball");
             Entries(canvas, canvas.HarpoonList, "Woodharpoon", "Eliteharpoon");
-            // The buttons' persistent listeners, as the editor wires them.
+            // The login page's elements that two controllers share.
             var client = Get<ClientManager>();
-            client.LoginButton.onClick.AddListener(client.Login);
+            var login = Get<LoginUIController>();
+            login.usernameInput = client.LoginUsernameINP;
+            login.passwordInput = client.LoginPasswordINP;
+            login.loginButton = client.LoginButton;
+            login.errorTMP = client.LoginErrorTMP;
+            login.loginPanel = client.LoginPage;
+            login.registerPanel = client.RegisterPage;
+            login.savedAccountRowTemplate = null;
         }
 
         // A menu's entries: UI elements named after what they stand for, each with its picture.
