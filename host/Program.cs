@@ -12,7 +12,8 @@ namespace Host
             bool batchMode = args.Contains("-batchmode");
             Scene.Build(batchMode);
             if (!batchMode) Scene.StartLocalServer();
-            EngineLoop.Run(float.PositiveInfinity);
+            Driver.Start();
+            EngineLoop.RunUntil(() => { Driver.Step(); return false; }, float.PositiveInfinity);
         }
     }
 }

@@ -104,6 +104,8 @@ namespace Host
             Get<Version>().VersionData = Version;
             var pages = new[] { "LoginPage", "LoginMainPage" };
             foreach (var name in pages) Shared(name).SetActive(true);
+            Shared("LoginPage").transform.SetParent(Shared("LoginMainPage").transform);
+            Shared("RegisterPage").transform.SetParent(Shared("LoginMainPage").transform);
             var canvas = Get<CanvasController>();
             Entries(canvas, canvas.CannonballList, "Hollowball", "Eliteball", "Fireworkball", "Healball");
             Entries(canvas, canvas.HarpoonList, "Woodharpoon", "Eliteharpoon");
