@@ -17,13 +17,20 @@ namespace Tests
             client.RegisterButton.onClick.Invoke();
         }
 
-        // Registers and logs in through the login page; returns when the local player has spawned.
-        internal static Player LogIn(string name = "alice", string password = "secret1")
+        // Registers through the register page once the version check is done; returns at the filled-in login page.
+        internal static ClientManager Registered(string name, string password)
         {
             var client = Game.Get<ClientManager>();
             Game.Until(() => client.OnlineTMP.text != "", what: "the version check");
             Register(client, name, password);
-            Game.Until(() => client.LoginPage.activeSelf, what: "the login page");
+            Game.Until(() => client.LoginPage.activeSelf && client.LoginUsernameINP.text == name, what: "the login page");
+            return client;
+        }
+
+        // Registers and logs in through the login page; returns when the local player has spawned.
+        internal static Player LogIn(string name = "alice", string password = "secret1")
+        {
+            var client = Registered(name, password);
             client.LoginButton.onClick.Invoke();
             Game.Until(() => NetworkClient.localPlayer != null && client.GamePage.activeSelf && NetworkClient.localPlayer.GetComponent<Player>().Name == name, 15f, "the game page");
             return NetworkClient.localPlayer.GetComponent<Player>();
@@ -34,12 +41,9 @@ namespace Tests
         {
             using var backend = new Backend();
             Game.Start();
-            var client = Game.Get<ClientManager>();
-            Game.Until(() => client.OnlineTMP.text != "", what: "the version check");
 
-            Register(client, "alice", "secret1");
+            var client = Registered("alice", "secret1");
 
-            Game.Until(() => client.LoginPage.activeSelf, what: "the login page");
             Assert.Equal("alice", client.LoginUsernameINP.text);
             Assert.Equal("secret1", client.LoginPasswordINP.text);
             Assert.Contains(backend.Log.ToList(), l => l.Contains("register") && l.Contains("200"));
@@ -82,10 +86,7 @@ namespace Tests
         {
             using var backend = new Backend();
             Game.Start();
-            var client = Game.Get<ClientManager>();
-            Game.Until(() => client.OnlineTMP.text != "", what: "the version check");
-            Register(client, "alice", "secret1");
-            Game.Until(() => client.LoginPage.activeSelf, what: "the login page");
+            var client = Registered("alice", "secret1");
 
             client.LoginPasswordINP.text = "wrong12";
             client.LoginButton.onClick.Invoke();

@@ -13,10 +13,7 @@ namespace Tests
             using var backend = new Backend();
             Game.Start();
             string data = Application.persistentDataPath;
-            var client = Game.Get<ClientManager>();
-            Game.Until(() => client.OnlineTMP.text != "", what: "the version check");
-            AccountTests.Register(client, "bob", "secret1");
-            Game.Until(() => client.LoginPage.activeSelf, what: "bob's account");
+            AccountTests.Registered("bob", "secret1");
             AccountTests.LogIn("alice", "secret1");
             var canvas = Game.Get<CanvasController>();
 
@@ -33,7 +30,7 @@ namespace Tests
             Game.Until(() => canvas.UIChangeNicknameResult.text == canvas.Localize("NicknameChanged"), what: "the change");
 
             Game.Start(dataPath: data);
-            client = Game.Get<ClientManager>();
+            var client = Game.Get<ClientManager>();
             Game.Until(() => client.OnlineTMP.text != "", what: "the version check");
             client.LoginButton.onClick.Invoke();
             Game.Until(() => NetworkClient.localPlayer != null && NetworkClient.localPlayer.GetComponent<Player>().Name == "captain", 15f, "the new name");
