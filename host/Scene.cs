@@ -82,12 +82,17 @@ namespace Host
             foreach (var go in roots) go.SetActive(true);
         }
 
-        // The player's build joins a game server that is already running, with its backend socket open; the Mirror
-        // stand-in works in one process, so that server starts here, before the first frame.
+        // The player's build joins a game server that is already running; the Mirror stand-in works in one process, so
+        // that server starts here, before the first frame, and does what its Start does in -batchmode: its backend
+        // socket and its admin socket open, and the chat is open.
         public static void StartLocalServer()
         {
             NetworkManager.StartServer();
             Get<ClientSocketController>().InitializeWebSocket();
+            var admin = Get<WebSocketController>();
+            typeof(WebSocketController).GetMethod("InitializeWebSocket", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(admin, null);
+            admin.InvokeRepeating("PumpWS", 2f, 0.1f);
+            Get<ChatController>().ChatActivity = true;
         }
 
         static GameObject Root(string name, List<GameObject> roots)

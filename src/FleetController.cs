@@ -1192,10 +1192,7 @@ public class FleetController : NetworkBehaviour
         if (PlayerFleetData.Id != fleetid)
             return;
 
-        PlayerFleetData.TotalMemberCount++;
         PlayerFleetData.Members +=  ","+nickname;
-        
-        INF_FleetMembers.text = PlayerFleetData.TotalMemberCount + " / 75";
         
         PlayerFleetData.AppliedMembers =  PlayerFleetData.AppliedMembers.Replace( nickname, "" );
         
@@ -1205,6 +1202,8 @@ public class FleetController : NetworkBehaviour
             Destroy( Target.gameObject );
         
         MEM_AddMember(nickname,3,true,true, false, onlineState:onlineState);
+        
+        INF_FleetMembers.text = PlayerFleetData.TotalMemberCount + " / 75";
     }
 
     [TargetRpc]

@@ -433,7 +433,7 @@ public class Player : NetworkBehaviour
 
     public void IdHookLocal(int newValue)
     {
-        gameObject.name = newValue.ToString();
+        gameObject.name = "P" + newValue;
         IdTMP.text = "Id: " + newValue.ToString();
     }
 
@@ -486,7 +486,7 @@ public class Player : NetworkBehaviour
     private void IdHook(int oldValue, int newValue)
     {
         IdTMP.text = "Id: " + newValue.ToString();
-        gameObject.name = newValue.ToString();
+        gameObject.name = "P" + newValue;
     }
 
     private void HpHook(int oldValue, int newValue)

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +20,22 @@ namespace Tests
             Assert.False(client.GamePage.activeSelf);
             Assert.Equal("0", client.TotalTMP.text);
             Assert.True(client.LoginButton.interactable);
+        }
+
+        // J2: the dedicated server.
+        [Fact]
+        public void TheDedicatedServerLoadsTheIslandsAndSpawnsTheShips()
+        {
+            using var backend = new Backend();
+            Game.Start(batchMode: true);
+
+            Game.Until(() => Object.FindObjectsByType<NpcController>(FindObjectsSortMode.None).Length > 0, what: "the spawned NPCs");
+            Game.Until(() => Object.FindObjectsByType<IslandMap>(FindObjectsSortMode.None).All(i => i.Tag == "ADM"), what: "the islands");
+
+            Assert.True(Mirror.NetworkServer.active);
+            Assert.False(Game.Get<ClientManager>().LoginPage.activeInHierarchy);
+            Assert.NotEmpty(Object.FindObjectsByType<IslandMap>(FindObjectsSortMode.None));
+            Assert.NotEmpty(Object.FindObjectsByType<MonsterController>(FindObjectsSortMode.None));
         }
 
         [Fact]
