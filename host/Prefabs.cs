@@ -26,6 +26,11 @@ namespace Host
             Player.AddComponent<CameraController>();
             Player.AddComponent<CoordinateSystem>();
             foreach (var c in Player.GetComponents<MonoBehaviour>()) Scene.Wire(c);
+            // The other players' ships are tagged "Enemy" (Player.Start retags the local one "Player"); nothing is
+            // targeted yet (Target and NewTarget are set at run time).
+            Player.tag = "Enemy";
+            var attack = Player.GetComponent<AttackSystem>();
+            attack.Target = attack.NewTarget = null;
             manager.playerPrefab = Player;
         }
     }

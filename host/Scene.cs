@@ -58,6 +58,9 @@ namespace Host
             singles[typeof(CustomNetworkManager)] = NetworkManager;
             singles[typeof(NetworkManagerHUD)] = manager.GetComponent<NetworkManagerHUD>();
 
+            // The HUD's overlay canvas, where panels made at run time open.
+            Root("Canvas", roots).AddComponent<Canvas>();
+
             var camera = Root("Main Camera", roots);
             camera.tag = "MainCamera";
             singles[typeof(Camera)] = camera.AddComponent<Camera>();

@@ -12,7 +12,8 @@ namespace UnityEngine
         Vector3 localPos;
         Quaternion localRot = Quaternion.identity;
         Vector3 localScl = Vector3.one;
-        Transform parentField;
+        // Not copied by Instantiate's field copy: a clone is placed under its own parent.
+        [System.NonSerialized] Transform parentField;
         readonly List<Transform> children = new List<Transform>();
         internal IEnumerable<Transform> Children => children;
 
