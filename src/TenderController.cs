@@ -31,7 +31,8 @@ public class TenderController : NetworkBehaviour
     }
     private void Start()
     {
-        _ = isServer;
+        if (isServer)
+            StartTender();
     }
 
     [Server]
@@ -202,7 +203,7 @@ public class TenderController : NetworkBehaviour
     [TargetRpc]
     public void TenderBidLost(NetworkConnectionToClient conn, string tenderObjectName)
     {
-        CanvasController _canvasController = NetworkClient.localPlayer.GetComponent<CanvasController>();
+        CanvasController _canvasController = NetworkClient.localPlayer.GetComponent<Player>().CanvasController;
         _canvasController.KillInfoTextWriter(_canvasController.Localize("YouLostBid") + _canvasController.Localize(tenderObjectName));
     }
 
