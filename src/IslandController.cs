@@ -67,7 +67,6 @@ public class IslandController : NetworkBehaviour
                 map.GetId(-1);
             }
         }
-        IslandMaps = null;
         Data = null;
     }
 }
