@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using Newtonsoft.Json;
 using System.Globalization;
 using System;
+using System.Linq;
 
 public class FleetUpgradePage : MonoBehaviour
 {
@@ -34,7 +35,7 @@ public class FleetUpgradePage : MonoBehaviour
         TimeLeftUpdaterIENUMStop();
 
         FleetUpgradeRightSide.SetActive(true);
-        GameObject TowerGO = GameObject.Find("T" + towernumber).gameObject;
+        GameObject TowerGO = GameObject.FindGameObjectsWithTag("Tower").First(x => x.GetComponent<TowerController>().IslandMap == IslandMap && x.GetComponent<TowerController>().Number == towernumber);
         TowerControllerOut = TowerGO.GetComponent<TowerController>();
         
         UpgradeLevel = TowerControllerOut.Level + 1;

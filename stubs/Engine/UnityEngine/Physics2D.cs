@@ -59,6 +59,10 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
+        // Every collider made, in order, so the queries need not walk all objects.
+        internal static readonly List<Collider2D> All = new List<Collider2D>();
+        public Collider2D() { All.Add(this); }
+
         public bool isTrigger;
         public Vector2 offset;
         public Bounds bounds
@@ -257,15 +261,13 @@ namespace UnityEngine
         private static List<(Collider2D col, Shape2D shape)> Live(int layerMask)
         {
             var list = new List<(Collider2D, Shape2D)>();
-            foreach (GameObject go in GameObject.AllObjects.ToList())
+            Collider2D.All.RemoveAll(c => c.destroyed || (c.gameObject != null && c.gameObject.destroyed));
+            foreach (Collider2D c in Collider2D.All.ToList())
             {
-                if (go == null || !go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0) continue;
-                foreach (Collider2D c in go.GetComponents<Collider2D>())
-                {
-                    if (c == null || !c.enabled) continue;
-                    Shape2D s = c.WorldShape();
-                    if (s != null) list.Add((c, s));
-                }
+                GameObject go = c.gameObject;
+                if (go == null || !go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0 || !c.enabled) continue;
+                Shape2D s = c.WorldShape();
+                if (s != null) list.Add((c, s));
             }
             return list;
         }
