@@ -225,6 +225,8 @@ public partial class CanvasController
         try { SetupHudScaleSettingUI(); }
         catch (Exception e) { Debug.LogWarning("SetupHudScaleSettingUI error: " + e); }
 
+        CameraWidthDropdown.value = PlayerPrefs.GetInt("CameraWidth");
+        CameraHeightDropdown.value = PlayerPrefs.GetInt("CameraHeight");
         try { FixMinimapAndResponsiveLayout(); }
         catch (Exception e) { Debug.LogWarning("FixMinimapAndResponsiveLayout error: " + e); }
     
@@ -243,8 +245,6 @@ public partial class CanvasController
         // CloseDamageInfoUIs runs two seconds after start.
         Invoke("CloseDamageInfoUIs", 2);
 
-        CameraWidthDropdown.value = PlayerPrefs.GetInt("CameraWidth");
-        CameraHeightDropdown.value = PlayerPrefs.GetInt("CameraHeight");
         // The Changed handlers are called explicitly after setting the dropdown values from prefs
         // so the saved sizes are applied.
         CameraWidthChanged();

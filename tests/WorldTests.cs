@@ -1,0 +1,348 @@
+using System;
+using System.IO;
+using TMPro;
+using UnityEngine.Localization.Settings;
+using UnityEngine.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests
+{
+    // J7 move, J8 camera, J9 map jump, J10 raid, J42 quit, J43 language, J44 key bindings, J45 other settings.
+    public class WorldTests
+    {
+        static CanvasController Canvas => Game.Get<CanvasController>();
+        static Transform CameraT => Canvas.Camera.transform;
+
+        // Frames of game time, as fast as they run (nothing waits on the network meanwhile).
+        static void Sail(Func<bool> until, float seconds, string what)
+        {
+            for (float t = 0f; t < seconds && !until(); t += 1f / 60f) EngineLoop.Frame();
+            Assert.True(until(), "timed out waiting for " + what);
+        }
+
+        static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineLoop.Frame();
+            Input.SetKey(key, false);
+            EngineLoop.Frame();
+        }
+
+        // A click at a world point of the sea, through the main camera.
+        static void Click(Vector3 world)
+        {
+            Input.SetMousePosition(Canvas.Camera.GetComponent<Camera>().WorldToScreenPoint(world));
+            Input.SetMouseButton(0, true);
+            EngineLoop.Frame();
+            Input.SetMouseButton(0, false);
+            EngineLoop.Frame();
+        }
+
+        static void SailTo(Player player, Vector3 target)
+        {
+            Click(target);
+            Sail(() => Vector2.Distance(player.transform.position, target) < 0.001f, 40f, "the ship to arrive");
+        }
+
+        // What the backend holds for the player, from a later player_data reply.
+        static string Stored()
+        {
+            string reply = null;
+            Game.Get<ClientSocketController>().Send("player_data", "{\"username\":\"alice\",\"password\":\"secret1\"}", r => reply = r);
+            Game.Until(() => reply != null, what: "the player_data reply");
+            return reply;
+        }
+
+        static Player LogIn(string dataPath = null)
+        {
+            Game.Start(dataPath: dataPath);
+            var player = AccountTests.LogIn();
+            EngineLoop.Run(0.3f);
+            return player;
+        }
+
+        [Fact]
+        public void AClickOnTheSeaMovesTheShipThere()
+        {
+            using var backend = new Backend();
+            var player = LogIn();
+            var target = new Vector3(0.1f, 0.05f, 0f);
+
+            Click(target);
+
+            Assert.Equal(new Vector2(0.1f, 0.05f), player.GetComponent<PlayerMovementController>().Destination);
+            Sail(() => Vector2.Distance(player.transform.position, target) < 0.001f, 10f, "the ship to arrive");
+            EngineLoop.Run(0.2f);
+            Assert.Equal(new Vector2(0.1f, 0.05f), player.GetComponent<PlayerMovementController2>().ServerPosition);
+        }
+
+        [Fact]
+        public void TheServerRefusesAStepTooLongOrOffTheMap()
+        {
+            using var backend = new Backend();
+            LogIn();
+            var other = Game.JoinSecondPlayer(2, "bob", new Vector3(0.2f, 0.2f, 0f));
+            // What bob's client sends from its PlayerMovementController2.Update: a step, a leap, another map, off the map.
+            var sync = typeof(PlayerMovementController2).GetMethod("CmdSyncPosition", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            void Send(Vector2 p, string map) => sync.Invoke(other.GetComponent<PlayerMovementController2>(), new object[] { p, map });
+
+            Send(new Vector2(0.25f, 0.2f), "1/1");
+            Assert.Equal(new Vector2(0.25f, 0.2f), (Vector2)other.transform.position);
+            Send(new Vector2(0.9f, 0.2f), "1/1");
+            Send(new Vector2(0.3f, 0.2f), "1/2");
+            Send(new Vector2(0.25f, 1.2f), "1/1");
+            Assert.Equal(new Vector2(0.25f, 0.2f), (Vector2)other.transform.position);
+        }
+
+        [Fact]
+        public void TheCameraKeysArrowsMinimapAndSpaceMoveTheCamera()
+        {
+            using var backend = new Backend();
+            var player = LogIn();
+            float x = CameraT.position.x;
+
+            Input.SetKey(KeyCode.D, true);
+            EngineLoop.Run(0.3f);
+            Input.SetKey(KeyCode.D, false);
+            Assert.True(CameraT.position.x > x + 0.05f);
+
+            Press(Canvas.KeyCenter);
+            Assert.Equal(player.transform.position.x, CameraT.position.x, 3);
+
+            Canvas.UIMoveLeft();
+            EngineLoop.Frame();
+            Assert.True(CameraT.position.x < player.transform.position.x);
+
+            var minimap = Game.Get<MinimapController>();
+            minimap.OnPointerClick(new PointerEventData(EventSystem.current) { position = (Vector2)minimap.canvasRect.position + new Vector2(70f, -70f) });
+            EngineLoop.Frame();
+            Assert.True(CameraT.position.x > 0.3f && CameraT.position.y < -0.3f, "camera at " + CameraT.position);
+        }
+
+        [Fact]
+        public void ACornerOffersTheJumpAndTheJumpPutsThePlayerOnTheNextMap()
+        {
+            using var backend = new Backend();
+            var player = LogIn();
+
+            SailTo(player, new Vector3(0.56f, 0f, 0f));
+            Sail(() => Canvas.MapJumpGO.activeSelf, 3f, "the jump offer");
+            Canvas.MapJumpGO.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Sail(() => player.Map == "1/2", 2f, "the jump");
+            Assert.True(player.transform.position.x > 2f);
+            Assert.Equal("MAP - 1/2", Canvas.MapJumpTextInfoTMP.text);
+            Game.Until(() => Stored() is var s && s.Contains("\"Map\":\"1/2\"") && s.Contains("\"PreviousMap\":\"1/2\""), what: "the stored maps");
+
+            // Back over the corner it landed on, with the C key.
+            Sail(() => Canvas.MapJumpGO.activeSelf, 3f, "the jump offer");
+            Press(KeyCode.C);
+            Sail(() => player.Map == "1/1", 2f, "the jump back");
+        }
+
+        [Fact]
+        public void ACornerToAMapAboveThePlayersLevelRefusesTheJump()
+        {
+            using var backend = new Backend();
+            var player = LogIn();
+
+            SailTo(player, new Vector3(0f, 0.46f, 0f));
+            EngineLoop.Run(1.5f);
+            Press(KeyCode.C);
+
+            Assert.False(Canvas.MapJumpGO.activeSelf);
+            Assert.Equal("1/1", player.Map);
+        }
+
+        [Fact]
+        public void TheRaidMapIsEnteredAndLeftAfterTheirCountdowns()
+        {
+            using var backend = new Backend();
+            var player = LogIn();
+
+            Canvas.EnterRaidMap("PrivateKeyForFunction");
+            Assert.Equal("20", Canvas.QuitTimerTMP.text);
+            Sail(() => player.Map == "Raid", 21f, "the raid map");
+            Assert.True(Canvas.ExitRaidGO.activeSelf);
+            Assert.True(player.transform.position.x < -5f);
+
+            Canvas.ExitRaidMap("PrivateKeyForFunction");
+            Assert.Equal("10", Canvas.QuitTimerTMP.text);
+            Sail(() => player.Map == "1/1", 11f, "the way back");
+            Assert.False(Canvas.ExitRaidGO.activeSelf);
+            Assert.True(Mathf.Abs(player.transform.position.x) < 1f);
+        }
+
+        [Fact]
+        public void AClickOnTheSeaCancelsTheRaidAndQuitCountdowns()
+        {
+            using var backend = new Backend();
+            var player = LogIn();
+
+            Canvas.EnterRaidMap("PrivateKeyForFunction");
+            EngineLoop.Run(1f);
+            Click(new Vector3(0.05f, 0f, 0f));
+            Sail(() => !Canvas.QuitTimerTMP.gameObject.activeSelf, 2f, "the countdown to stop");
+            Canvas.Quit();
+            EngineLoop.Run(1f);
+            Click(new Vector3(0.05f, 0.05f, 0f));
+            Sail(() => !Canvas.QuitTimerTMP.gameObject.activeSelf, 2f, "the countdown to stop");
+            EngineLoop.Run(1f);
+            Assert.Equal("1/1", player.Map);
+            Assert.False(EngineLoop.QuitRequested);
+        }
+
+        [Fact]
+        public void SafeQuitCountsDownThenQuitsAndCloseGameQuitsAtOnce()
+        {
+            using var backend = new Backend();
+            LogIn();
+
+            Canvas.Quit();
+            Assert.Equal("30", Canvas.QuitTimerTMP.text);
+            for (int i = 0; i < 29 * 60; i++) EngineLoop.Frame();
+            Assert.False(EngineLoop.QuitRequested);
+            Assert.NotEqual("30", Canvas.QuitTimerTMP.text);
+            Sail(() => EngineLoop.QuitRequested, 4f, "the quit");
+
+            Game.Start();
+            Canvas.CloseGame();
+            Assert.True(EngineLoop.QuitRequested);
+        }
+
+        [Fact]
+        public void PickingALanguageChangesTheLocaleAndTheTextsAndIsRemembered()
+        {
+            string data = Directory.CreateTempSubdirectory("los").FullName;
+            using var backend = new Backend();
+            LogIn(data);
+            Canvas.OpenSettings();
+            EngineLoop.Frame();
+            var picker = Canvas.SettingsGO.GetComponentInChildren<LanguageDropdownController>();
+            var hudLabel = Canvas.SettingsGO.transform.Find("HudScaleSetting/Text").GetComponent<TextMeshProUGUI>();
+            Assert.Equal("ARAYÜZ BOYUTU", hudLabel.text);
+
+            picker.pillButton.onClick.Invoke();
+            Assert.True(picker.dropdownPanel.activeSelf);
+            picker.dropdownPanel.transform.Find("Lang_en").GetComponent<Button>().onClick.Invoke();
+
+            Assert.False(picker.dropdownPanel.activeSelf);
+            Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
+            Assert.StartsWith("English", picker.pillText.text);
+            Assert.Equal("HUD SCALE", hudLabel.text);
+
+            Game.Start(dataPath: data);
+            EngineLoop.Run(0.3f);
+            Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
+            Assert.Equal("HUD SCALE", Canvas.SettingsGO.transform.Find("HudScaleSetting/Text").GetComponent<TextMeshProUGUI>().text);
+        }
+
+        static TMP_InputField KeyField(string action) => Canvas.SettingsGO.transform.Find(action).GetComponent<TMP_InputField>();
+
+        [Fact]
+        public void ANewKeyIsStoredAndDoesTheActionAndResetRestoresTheDefaults()
+        {
+            using var backend = new Backend();
+            var player = LogIn();
+            Canvas.OpenSettings();
+            EngineLoop.Frame();
+            var center = KeyField("KeyCenter");
+            Assert.Equal("_", center.text);
+
+            center.text = "x";
+
+            Assert.Equal("X", center.text);
+            Assert.Equal("X", PlayerPrefs.GetString("KeyCenter"));
+            Canvas.UIMoveLeft();
+            Press(KeyCode.Space);
+            Assert.NotEqual(player.transform.position.x, CameraT.position.x, 3);
+            Press(KeyCode.X);
+            Assert.Equal(player.transform.position.x, CameraT.position.x, 3);
+
+            Canvas.ResetKeyBindings();
+            Assert.Equal(KeyCode.Space, Canvas.KeyCenter);
+            Assert.Equal("Space", PlayerPrefs.GetString("KeyCenter"));
+            Assert.Equal("_", center.text);
+        }
+
+        [Fact]
+        public void AKeyFieldStoresADigitAsItsAlphaKeyAndABlankAsUnbound()
+        {
+            using var backend = new Backend();
+            LogIn();
+            Canvas.OpenSettings();
+            EngineLoop.Frame();
+
+            KeyField("KeyJump").text = "5";
+            Assert.Equal("Alpha5", PlayerPrefs.GetString("KeyJump"));
+            Assert.Equal(KeyCode.Alpha5, Canvas.KeyJump);
+            KeyField("KeyFire").text = "";
+            Assert.Equal("F12", PlayerPrefs.GetString("KeyFire"));
+            Assert.Equal(KeyCode.F12, Canvas.KeyFire);
+        }
+
+        [Fact]
+        public void TheSettingsChangeWhatTheyNameAndAreRemembered()
+        {
+            string data = Directory.CreateTempSubdirectory("los").FullName;
+            using var backend = new Backend();
+            var player = LogIn(data);
+            Canvas.OpenSettings();
+            EngineLoop.Frame();
+            void Toggle(string row) => Canvas.SettingsGO.transform.Find("Content/" + row).GetComponent<Button>().onClick.Invoke();
+            Assert.True(Canvas.UISettingsFpsCounterGO.activeSelf);
+
+            Toggle("FpsCounter");
+            Toggle("FpsLockVSync");
+            Toggle("Corners");
+            Toggle("AutoFire");
+            Toggle("MiniQuest");
+            var hud = Canvas.SettingsGO.transform.Find("HudScaleSetting");
+            hud.GetComponentInChildren<Slider>().value = 1.2f;
+            Canvas.CameraSpeedSlider.value = 0.8f;
+            Canvas.CameraSizeSlider2.value = 0.12f;
+            Canvas.CameraHeightDropdown.value = 2;
+            Canvas.SettingsConfiguration();
+            var minimap = Game.Get<MinimapController>().canvasRect;
+            Vector2 home = minimap.anchoredPosition;
+            var drag = minimap.GetComponent<MovableUIObject>();
+            var e = new PointerEventData(EventSystem.current) { delta = new Vector2(-200f, -100f) };
+            drag.OnBeginDrag(e);
+            drag.OnDrag(e);
+            drag.OnEndDrag(e);
+
+            Assert.False(Canvas.UISettingsFpsCounterGO.activeSelf);
+            Assert.False(Canvas.UISettingsFpsLockVSyncButtonGO.activeSelf);
+            Assert.True(Canvas.IsFullScreenBool);
+            Assert.Equal(1, PlayerPrefs.GetInt("Fullscreen"));
+            Assert.False(Canvas.UISettingsAutoFireButtonGO.activeSelf);
+            Assert.Equal(0, PlayerPrefs.GetInt("AutoFire"));
+            Assert.False(PlayerPrefs.HasKey("MobileUI"));
+            Assert.Equal("120%", hud.Find("HudScaleCount").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(0.8f, player.GetComponent<CameraController>().speed);
+            Assert.Equal("80", Canvas.CameraSpeedCount.text);
+            Assert.Equal(0.12f, Canvas.CameraMain.orthographicSize);
+            Assert.True(Canvas.CameraHeightObjects[2].activeSelf);
+            Assert.True(Canvas.CameraMain.rect.y > 0f);
+            Assert.Equal(home + new Vector2(-200f, -100f), minimap.anchoredPosition);
+
+            Game.Start(dataPath: data);
+            EngineLoop.Run(0.3f);
+            minimap = Game.Get<MinimapController>().canvasRect;
+            hud = Canvas.SettingsGO.transform.Find("HudScaleSetting");
+            Assert.False(Canvas.UISettingsFpsCounterGO.activeSelf);
+            Assert.False(Canvas.UISettingsFpsLockVSyncButtonGO.activeSelf);
+            Assert.Equal("120%", hud.Find("HudScaleCount").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(0.12f, Canvas.CameraMain.orthographicSize);
+            Assert.True(Canvas.CameraHeightObjects[2].activeSelf);
+            Assert.Equal(home + new Vector2(-200f, -100f), minimap.anchoredPosition);
+
+            Canvas.SettingsGO.GetComponentInChildren<ResetMovableUIObject>(true).OnPointerClick(new PointerEventData(EventSystem.current));
+            Assert.Equal(home, minimap.anchoredPosition);
+            Canvas.ResetAllUIPositions();
+            Assert.Equal("100%", hud.Find("HudScaleCount").GetComponent<TextMeshProUGUI>().text);
+            Assert.False(Canvas.CameraHeightObjects[2].activeSelf);
+        }
+    }
+}
