@@ -14,7 +14,7 @@ namespace Host
             Player = EngineLoop.MakePrefab(new GameObject("Player"));
             Player.AddComponent<NetworkIdentity>();
             Player.AddComponent<SpriteRenderer>();
-            Player.AddComponent<CircleCollider2D>();
+            Player.AddComponent<CircleCollider2D>().radius = 0.05f;
             var ai = Player.AddComponent<AILerp>();
             ai.canMove = false;
             ai.updateRotation = false;
@@ -22,6 +22,7 @@ namespace Host
             Player.AddComponent<AttackSystem>();
             Player.AddComponent<PlayerMovementController>();
             Player.AddComponent<PlayerMovementController2>();
+            Player.AddComponent<MapControllerNetwork>();
             Player.AddComponent<MapController>();
             Player.AddComponent<CameraController>();
             Player.AddComponent<CoordinateSystem>();

@@ -58,8 +58,9 @@ namespace Host
             singles[typeof(CustomNetworkManager)] = NetworkManager;
             singles[typeof(NetworkManagerHUD)] = manager.GetComponent<NetworkManagerHUD>();
 
-            // The HUD's overlay canvas, where panels made at run time open.
+            // The HUD's overlay canvas, where panels made at run time open, and the event system of the clicks.
             Root("Canvas", roots).AddComponent<Canvas>();
+            Root("EventSystem", roots).AddComponent<UnityEngine.EventSystems.EventSystem>();
 
             var camera = Root("Main Camera", roots);
             camera.tag = "MainCamera";

@@ -13,13 +13,6 @@ namespace Host
         {
             var canvas = Scene.Get<CanvasController>();
             var maps = Scene.Get<MapPositions>().mapPositions;
-            if (EventSystem.current == null) new GameObject("EventSystem").AddComponent<EventSystem>();
-
-            // The ship: a small hull, and its MapControllerNetwork for the jump.
-            var player = Prefabs.Player;
-            player.GetComponent<CircleCollider2D>().radius = 0.05f;
-            if (player.GetComponent<MapControllerNetwork>() == null) Scene.Wire(player.AddComponent<MapControllerNetwork>());
-            Scene.Wire(player.GetComponent<MapController>());
 
             // The corner triggers on each map's edges, named "<next map>-<side crossed>", and each map's level.
             var sides = new[] { ("R", 3f, 0f, 0.6f, 0f), ("L", -3f, 0f, -0.6f, 0f), ("T", 0f, 3f, 0f, 0.5f), ("B", 0f, -3f, 0f, -0.5f) };
