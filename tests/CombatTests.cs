@@ -35,33 +35,6 @@ namespace Tests
             me.transform.position = at;
         }
 
-        static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            EngineLoop.Frame();
-            Input.SetKey(key, false);
-            EngineLoop.Frame();
-        }
-
-        // A left click on the ship on the screen selects it as the next target.
-        static void Click(Component target)
-        {
-            var camera = Game.Get<CanvasController>().Camera.GetComponent<Camera>();
-            Input.SetMousePosition(camera.WorldToScreenPoint(target.transform.position));
-            Input.SetMouseButton(0, true);
-            EngineLoop.Frame();
-            Input.SetMouseButton(0, false);
-            EngineLoop.Frame();
-        }
-
-        // Frames without waiting for the wall clock (no I/O is pending), until the condition holds.
-        static void Fast(System.Func<bool> condition, float seconds = 30f, string what = "the condition")
-        {
-            float end = Time.time + seconds;
-            while (!condition() && Time.time < end) EngineLoop.Frame();
-            Assert.True(condition(), "timed out waiting for " + what);
-        }
-
         static string KillInfo() =>
             string.Join("\n", Game.Get<CanvasController>().KillInfoParent.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Select(t => t.text));
 
@@ -119,11 +92,11 @@ namespace Tests
             var npc = Spawned<NpcController>("1/1");
             Beside(me, npc);
 
-            Click(npc);
+            Game.Click(npc.transform.position);
             while ((long)db.KilledNpc == 0)
             {
-                Press(KeyCode.F);
-                Fast(() => me.GetComponent<AttackSystem>()._canFire, what: "the cooldown");
+                Game.Press(KeyCode.F);
+                Game.Fast(() => me.GetComponent<AttackSystem>()._canFire, what: "the cooldown");
             }
 
             Assert.True((int)db.Hollowball < 100);
@@ -144,17 +117,17 @@ namespace Tests
             Game.Until(() => me.GetComponent<AttackSystem>().Cannon != "", what: "the saved ammunition");
             var npc = Spawned<NpcController>("1/1");
             Beside(me, npc);
-            Click(npc);
+            Game.Click(npc.transform.position);
 
-            Press(KeyCode.F);
+            Game.Press(KeyCode.F);
             Assert.Contains("'NoCannon'", KillInfo());
             db.Cannon15E = 2;
-            Press(KeyCode.F);
+            Game.Press(KeyCode.F);
             Assert.Contains("'NotEnoughCannonball'", KillInfo());
             db.Hollowball = 10;
             Beside(me, npc);
             me.transform.position += new Vector3(0.2f, 0f, 0f);
-            Press(KeyCode.F);
+            Game.Press(KeyCode.F);
 
             Assert.Equal(npc.FullHp, npc.Hp);
             Assert.Equal(10, (int)db.Hollowball);
@@ -170,12 +143,12 @@ namespace Tests
             Player bob = Game.JoinSecondPlayer(77, "bob", me.transform.position + new Vector3(0.02f, 0f, 0f));
 
             attack.NewTarget = bob.gameObject;
-            Press(KeyCode.F);
+            Game.Press(KeyCode.F);
             Assert.Equal(bob.FullHp, bob.Hp);
             Assert.Contains("'PVE'", KillInfo());
 
             Game.Get<DatabaseController>().Map = "2/1"; // as a jump to map 2/1 leaves it
-            Press(KeyCode.F);
+            Game.Press(KeyCode.F);
             Assert.True(bob.Hp < bob.FullHp);
         }
 
@@ -189,13 +162,13 @@ namespace Tests
             var attack = me.GetComponent<AttackSystem>();
             var monster = Spawned<MonsterController>("1/1");
 
-            Click(monster);
+            Game.Click(monster.transform.position);
             while ((long)db.KilledNpc == 0)
             {
                 Beside(me, monster);
-                Press(KeyCode.F);
+                Game.Press(KeyCode.F);
                 Assert.Equal(2, attack.TargetType);
-                Fast(() => (float)attack._harpoonCooldown <= 0f, what: "the harpoon's cooldown");
+                Game.Fast(() => (float)attack._harpoonCooldown <= 0f, what: "the harpoon's cooldown");
             }
 
             Assert.True((int)db.Woodharpoon < 50);
@@ -211,17 +184,17 @@ namespace Tests
             var db = Game.Get<DatabaseController>();
             var npc = Spawned<NpcController>("1/1");
             Beside(me, npc);
-            Click(npc);
+            Game.Click(npc.transform.position);
 
-            Press(KeyCode.G);
+            Game.Press(KeyCode.G);
             Assert.Equal(4, (long)db.Rocket);
             Assert.True(npc.Hp < npc.FullHp);
 
-            Press(KeyCode.G);
+            Game.Press(KeyCode.G);
             Assert.Equal(4, (long)db.Rocket);
-            Fast(() => (float)me.GetComponent<AttackSystem>()._rocketCooldown <= 0f, 11f, "the rocket's cooldown");
+            Game.Fast(() => (float)me.GetComponent<AttackSystem>()._rocketCooldown <= 0f, 11f, "the rocket's cooldown");
             Beside(me, npc);
-            Press(KeyCode.G);
+            Game.Press(KeyCode.G);
             Assert.Equal(3, (long)db.Rocket);
         }
 
@@ -240,16 +213,16 @@ namespace Tests
             me.GetComponent<AttackSystem>().NewTarget = bob.gameObject;
             EngineLoop.Frame();
 
-            Press(KeyCode.Q);
+            Game.Press(KeyCode.Q);
             Assert.Equal("", (string)db.DailySeizedPlayers);
             bob.Hp = bob.FullHp / 3;
             EngineLoop.Frame(); // the seize button lights up
-            Press(KeyCode.Q);
+            Game.Press(KeyCode.Q);
             Assert.Equal("77/", (string)db.DailySeizedPlayers);
             Assert.Contains("You seized 100 gold from the bob.", KillInfo());
 
-            Fast(() => Game.Get<CanvasController>().SeizeButton.interactable, what: "the seize button");
-            Press(KeyCode.Q);
+            Game.Fast(() => Game.Get<CanvasController>().SeizeButton.interactable, what: "the seize button");
+            Game.Press(KeyCode.Q);
             Assert.Contains("You can seize only 1 time in a day!", KillInfo());
             Assert.Equal("77/", (string)db.DailySeizedPlayers);
         }
@@ -264,14 +237,14 @@ namespace Tests
             me.GetComponent<AttackSystem>().TakeDamageServer(me.gameObject, npc.gameObject, 9000);
             Assert.Equal(me.FullHp - 9000, me.Hp);
 
-            Press(KeyCode.R);
+            Game.Press(KeyCode.R);
             Assert.False(me.GetComponent<AttackSystem>()._isRepairing);
-            Fast(() => me.GetComponent<AttackSystem>().RepairStartCooldown <= 0f, what: "the repair's cooldown");
-            Press(KeyCode.R);
-            Fast(() => me.Hp == me.FullHp, 10f, "the repair");
+            Game.Fast(() => me.GetComponent<AttackSystem>().RepairStartCooldown <= 0f, what: "the repair's cooldown");
+            Game.Press(KeyCode.R);
+            Game.Fast(() => me.Hp == me.FullHp, 10f, "the repair");
             Assert.Equal(me.FullHp, (int)Game.Get<DatabaseController>().Hp);
 
-            Press(KeyCode.R);
+            Game.Press(KeyCode.R);
             Assert.Contains("HP Zaten Dolu!", KillInfo());
         }
 
@@ -309,20 +282,20 @@ namespace Tests
             var attack = me.GetComponent<AttackSystem>();
             var npc = Spawned<NpcController>("1/1");
             Beside(me, npc);
-            Click(npc);
+            Game.Click(npc.transform.position);
 
-            Press(KeyCode.K);
-            Press(KeyCode.J);
+            Game.Press(KeyCode.K);
+            Game.Press(KeyCode.J);
             Assert.True(Game.Get<CanvasController>().GunpowderUI.activeSelf);
             Assert.True(attack.isArmor);
-            Press(KeyCode.F); // the NPC answers: its shot takes an armor too
-            Fast(() => (long)db.Gunpowder == 2, what: "the gunpowder");
+            Game.Press(KeyCode.F); // the NPC answers: its shot takes an armor too
+            Game.Fast(() => (long)db.Gunpowder == 2, what: "the gunpowder");
             long armor = db.Armor;
             attack.TakeDamageServer(me.gameObject, npc.gameObject, 100);
             Assert.Equal(armor - 1, (long)db.Armor);
 
-            Press(KeyCode.K);
-            Press(KeyCode.J);
+            Game.Press(KeyCode.K);
+            Game.Press(KeyCode.J);
             Assert.False(Game.Get<CanvasController>().GunpowderUI.activeSelf);
             Assert.False(attack.isArmor);
             attack.TakeDamageServer(me.gameObject, npc.gameObject, 100);
@@ -336,8 +309,8 @@ namespace Tests
             Game.Start();
             Player me = AccountTests.LogIn();
 
-            Press(KeyCode.K);
-            Press(KeyCode.J);
+            Game.Press(KeyCode.K);
+            Game.Press(KeyCode.J);
 
             Assert.False(Game.Get<CanvasController>().GunpowderUI.activeSelf);
             Assert.False(me.GetComponent<AttackSystem>().isArmor);
@@ -354,14 +327,14 @@ namespace Tests
             var db = Game.Get<DatabaseController>();
             var move = me.GetComponent<PlayerMovementController>();
 
-            Press(KeyCode.V);
+            Game.Press(KeyCode.V);
             Assert.Equal(1, (long)db.SpeedStone);
             Assert.True(move.OnSpeedUp);
-            Fast(() => !move.OnSpeedUp, 6f, "the boost's end");
-            Press(KeyCode.V);
+            Game.Fast(() => !move.OnSpeedUp, 6f, "the boost's end");
+            Game.Press(KeyCode.V);
             Assert.Equal(1, (long)db.SpeedStone);
-            Fast(() => (float)move.speedUpCooldownTimer <= 0f, 11f, "the cooldown");
-            Press(KeyCode.V);
+            Game.Fast(() => (float)move.speedUpCooldownTimer <= 0f, 11f, "the cooldown");
+            Game.Press(KeyCode.V);
             Assert.Equal(0, (long)db.SpeedStone);
         }
 
@@ -376,10 +349,10 @@ namespace Tests
             var npc = Spawned<NpcController>("1/1");
             me.GetComponent<AttackSystem>().TakeDamageServer(me.gameObject, npc.gameObject, me.Hp - 50);
             Beside(me, npc);
-            Click(npc);
+            Game.Click(npc.transform.position);
 
-            Press(KeyCode.F); // the NPC answers the shot and sinks the ship
-            Fast(() => canvas.DeadParent.activeSelf, 10f, "the death screen");
+            Game.Press(KeyCode.F); // the NPC answers the shot and sinks the ship
+            Game.Fast(() => canvas.DeadParent.activeSelf, 10f, "the death screen");
 
             Assert.Equal(1, (long)Game.Get<DatabaseController>().TotalDead);
             Host.Combat.RespawnButton.onClick.Invoke();
@@ -403,7 +376,7 @@ namespace Tests
             stone.GetComponent<ItemDragger>().OnBeginDrag(drag);
             slot.OnDrop(drag);
             stone.GetComponent<ItemDragger>().OnEndDrag(drag);
-            Press(KeyCode.Alpha1);
+            Game.Press(KeyCode.Alpha1);
 
             Assert.Equal("SpeedStone", slot.itemName);
             Assert.Equal(1, (long)db.SpeedStone);

@@ -73,5 +73,32 @@ namespace Tests
 
         public static void Until(Func<bool> condition, float seconds = 10f, string what = "the condition") =>
             Assert.True(EngineLoop.RunUntil(condition, seconds), "timed out waiting for " + what);
+
+        // Frames of game time as fast as they run (nothing waits on the network meanwhile), until the condition holds.
+        public static void Fast(Func<bool> condition, float seconds = 30f, string what = "the condition")
+        {
+            float end = Time.time + seconds;
+            while (!condition() && Time.time < end) EngineLoop.Frame();
+            Assert.True(condition(), "timed out waiting for " + what);
+        }
+
+        // A key pressed for one frame.
+        public static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineLoop.Frame();
+            Input.SetKey(key, false);
+            EngineLoop.Frame();
+        }
+
+        // A left click at a point of the world, through the main camera.
+        public static void Click(Vector3 world)
+        {
+            Input.SetMousePosition(Host.Scene.Get<Camera>().WorldToScreenPoint(world));
+            Input.SetMouseButton(0, true);
+            EngineLoop.Frame();
+            Input.SetMouseButton(0, false);
+            EngineLoop.Frame();
+        }
     }
 }

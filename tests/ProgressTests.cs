@@ -22,13 +22,6 @@ namespace Tests
                     $"{{\"username\":\"{name}\",\"password\":\"secret1\",\"email\":\"{name}@example.com\"}}")).Result.EnsureSuccessStatusCode();
         }
 
-        // Frames without waiting for the wall clock, until the condition holds.
-        static void Frames(System.Func<bool> condition, float seconds, string what)
-        {
-            for (float t = 0; t < seconds && !condition(); t += 1f / 60f) EngineLoop.Frame();
-            Assert.True(condition(), "no " + what);
-        }
-
         static void Code(string code)
         {
             Game.Get<CanvasControllerNetwork>().EnterCodeINP.text = code;
@@ -244,7 +237,7 @@ namespace Tests
             Game.Start();
             LoggedInWithIslands(out _);
             var tower = Towers("1/1")[0];
-            Frames(() => tower.fireCooldown <= 0, 6f, "loaded gun");
+            Game.Fast(() => tower.fireCooldown <= 0, 6f, "loaded gun");
             var bob = Game.JoinSecondPlayer(2, "bob", tower.transform.position + new Vector3(0.05f, 0f, 0f));
 
             foreach (var fleet in new[] { "NOFLEET", "ADM" }) // no fleet, and the island's own
@@ -255,7 +248,7 @@ namespace Tests
             }
 
             bob.SetterFleetCMD("BLK");
-            Frames(() => bob.Hp < 20000, 1f, "shot from the tower");
+            Game.Fast(() => bob.Hp < 20000, 1f, "shot from the tower");
             Assert.Equal(20000 - 5000, bob.Hp);
         }
 
@@ -276,7 +269,7 @@ namespace Tests
                 player.GetComponent<AttackSystem>().SetTargetComponents(tower.gameObject);
                 tower.TakeDamage(player.gameObject, tower.Hp);
             }
-            Frames(() => island.Tag == "BLK", 2f, "capture");
+            Game.Fast(() => island.Tag == "BLK", 2f, "capture");
             Game.Until(() => backend.Log.ToList().Any(l => l.Contains("capture_island -> success")), what: "the stored capture");
             Assert.Equal(new[] { 1, 0, 1, 0, 1, 0, 1, 0, 1, 0, 1, 0 }, Towers("1/1").Select(t => t.Level));
             Assert.Equal(7500000 / 3, Towers("1/1")[0].Hp);
@@ -316,15 +309,8 @@ namespace Tests
             Code(code);
             Game.Until(() => Game.Get<DatabaseController>().PirateTicket == 1, what: "the ticket");
             Game.Get<CanvasController>().UIPirateTicket();
-            Frames(() => player.Map == "PirateMap", 12f, "entry");
+            Game.Fast(() => player.Map == "PirateMap", 12f, "entry");
             return player;
-        }
-
-        static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            EngineLoop.Frame();
-            Input.SetKey(key, false);
         }
 
         [Fact]
@@ -347,21 +333,21 @@ namespace Tests
             SailTo(bob, alice.transform.position);
             alice.GetComponent<AttackSystem>().SetTargetComponents(bob.gameObject);
             EngineLoop.Frame();
-            Press(KeyCode.Alpha1);
-            Frames(() => bob.Hp < 300, 20f, "hit on bob");
-            Press(KeyCode.Alpha5);
+            Game.Press(KeyCode.Alpha1);
+            Game.Fast(() => bob.Hp < 300, 20f, "hit on bob");
+            Game.Press(KeyCode.Alpha5);
             Assert.True(alice.GetComponent<PirateCombatController>().IsShieldActive);
             bobNet.CmdPirateExecuteAttack(bob.gameObject, alice.gameObject, 0, 20000);
             Assert.Equal(20000 - 50, alice.Hp);
 
             // The kill sends bob back to sea and his pearls to alice.
-            Frames(() => bob.Map == "1/1", 5f, "kill");
+            Game.Fast(() => bob.Map == "1/1", 5f, "kill");
             Assert.Equal(10000, bobNet.ServerVerifiedPearlBalance);
             Assert.Equal(30000, alice.GetComponent<MapControllerNetwork>().ServerVerifiedPearlBalance);
             Assert.Contains(canvas.KillInfoParent.transform.Cast<Transform>(), t => t.GetComponent<TextMeshProUGUI>().text.Contains("bob'yi öldürdü! (+10.000"));
 
             canvas.ExitRaidMap("PrivateKeyForFunction");
-            Frames(() => alice.Map == "1/1", 11f, "exit");
+            Game.Fast(() => alice.Map == "1/1", 11f, "exit");
             Assert.False(PirateSceneUIManager.Instance.IsPirateUIOpen);
             Assert.False(alice.GetComponent<PirateAvatarController>().IsInPirateMode);
         }
@@ -388,19 +374,10 @@ namespace Tests
             Assert.True(canvas.QuitTimerTMP.gameObject.activeSelf);
             EngineLoop.Run(1f);
             SailTo(player, new Vector2(0.3f, 0.2f));
-            Frames(() => !canvas.QuitTimerTMP.gameObject.activeSelf, 3f, "cancel");
+            Game.Fast(() => !canvas.QuitTimerTMP.gameObject.activeSelf, 3f, "cancel");
             Assert.Equal("Hareket ettiğiniz için ışınlanma iptal edildi!", LastKillInfo());
             Assert.Equal("1/1", player.Map);
             Assert.Equal(1, (long)db.PirateTicket);
-        }
-
-        static void Click(Vector3 world)
-        {
-            Input.SetMousePosition(Game.Get<CanvasController>().Camera.GetComponent<Camera>().WorldToScreenPoint(world));
-            Input.SetMouseButton(0, true);
-            EngineLoop.Frame();
-            Input.SetMouseButton(0, false);
-            EngineLoop.Frame();
         }
 
         [Fact]
@@ -410,13 +387,13 @@ namespace Tests
             Game.Start();
             var player = AccountTests.LogIn();
             var tutorial = Game.Get<TutorialController>();
-            Frames(() => tutorial.InSeaClick, 12f, "the sea-click page");
+            Game.Fast(() => tutorial.InSeaClick, 12f, "the sea-click page");
             Assert.True(tutorial.SecondTutorialUI.activeSelf);
 
-            Click(player.transform.position + new Vector3(0.1f, 0.1f, 0f));
+            Game.Click(player.transform.position + new Vector3(0.1f, 0.1f, 0f));
             Assert.True(tutorial.InTargetClick);
             var npc = GameObject.FindGameObjectsWithTag("Npc").First(n => n.GetComponent<NpcData>().NpcMap.StartsWith("1/1"));
-            Click(npc.transform.position);
+            Game.Click(npc.transform.position);
             Assert.True(tutorial.FireTutorial.activeSelf);
             tutorial.TutorialFire();
             Assert.True(tutorial.ThirdTutorialGO.activeSelf);

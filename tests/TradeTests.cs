@@ -21,16 +21,6 @@ namespace Tests
             Game.Until(() => Game.Get<CanvasController>().TradeItemCountTMP.text == "1", what: "the ticket");
         }
 
-        // A left click on the ship, as the player targets it.
-        static void Click(Player ship)
-        {
-            Input.SetMousePosition(Game.Get<CanvasController>().Camera.GetComponent<Camera>().WorldToScreenPoint(ship.transform.position));
-            Input.SetMouseButton(0, true);
-            EngineLoop.Frame();
-            Input.SetMouseButton(0, false);
-            EngineLoop.Frame();
-        }
-
         // The item menu's trade ticket, which sends the invitation to the targeted ship.
         static void UseTicket() =>
             Game.Get<CanvasController>().ItemMenuGO.transform.Find("Layout/TradeItem/TradeItem").GetComponent<Button>().onClick.Invoke();
@@ -63,7 +53,7 @@ namespace Tests
         {
             var alice = AccountTests.LogIn();
             var bob = Game.JoinSecondPlayer(2, "bob", alice.transform.position + new Vector3(apart, 0f, 0f));
-            Click(bob);
+            Game.Click(bob.transform.position);
             return (alice, bob);
         }
 

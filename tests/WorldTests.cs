@@ -15,35 +15,10 @@ namespace Tests
         static CanvasController Canvas => Game.Get<CanvasController>();
         static Transform CameraT => Canvas.Camera.transform;
 
-        // Frames of game time, as fast as they run (nothing waits on the network meanwhile).
-        static void Sail(Func<bool> until, float seconds, string what)
-        {
-            for (float t = 0f; t < seconds && !until(); t += 1f / 60f) EngineLoop.Frame();
-            Assert.True(until(), "timed out waiting for " + what);
-        }
-
-        static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            EngineLoop.Frame();
-            Input.SetKey(key, false);
-            EngineLoop.Frame();
-        }
-
-        // A click at a world point of the sea, through the main camera.
-        static void Click(Vector3 world)
-        {
-            Input.SetMousePosition(Canvas.Camera.GetComponent<Camera>().WorldToScreenPoint(world));
-            Input.SetMouseButton(0, true);
-            EngineLoop.Frame();
-            Input.SetMouseButton(0, false);
-            EngineLoop.Frame();
-        }
-
         static void SailTo(Player player, Vector3 target)
         {
-            Click(target);
-            Sail(() => Vector2.Distance(player.transform.position, target) < 0.001f, 40f, "the ship to arrive");
+            Game.Click(target);
+            Game.Fast(() => Vector2.Distance(player.transform.position, target) < 0.001f, 40f, "the ship to arrive");
         }
 
         // What the backend holds for the player, from a later player_data reply.
@@ -70,10 +45,10 @@ namespace Tests
             var player = LogIn();
             var target = new Vector3(0.1f, 0.05f, 0f);
 
-            Click(target);
+            Game.Click(target);
 
             Assert.Equal(new Vector2(0.1f, 0.05f), player.GetComponent<PlayerMovementController>().Destination);
-            Sail(() => Vector2.Distance(player.transform.position, target) < 0.001f, 10f, "the ship to arrive");
+            Game.Fast(() => Vector2.Distance(player.transform.position, target) < 0.001f, 10f, "the ship to arrive");
             EngineLoop.Run(0.2f);
             Assert.Equal(new Vector2(0.1f, 0.05f), player.GetComponent<PlayerMovementController2>().ServerPosition);
         }
@@ -108,7 +83,7 @@ namespace Tests
             Input.SetKey(KeyCode.D, false);
             Assert.True(CameraT.position.x > x + 0.05f);
 
-            Press(Canvas.KeyCenter);
+            Game.Press(Canvas.KeyCenter);
             Assert.Equal(player.transform.position.x, CameraT.position.x, 3);
 
             Canvas.UIMoveLeft();
@@ -128,17 +103,17 @@ namespace Tests
             var player = LogIn();
 
             SailTo(player, new Vector3(0.56f, 0f, 0f));
-            Sail(() => Canvas.MapJumpGO.activeSelf, 3f, "the jump offer");
+            Game.Fast(() => Canvas.MapJumpGO.activeSelf, 3f, "the jump offer");
             Canvas.MapJumpGO.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
-            Sail(() => player.Map == "1/2", 2f, "the jump");
+            Game.Fast(() => player.Map == "1/2", 2f, "the jump");
             Assert.True(player.transform.position.x > 2f);
             Assert.Equal("MAP - 1/2", Canvas.MapJumpTextInfoTMP.text);
             Game.Until(() => Stored() is var s && s.Contains("\"Map\":\"1/2\"") && s.Contains("\"PreviousMap\":\"1/2\""), what: "the stored maps");
 
             // Back over the corner it landed on, with the C key.
-            Sail(() => Canvas.MapJumpGO.activeSelf, 3f, "the jump offer");
-            Press(KeyCode.C);
-            Sail(() => player.Map == "1/1", 2f, "the jump back");
+            Game.Fast(() => Canvas.MapJumpGO.activeSelf, 3f, "the jump offer");
+            Game.Press(KeyCode.C);
+            Game.Fast(() => player.Map == "1/1", 2f, "the jump back");
         }
 
         [Fact]
@@ -149,7 +124,7 @@ namespace Tests
 
             SailTo(player, new Vector3(0f, 0.46f, 0f));
             EngineLoop.Run(1.5f);
-            Press(KeyCode.C);
+            Game.Press(KeyCode.C);
 
             Assert.False(Canvas.MapJumpGO.activeSelf);
             Assert.Equal("1/1", player.Map);
@@ -163,13 +138,13 @@ namespace Tests
 
             Canvas.EnterRaidMap("PrivateKeyForFunction");
             Assert.Equal("20", Canvas.QuitTimerTMP.text);
-            Sail(() => player.Map == "Raid", 21f, "the raid map");
+            Game.Fast(() => player.Map == "Raid", 21f, "the raid map");
             Assert.True(Canvas.ExitRaidGO.activeSelf);
             Assert.True(player.transform.position.x < -5f);
 
             Canvas.ExitRaidMap("PrivateKeyForFunction");
             Assert.Equal("10", Canvas.QuitTimerTMP.text);
-            Sail(() => player.Map == "1/1", 11f, "the way back");
+            Game.Fast(() => player.Map == "1/1", 11f, "the way back");
             Assert.False(Canvas.ExitRaidGO.activeSelf);
             Assert.True(Mathf.Abs(player.transform.position.x) < 1f);
         }
@@ -182,12 +157,12 @@ namespace Tests
 
             Canvas.EnterRaidMap("PrivateKeyForFunction");
             EngineLoop.Run(1f);
-            Click(new Vector3(0.05f, 0f, 0f));
-            Sail(() => !Canvas.QuitTimerTMP.gameObject.activeSelf, 2f, "the countdown to stop");
+            Game.Click(new Vector3(0.05f, 0f, 0f));
+            Game.Fast(() => !Canvas.QuitTimerTMP.gameObject.activeSelf, 2f, "the countdown to stop");
             Canvas.Quit();
             EngineLoop.Run(1f);
-            Click(new Vector3(0.05f, 0.05f, 0f));
-            Sail(() => !Canvas.QuitTimerTMP.gameObject.activeSelf, 2f, "the countdown to stop");
+            Game.Click(new Vector3(0.05f, 0.05f, 0f));
+            Game.Fast(() => !Canvas.QuitTimerTMP.gameObject.activeSelf, 2f, "the countdown to stop");
             EngineLoop.Run(1f);
             Assert.Equal("1/1", player.Map);
             Assert.False(EngineLoop.QuitRequested);
@@ -204,7 +179,7 @@ namespace Tests
             for (int i = 0; i < 29 * 60; i++) EngineLoop.Frame();
             Assert.False(EngineLoop.QuitRequested);
             Assert.NotEqual("30", Canvas.QuitTimerTMP.text);
-            Sail(() => EngineLoop.QuitRequested, 4f, "the quit");
+            Game.Fast(() => EngineLoop.QuitRequested, 4f, "the quit");
 
             Game.Start();
             Canvas.CloseGame();
@@ -255,9 +230,9 @@ namespace Tests
             Assert.Equal("X", center.text);
             Assert.Equal("X", PlayerPrefs.GetString("KeyCenter"));
             Canvas.UIMoveLeft();
-            Press(KeyCode.Space);
+            Game.Press(KeyCode.Space);
             Assert.NotEqual(player.transform.position.x, CameraT.position.x, 3);
-            Press(KeyCode.X);
+            Game.Press(KeyCode.X);
             Assert.Equal(player.transform.position.x, CameraT.position.x, 3);
 
             Canvas.ResetKeyBindings();
