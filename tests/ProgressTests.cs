@@ -159,16 +159,23 @@ namespace Tests
         static QuestInfoUI[] QuestEntries(QuestController quests) =>
             quests.QuestUIParent.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<QuestInfoUI>()).ToArray();
 
+        // The quest page, once the quests of level 1 have come from the backend.
+        static QuestController OpenQuests()
+        {
+            var quests = Game.Get<QuestController>();
+            Game.Get<CanvasController>().OpenQuest();
+            Game.Until(() => QuestEntries(quests).Length == 3, what: "the quests of level 1");
+            return quests;
+        }
+
         [Fact]
         public void QuestIsAcceptedCountsKillsAndGivesItsPrize()
         {
             using var backend = new Backend();
             Game.Start();
             var player = AccountTests.LogIn();
-            var quests = Game.Get<QuestController>();
+            var quests = OpenQuests();
             var db = Game.Get<DatabaseController>();
-            Game.Get<CanvasController>().OpenQuest();
-            Game.Until(() => QuestEntries(quests).Length == 3, what: "the quests of level 1");
 
             quests.SwitchQuest(QuestEntries(quests).Single(q => q.QuestId == 12));
             Assert.True(quests.Sure1TopLeftGO.activeSelf);
@@ -196,10 +203,8 @@ namespace Tests
             using var backend = new Backend();
             Game.Start();
             var player = AccountTests.LogIn();
-            var quests = Game.Get<QuestController>();
+            var quests = OpenQuests();
             var db = Game.Get<DatabaseController>();
-            Game.Get<CanvasController>().OpenQuest();
-            Game.Until(() => QuestEntries(quests).Length == 3, what: "the quests of level 1");
             string FirstCount() => quests.QuestCountSideParent.transform.Cast<Transform>().First(t => t.gameObject.activeSelf).GetComponent<TextMeshProUGUI>().text;
             var deadly = QuestEntries(quests).Single(q => q.QuestId == 11);
             quests.SwitchQuest(deadly);
