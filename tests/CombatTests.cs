@@ -15,9 +15,7 @@ namespace Tests
         static Player Armed()
         {
             Player me = AccountTests.LogIn();
-            var net = Game.Get<CanvasControllerNetwork>();
-            net.EnterCodeINP.text = "ARMS";
-            net.EnterCode();
+            Game.EnterCode("ARMS");
             var db = Game.Get<DatabaseController>();
             Game.Until(() => (int)db.Hollowball == 100 && me.GetComponent<AttackSystem>().Cannon != "", what: "the gift code's items and the saved ammunition");
             db.Cannon15E = 2;
@@ -204,9 +202,7 @@ namespace Tests
             using var backend = new Backend("--code", "GOLD=Gold:1000");
             Game.Start();
             Player me = AccountTests.LogIn();
-            var net = Game.Get<CanvasControllerNetwork>();
-            net.EnterCodeINP.text = "GOLD";
-            net.EnterCode();
+            Game.EnterCode("GOLD");
             var db = Game.Get<DatabaseController>();
             Game.Until(() => (long)db.Gold == 1000, what: "the gold");
             Player bob = Game.JoinSecondPlayer(77, "bob", me.transform.position + new Vector3(0.02f, 0f, 0f));

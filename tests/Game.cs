@@ -82,6 +82,15 @@ namespace Tests
             Assert.True(condition(), "timed out waiting for " + what);
         }
 
+        // A gift code entered as the code panel's button does; returns when the backend's reply has come.
+        public static void EnterCode(string code)
+        {
+            var net = Host.Scene.Get<CanvasControllerNetwork>();
+            net.EnterCodeINP.text = code;
+            net.EnterCode();
+            Until(() => !net.EnterCodeWaitGO.activeSelf, what: "the code's reply");
+        }
+
         // A key pressed for one frame.
         public static void Press(KeyCode key)
         {

@@ -22,12 +22,6 @@ namespace Tests
                     $"{{\"username\":\"{name}\",\"password\":\"secret1\",\"email\":\"{name}@example.com\"}}")).Result.EnsureSuccessStatusCode();
         }
 
-        static void Code(string code)
-        {
-            Game.Get<CanvasControllerNetwork>().EnterCodeINP.text = code;
-            Game.Get<CanvasControllerNetwork>().EnterCode();
-        }
-
         // What a client-less player's client sends when its captain clicks the sea.
         static void SailTo(Player player, Vector2 to) =>
             typeof(PlayerMovementController).GetMethod("CmdSetDestination", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
@@ -280,7 +274,7 @@ namespace Tests
             Assert.Equal(7500000 / 3, Towers("1/1")[0].Hp);
 
             // The treasury pays the upgrade: a gift code's gold and pearls donated to the fleet.
-            Code("RICH");
+            Game.EnterCode("RICH");
             Game.Until(() => Game.Get<DatabaseController>().Pearl == 10000, what: "the gift");
             var amount = new GameObject("Amount").AddComponent<TMP_InputField>();
             amount.text = "7000000";
@@ -311,7 +305,7 @@ namespace Tests
         static Player EnterPirateMap(string code)
         {
             var player = AccountTests.LogIn();
-            Code(code);
+            Game.EnterCode(code);
             Game.Until(() => Game.Get<DatabaseController>().PirateTicket == 1, what: "the ticket");
             Game.Get<CanvasController>().UIPirateTicket();
             Game.Fast(() => player.Map == "PirateMap", 12f, "entry");
@@ -368,11 +362,11 @@ namespace Tests
 
             canvas.UIPirateTicket();
             Assert.StartsWith("Korsan Adası Biletiniz yok!", LastKillInfo());
-            Code("TICKET");
+            Game.EnterCode("TICKET");
             Game.Until(() => db.PirateTicket == 1, what: "the ticket");
             canvas.UIPirateTicket();
             Assert.Equal("Girmek için en az 10.000 incin olmalı!", LastKillInfo());
-            Code("PEARLS");
+            Game.EnterCode("PEARLS");
             Game.Until(() => db.Pearl == 20000, what: "the pearls");
 
             canvas.UIPirateTicket();

@@ -15,9 +15,7 @@ namespace Tests
     {
         static void GiftTicket()
         {
-            var network = Game.Get<CanvasControllerNetwork>();
-            network.EnterCodeINP.text = "TRADE";
-            network.EnterCode();
+            Game.EnterCode("TRADE");
             Game.Until(() => Game.Get<CanvasController>().TradeItemCountTMP.text == "1", what: "the ticket");
         }
 
