@@ -177,12 +177,7 @@ namespace Host
             var minimap = new GameObject("Minimap");
             minimap.transform.SetParent(go.transform, false);
 
-            go.AddComponent<NetworkIdentity>();
-            go.AddComponent<SpriteRenderer>();
-            go.AddComponent<CircleCollider2D>().radius = 0.02f;
-            var ai = go.AddComponent<AILerp>();
-            ai.canMove = false;
-            ai.updateRotation = false;
+            Prefabs.Hull(go, 0.02f);
             var data = go.AddComponent<NpcData>();
             data.NpcId = id;
             data.NpcName = name;

@@ -9,15 +9,21 @@ namespace Host
     {
         public static GameObject Player { get; private set; }
 
+        // A ship's networked hull: its picture, its collider and the path follower that its scripts drive.
+        public static void Hull(GameObject ship, float radius)
+        {
+            ship.AddComponent<NetworkIdentity>();
+            ship.AddComponent<SpriteRenderer>();
+            ship.AddComponent<CircleCollider2D>().radius = radius;
+            var ai = ship.AddComponent<AILerp>();
+            ai.canMove = false;
+            ai.updateRotation = false;
+        }
+
         public static void Build(CustomNetworkManager manager)
         {
             Player = EngineLoop.MakePrefab(new GameObject("Player"));
-            Player.AddComponent<NetworkIdentity>();
-            Player.AddComponent<SpriteRenderer>();
-            Player.AddComponent<CircleCollider2D>().radius = 0.05f;
-            var ai = Player.AddComponent<AILerp>();
-            ai.canMove = false;
-            ai.updateRotation = false;
+            Hull(Player, 0.05f);
             Player.AddComponent<Player>();
             Player.AddComponent<AttackSystem>();
             Player.AddComponent<PlayerMovementController>();
