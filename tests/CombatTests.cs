@@ -91,8 +91,9 @@ namespace Tests
             Beside(me, npc);
 
             Game.Click(npc.transform.position);
-            while ((long)db.KilledNpc == 0)
+            for (int shots = 0; (long)db.KilledNpc == 0; shots++)
             {
+                Assert.True(shots < 200, "the NPC was not sunk");
                 Game.Press(KeyCode.F);
                 Game.Fast(() => me.GetComponent<AttackSystem>()._canFire, what: "the cooldown");
             }
@@ -161,8 +162,9 @@ namespace Tests
             var monster = Spawned<MonsterController>("1/1");
 
             Game.Click(monster.transform.position);
-            while ((long)db.KilledNpc == 0)
+            for (int shots = 0; (long)db.KilledNpc == 0; shots++)
             {
+                Assert.True(shots < 200, "the monster was not sunk");
                 Beside(me, monster);
                 Game.Press(KeyCode.F);
                 Assert.Equal(2, attack.TargetType);
