@@ -107,8 +107,15 @@ namespace Host
             foreach (var entry in canvas.CannonballList) entry.AddComponent<Button>().onClick.AddListener(() => canvas.ChangeCannon(entry));
             foreach (var entry in canvas.HarpoonList) entry.AddComponent<Button>().onClick.AddListener(() => canvas.ChangeHarpoon(entry));
             var net = Scene.Get<CanvasControllerNetwork>();
-            RespawnButton = Child(canvas.DeadParent, "Respawn").AddComponent<Button>();
-            RespawnButton.onClick.AddListener(() => net.Respawn("PKey"));
+            // The death screen shows its respawn button three seconds after it opens.
+            RespawnButton = Scene.Button(canvas.DeadParent, net.Respawn, "PKey");
+            RespawnButton.gameObject.SetActive(false);
+            canvas.DeadParent.AddComponent<RespawnTimer>().RespawnGO = RespawnButton.gameObject;
+            // The HUD's menus, the auto-fire switch and the server's kill list.
+            Scene.Buttons(Scene.Shared("GamePage"), canvas.OpenCannonMenu, canvas.OpenHarpoonMenu, canvas.OpenItemMenu, net.OpenServerKillList);
+            Scene.Buttons(canvas.AutoFireOffUI, canvas.AutoFireOnButton);
+            Scene.Buttons(canvas.AutoFireOnUI, canvas.AutoFireOffButton);
+            Scene.Buttons(net.ServerKillListGO, net.CloseServerKillList);
 
             // The item menu's rows (a name and the item's button, which can be dragged onto the hotbar) and the
             // hotbar's slots, keyed 1 to 4.
@@ -125,9 +132,10 @@ namespace Host
                 var name = button.AddComponent<ItemName>();
                 name.Name = item;
                 name.HasTimerItem = item == "Rocket" || item == "SpeedStone";
+                // The button's picture, its count (the canvas's count text of the item) and its timer, in that order.
                 Child(button, "Image").AddComponent<Image>();
+                Set(canvas, item + "CountTMP", Child(button, "HarpoonCount").AddComponent<TextMeshProUGUI>());
                 Child(button, "Time").AddComponent<TextMeshProUGUI>();
-                Child(button, "HarpoonCount").AddComponent<TextMeshProUGUI>();
                 button.AddComponent<ItemDragger>();
                 canvas.SlotButtons.Add(name);
             }

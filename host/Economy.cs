@@ -24,19 +24,25 @@ namespace Host
             var canvas = Scene.Get<CanvasController>();
             var net = Scene.Get<CanvasControllerNetwork>();
 
-            // The ship page's cannon rows (a picture, a count, the row's BallInfo) and the transfer panel.
+            // The HUD's buttons of the economy's pages; the ship page's tabs, its cannon lists and the nickname page.
+            Scene.Buttons(Scene.Shared("GamePage"), canvas.OpenShip, canvas.OpenMarket, canvas.OpenTender, canvas.OpenEnterCode, canvas.OpenSpy, net.OpenGetProfile);
+            Scene.Buttons(canvas.ShipGO, canvas.OpenShipPage, canvas.OpenBallsPage, canvas.OpenDesignsPage, canvas.OpenChangeNicknamePage);
+            Scene.Page(canvas.UIShipBallsPage, canvas.UIShipEquippedParent, canvas.UIShipInventoryParent);
+            Scene.Buttons(canvas.UIChangeNicknamePage, canvas.ChangeNicknameVoid, canvas.CloseChangeNicknamePage);
+
+            // The ship page's cannon rows (a picture, a count, the row's BallInfo, a click that opens the transfer
+            // panel for the row) and the transfer panel.
+            var balls = Scene.Get<BallController>();
             foreach (var draft in new[] { canvas.UIShipEquippedDraft, canvas.UIShipInventoryDraft })
             {
-                draft.AddComponent<BallInfo>();
                 Child(draft, "BallImage").AddComponent<Image>();
                 Child(draft, "Count").AddComponent<TextMeshProUGUI>();
+                Scene.Button(draft, balls.TransferBallUI, draft.AddComponent<BallInfo>());
             }
-            var balls = Scene.Get<BallController>();
             balls.TransferSlider.wholeNumbers = true;
             balls.TransferSlider.onValueChanged.AddListener(_ => balls.SliderValueChanged());
             balls.TransferCountInput.onValueChanged.AddListener(balls.InputValueChanged);
-            Child(balls.TransferGO, "TransferButton").AddComponent<Button>().onClick.AddListener(balls.TransferBallVoid);
-            Child(balls.TransferGO, "CloseButton").AddComponent<Button>().onClick.AddListener(balls.CloseTransferBallUI);
+            Scene.Buttons(balls.TransferGO, balls.TransferBallVoid, balls.CloseTransferBallUI);
 
             // Each design: eight ship pictures (the eight headings) and two for the menus; an entry on the designs page.
             var designs = Scene.Get<DesignController>();
@@ -75,8 +81,10 @@ namespace Host
                 var price = Child(entry, "Price").AddComponent<TextMeshProUGUI>();
                 price.text = (gold > 0 ? gold : pearl).ToString("n0").Replace(',', '.');
                 if (name.Contains("Cannon")) discount.DiscountTMPs.Add(price);
-                Child(entry, "BuyButton").AddComponent<Button>().onClick.AddListener(() => net.MarketBuy(item.gameObject));
+                Scene.Button(entry, net.MarketBuy, entry);
             }
+            // The deck's panel shows the next deck's price whenever the market opens.
+            Scene.Wire(Child(canvas.MarketGO, "Deck").AddComponent<MarketDeckController>());
 
             // The tender: one lot a row (its bid field, the current highest bidder, a bid button) and the timer.
             var tender = Scene.Get<TenderController>();
@@ -91,16 +99,18 @@ namespace Host
                 var highest = Child(row, "CurrentBid").AddComponent<TextMeshProUGUI>();
                 highest.text = "-";
                 tender.TenderCurrentBidTMPSList.Add(new TenderObjectsS { key = name, value = highest });
-                Child(row, "BidButton").AddComponent<Button>().onClick.AddListener(() => tender.BidToTender(lot));
+                Scene.Button(row, tender.BidToTender, lot);
             }
             var timer = canvas.TenderGO.AddComponent<TenderTimerController>();
             Scene.Wire(timer);
-            Child(tender.TenderBidResultGO, "CloseButton").AddComponent<Button>().onClick.AddListener(tender.CloseTenderBidResultGO);
+            Scene.Buttons(tender.TenderBidResultGO, tender.CloseTenderBidResultGO);
 
             // The code, profile and spy panels' buttons.
-            Child(canvas.EnterCodeUI, "EnterButton").AddComponent<Button>().onClick.AddListener(net.EnterCode);
-            Child(net.GetProfileGO, "GetButton").AddComponent<Button>().onClick.AddListener(() => net.GetProfile("PKey"));
-            Child(canvas.SpyGO, "SpyButton").AddComponent<Button>().onClick.AddListener(() => net.SpyVoid("PKey"));
+            Scene.Buttons(canvas.EnterCodeUI, net.EnterCode);
+            Scene.Button(net.GetProfileGO, net.GetProfile, "PKey");
+            Scene.Buttons(net.GetProfileGO, net.CloseGetProfile);
+            Scene.Buttons(net.ProfilePage, net.CloseProfilePage);
+            Scene.Button(canvas.SpyGO, net.SpyVoid, "PKey");
 
             // The pearl: a small trigger tagged "Pearl" that the ship sails onto, with its two cross-fading pictures.
             var prefab = EngineLoop.MakePrefab(new GameObject("Pearl"));

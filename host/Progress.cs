@@ -23,6 +23,10 @@ namespace Host
                          "DamageDealtToTowersLeaderboard", "TotalDeadLeaderboard", "EventPointLeaderboard" })
                 boards.PageDropdown.options.Add(new TMP_Dropdown.OptionData(page));
             boards.PageDropdown.onValueChanged.AddListener(_ => boards.DropdownChanged());
+            Scene.Page(canvas.LeaderboardGO, boards.LeaderboardOBJParentGO, boards.Bottom3_1GO, boards.Bottom3_2GO, boards.Bottom3_3GO);
+            Scene.Buttons(canvas.LeaderboardGO, boards.FirstPage, boards.PreviousPage, boards.NextPage, boards.LastPage);
+            Scene.Buttons(Scene.Shared("GamePage"), canvas.OpenQuest, canvas.OpenLogbook, canvas.OpenLeaderboard, canvas.OpenAnnouncementGameGO);
+            Scene.Page(Scene.Shared("GamePage"), canvas.KillInfoParent);
 
             // Logbook and kill info (the first spawn writes the welcome line): a kill-info line is a text; a logbook entry has its time and its text.
             canvas.WelcomeToSeaFirst = true;
@@ -32,9 +36,12 @@ namespace Host
                 Texts(canvas.UILogbookDraft, "Date");
                 Child(canvas.UILogbookDraft, "Text").AddComponent<TMP_InputField>();
             }
+            Scene.Page(canvas.LogbookUI, canvas.UILogbookParent);
 
             // Announcements: an entry has its content and date.
             Texts(canvas.AnnouncementGameDraftGO, "Content", "Date");
+            Scene.Page(canvas.AnnouncementGameGO, canvas.AnnouncementGameParentGO);
+            Scene.Buttons(canvas.AnnouncementGameGO, canvas.CloseAnnouncementGameGO);
 
             // Quests: a quest entry has its name, the daily and exam marks and its id; the side lists are texts.
             var quests = Scene.Get<QuestController>();
@@ -46,6 +53,18 @@ namespace Host
             foreach (var draft in new[] { quests.QuestInfoSideDraft, quests.QuestCountSideDraft, quests.QuestPrizeInfoSideDraft, quests.QuestPrizeCountSideDraft })
                 draft.AddComponent<TextMeshProUGUI>();
             Texts(quests.MiniQuestUIDraft, "Name", "Count");
+            // A quest row's click picks its quest; the page's lists, its take and abandon buttons with their
+            // confirmations, and the mini quest panel.
+            Scene.Button(quests.QuestUIDraft, quests.SwitchQuest, quests.QuestUIDraft.GetComponent<QuestInfoUI>());
+            Scene.Page(canvas.QuestGO, quests.QuestUIParent, quests.QuestInfoSideParent, quests.QuestCountSideParent, quests.QuestPrizeInfoSideParent, quests.QuestPrizeCountSideParent);
+            Scene.Nest(canvas.QuestGO, quests.Sure1TopLeftGO, quests.Sure2TopLeftGO, quests.Sure1, quests.Sure2, quests.YouCannotTakeExamGO);
+            Scene.Buttons(quests.Sure1TopLeftGO, quests.OpenSure1);
+            Scene.Buttons(quests.Sure2TopLeftGO, quests.OpenSure2);
+            Scene.Buttons(quests.Sure1, quests.Sure1Void, quests.CloseSure1);
+            Scene.Buttons(quests.Sure2, quests.Sure2Void, quests.CloseSure2);
+            Scene.Buttons(quests.YouCannotTakeExamGO, quests.CloseYouCannotTakeExamGO);
+            Scene.Page(quests.MiniQuestGO, quests.MiniQuestUIParent);
+            Scene.Buttons(quests.MiniQuestGO, quests.CloseMiniQuestSystem);
 
             // Tutorial: it sits on the game page, so it starts with the game; its second page writes its text.
             var tutorial = Scene.Get<TutorialController>();
@@ -54,6 +73,12 @@ namespace Host
             Texts(tutorial.SecondTutorialUI, "Title", "Text");
             var writing = tutorial.SecondTutorialUI.transform.GetChild(1).gameObject.AddComponent<WritingEffect>();
             writing.textMeshPro = writing.GetComponent<TextMeshProUGUI>();
+            writing.fullText = "Click on the sea to sail there!";
+            // The tutorial's buttons: fire at the target, then the ship and code buttons it points at, then the code.
+            Scene.Buttons(tutorial.FireTutorial, tutorial.TutorialFire);
+            Scene.Buttons(tutorial.ShipTutorialHoverGO, tutorial.OpenShip);
+            Scene.Buttons(tutorial.EnterCodeTutorialHoverGO, tutorial.OpenEnterCode);
+            Scene.Buttons(tutorial.FourthPage, tutorial.FinishTutorial);
 
             Islands();
         }
@@ -84,6 +109,18 @@ namespace Host
             canvas.FleetUpdatePageGO = canvas.FleetUpgradePage.gameObject;
             canvas.FleetUpdatePageGO.SetActive(false);
             canvas.FleetUpgradePageRightSide = canvas.FleetUpgradePage.FleetUpgradeRightSide;
+            // The island's upgrade button, and the upgrade page: a button a tower, the level dropdown of three levels,
+            // the upgrade, its results and the info page.
+            var page = canvas.FleetUpgradePage;
+            Scene.Buttons(canvas.UpgraderUI, canvas.OpenUpgradePage);
+            Scene.Buttons(page.gameObject, canvas.CloseUpgradePage, canvas.OpenFleetUpgradeInfoPage);
+            for (int n = 1; n <= 12; n++) Scene.Button(page.gameObject, page.ChangeTowerPage, n.ToString(), "ChangeTowerPage" + n);
+            for (int level = 1; level <= 3; level++) page.UpgradeLevelDropdown.options.Add(new TMP_Dropdown.OptionData(level.ToString()));
+            page.UpgradeLevelDropdown.onValueChanged.AddListener(_ => page.OnUpgradeLevelDropdownChanged());
+            Scene.Buttons(page.FleetUpgradeRightSide, page.UpgradeVoid);
+            Scene.Buttons(page.SuccessfulResult, page.CloseSuccessfulResult);
+            Scene.Buttons(page.FaillResult, page.CloseFaillResult);
+            Scene.Buttons(canvas.FleetUpgradeInfoPage, canvas.CloseFleetUpgradeInfoPage);
 
             var maps = new List<IslandMap>();
             var regions = new Dictionary<string, GameObject>();

@@ -5,7 +5,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Mirror;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -128,6 +131,9 @@ namespace Host
             login.loginPanel = client.LoginPage;
             login.registerPanel = client.RegisterPage;
             login.savedAccountRowTemplate = null;
+            var saved = new GameObject("SavedAccountsContent", typeof(RectTransform));
+            saved.transform.SetParent(client.LoginPage.transform, false);
+            login.savedAccountsContent = saved.transform;
         }
 
         // A menu's entries: UI elements named after what they stand for, each with its picture.
@@ -142,6 +148,54 @@ namespace Host
         }
 
         public static T Get<T>() where T : Component => (T)singles[typeof(T)];
+
+        // The scene's buttons, each named after the handler that its persistent listener calls, with the argument the
+        // inspector gives, as the editor sets them.
+        public static void Buttons(GameObject parent, params UnityAction[] calls)
+        {
+            foreach (var call in calls) UnityEventTools.AddPersistentListener(Button(parent, call.Method.Name).onClick, call);
+        }
+
+        public static Button Button(GameObject parent, UnityAction<string> call, string argument, string name = null)
+        {
+            var button = Button(parent, name ?? call.Method.Name);
+            UnityEventTools.AddStringPersistentListener(button.onClick, call, argument);
+            return button;
+        }
+
+        public static Button Button(GameObject parent, UnityAction<int> call, int argument, string name)
+        {
+            var button = Button(parent, name);
+            UnityEventTools.AddIntPersistentListener(button.onClick, call, argument);
+            return button;
+        }
+
+        public static Button Button<T>(GameObject parent, UnityAction<T> call, T argument) where T : UnityEngine.Object
+        {
+            var button = Button(parent, call.Method.Name);
+            UnityEventTools.AddObjectPersistentListener(button.onClick, call, argument);
+            return button;
+        }
+
+        static Button Button(GameObject parent, string name)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<Button>();
+        }
+
+        // A page's lists and parts sit under it and are shown with it.
+        public static void Page(GameObject page, params GameObject[] parts)
+        {
+            foreach (var part in Nest(page, parts)) part.SetActive(true);
+        }
+
+        // The pages that the scripts open and close sit under the page that holds them.
+        public static GameObject[] Nest(GameObject page, params GameObject[] pages)
+        {
+            foreach (var part in pages) part.transform.SetParent(page.transform, false);
+            return pages;
+        }
 
         public static GameObject Shared(string name)
         {

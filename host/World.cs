@@ -8,6 +8,8 @@ namespace Host
 {
     public static class World
     {
+        const string Key = "PrivateKeyForFunction";
+
         public static void Setup()
         {
             var canvas = Scene.Get<CanvasController>();
@@ -15,7 +17,7 @@ namespace Host
 
             // The corner triggers on each map's edges, named "<next map>-<side crossed>", and each map's level.
             var sides = new[] { ("R", 3f, 0f, 0.6f, 0f), ("L", -3f, 0f, -0.6f, 0f), ("T", 0f, 3f, 0f, 0.5f), ("B", 0f, -3f, 0f, -0.5f) };
-            var corners = new GameObject("Corners");
+            var corners = new GameObject("MapCorners");
             foreach (var map in maps)
             {
                 foreach (var (side, dx, dy, ex, ey) in sides)
@@ -39,8 +41,17 @@ namespace Host
             }
 
             // The jump buttons call CanvasController.Jump with the key, as the editor's persistent listeners do.
-            foreach (var jump in new[] { canvas.MapJumpGO, canvas.MapJumpGOFullscreen })
-                Child(jump, "JumpButton").AddComponent<Button>().onClick.AddListener(() => canvas.Jump("PrivateKeyForFunction"));
+            foreach (var jump in new[] { canvas.MapJumpGO, canvas.MapJumpGOFullscreen }) Scene.Button(jump, canvas.Jump, Key);
+
+            // The HUD's buttons on the game page: the camera arrows, the minimap, map and settings, the raid, the
+            // coordinates move and the safe quit; the raid exit page's.
+            var hud = Scene.Shared("GamePage");
+            Scene.Buttons(hud, canvas.UIMoveTop, canvas.UIMoveBottom, canvas.UIMoveRight, canvas.UIMoveLeft, canvas.UICenterShip,
+                canvas.OpenMinimap, canvas.OpenMap, canvas.OpenSettings, canvas.Quit);
+            Scene.Button(hud, canvas.EnterRaidMap, Key);
+            Scene.Button(hud, canvas.CoordinatePirateMoveVoid, Key);
+            Scene.Button(canvas.ExitRaidGO, canvas.ExitRaidMap, Key);
+            Scene.Buttons(canvas.ExitRaidGO, canvas.CloseRaidMapGO);
 
             // The minimap's picture in the screen's top right corner.
             var minimap = Scene.Get<MinimapController>().canvasRect;
@@ -67,6 +78,9 @@ namespace Host
                 if (handler != null) button.onClick.AddListener(handler);
                 checkmark.transform.SetParent(row.transform, false);
             }
+            var language = Scene.Get<LanguageController>();
+            Scene.Buttons(panel, canvas.ResetKeyBindings, canvas.SettingsConfiguration, canvas.CloseGame, language.OpenChooseLanguagePage);
+            Scene.Buttons(language.ChooseLanguagePage, language.CloseChooseLanguagePage);
             var joystick = Child(panel, "JoystickSpeed");
             Child(joystick, "Text").AddComponent<TextMeshProUGUI>();
             Child(joystick, "JoystickSpeedCount").AddComponent<TextMeshProUGUI>();

@@ -94,6 +94,7 @@ namespace Tests
             for (int shots = 0; (long)db.KilledNpc == 0; shots++)
             {
                 Assert.True(shots < 200, "the NPC was not sunk");
+                Beside(me, npc);
                 Game.Press(KeyCode.F);
                 Game.Fast(() => me.GetComponent<AttackSystem>()._canFire, what: "the cooldown");
             }
@@ -353,6 +354,7 @@ namespace Tests
             Game.Fast(() => canvas.DeadParent.activeSelf, 10f, "the death screen");
 
             Assert.Equal(1, (long)Game.Get<DatabaseController>().TotalDead);
+            Game.Fast(() => Host.Combat.RespawnButton.gameObject.activeInHierarchy, 4f, "the respawn button");
             Host.Combat.RespawnButton.onClick.Invoke();
             Game.Until(() => NetworkClient.localPlayer != null && NetworkClient.localPlayer.GetComponent<Player>().Hp > 0, what: "the new ship");
             Assert.False(canvas.DeadParent.activeSelf);

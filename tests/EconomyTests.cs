@@ -28,7 +28,7 @@ namespace Tests
         {
             Canvas.OpenEnterCode();
             Net.EnterCodeINP.text = code;
-            Click(Canvas.EnterCodeUI, "EnterButton");
+            Click(Canvas.EnterCodeUI, "EnterCode");
             Game.Until(() => !Net.EnterCodeWaitGO.activeSelf, what: "the code's reply");
         }
 
@@ -51,7 +51,7 @@ namespace Tests
         {
             balls.TransferBallUI(Row(side, "15"));
             balls.TransferCountInput.text = count;
-            Click(balls.TransferGO, "TransferButton");
+            Click(balls.TransferGO, "TransferBallVoid");
             EngineLoop.Frame();
         }
 
@@ -85,7 +85,7 @@ namespace Tests
             Assert.Equal(15, balls.TransferSlider.maxValue);
             balls.TransferCountInput.text = "20";
             Assert.Equal("15", balls.TransferCountInput.text);
-            Click(balls.TransferGO, "TransferButton");
+            Click(balls.TransferGO, "TransferBallVoid");
             EngineLoop.Frame();
             Assert.Equal("15/15", balls.CurrentAndTotalBallTMP.text);
             balls.TransferBallUI(Row(Canvas.UIShipInventoryParent, "15"));
@@ -136,7 +136,7 @@ namespace Tests
         {
             var entry = Canvas.MarketGO.transform.Find("Content/" + item).gameObject;
             entry.transform.Find("Amount").GetComponent<TMP_InputField>().text = amount;
-            Click(entry, "BuyButton");
+            Click(entry, "MarketBuy");
         }
 
         static string Price(string item) => Canvas.MarketGO.transform.Find("Content/" + item + "/Price").GetComponent<TextMeshProUGUI>().text;
@@ -210,7 +210,7 @@ namespace Tests
         {
             var row = Canvas.TenderGO.transform.Find(lot).gameObject;
             row.transform.Find("Bid").GetComponent<TMP_InputField>().text = price;
-            Click(row, "BidButton");
+            Click(row, "BidToTender");
             EngineLoop.Frame();
         }
 
@@ -284,7 +284,7 @@ namespace Tests
             Assert.Contains("Invalid code!", KillInfo());
             Assert.Equal(0, (long)Db.Gold);
             Net.EnterCodeINP.text = "  ";
-            Click(Canvas.EnterCodeUI, "EnterButton");
+            Click(Canvas.EnterCodeUI, "EnterCode");
             EngineLoop.Run(0.3f);
             Assert.Single(backend.Log.ToList(), l => l.Contains("enter_code"));
         }
@@ -299,7 +299,7 @@ namespace Tests
 
             Net.OpenGetProfile();
             Net.GetProfileIDINP.text = "1";
-            Click(Net.GetProfileGO, "GetButton");
+            Click(Net.GetProfileGO, "GetProfile");
             Game.Until(() => Net.ProfilePage.activeSelf, what: "the profile page");
             Assert.Equal("bob", Net.ProfileNicknameTMP.text);
             Assert.Equal("1", Net.ProfileIdTMP.text);
@@ -307,7 +307,7 @@ namespace Tests
             Assert.False(Net.GetProfileGO.activeSelf);
             Net.OpenGetProfile();
             Net.GetProfileIDINP.text = "99";
-            Click(Net.GetProfileGO, "GetButton");
+            Click(Net.GetProfileGO, "GetProfile");
             Game.Until(() => KillInfo().Contains("Profile not found!"), what: "the backend's error");
         }
 
@@ -321,11 +321,11 @@ namespace Tests
             Canvas.OpenSpy();
 
             Net.SpyIDINP.text = "7";
-            Click(Canvas.SpyGO, "SpyButton");
+            Click(Canvas.SpyGO, "SpyVoid");
             Assert.Equal("1/1 - 33 / AP", Net.SpyResultTMP.text);
             Assert.Equal(50, (long)Db.Pearl);
             Net.SpyIDINP.text = "8";
-            Click(Canvas.SpyGO, "SpyButton");
+            Click(Canvas.SpyGO, "SpyVoid");
             Assert.Equal("No translation found for 'NotOnline' in Localization", Net.SpyResultTMP.text);
         }
 

@@ -341,7 +341,7 @@ namespace Tests
             Row(members, "4:alice").Find("Role").GetComponent<Button>().onClick.Invoke();
             Assert.Equal("alice", Fleet.MEM_EditNicknameTMP.text);
             Fleet.MEM_EditGO.transform.Find("CoLeader").GetComponent<Button>().onClick.Invoke();
-            Fleet.MEM_EditGO.transform.Find("Confirm").GetComponent<Button>().onClick.Invoke();
+            Fleet.MEM_EditGO.transform.Find("MEM_ChangeRoleVoid").GetComponent<Button>().onClick.Invoke();
             Assert.True(Shown(members, "4:alice", "RoleCoLeader"));
             Row(members, "2:carol").Find("Exit").GetComponent<Button>().onClick.Invoke();
             EngineLoop.Frame();
@@ -349,7 +349,7 @@ namespace Tests
             Assert.Equal("2 / 75", Fleet.INF_FleetMembers.text);
             Row(members, "4:alice").Find("Role").GetComponent<Button>().onClick.Invoke();
             Fleet.MEM_EditGO.transform.Find("Leader").GetComponent<Button>().onClick.Invoke();
-            Fleet.MEM_EditGO.transform.Find("Confirm").GetComponent<Button>().onClick.Invoke();
+            Fleet.MEM_EditGO.transform.Find("MEM_ChangeRoleVoid").GetComponent<Button>().onClick.Invoke();
             Assert.True(Shown(members, "4:alice", "RoleLeader"));
             Assert.True(Fleet.RestartGO.activeSelf);
             Game.Until(() => Logged(backend, "change_role -> success") && Logged(backend, "kick_fleet -> success") && Logged(backend, "change_fleet_leader -> success"), what: "the changes");

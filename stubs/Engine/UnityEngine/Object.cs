@@ -138,15 +138,9 @@ namespace UnityEngine
         static bool Serialized(FieldInfo f, bool engineType)
         {
             if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
-            if (engineType) return !f.FieldType.Name.StartsWith("UnityEvent") && !IsEventLike(f.FieldType);
+            if (engineType) return true;
             if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) return false;
             return Serializable(f.FieldType);
-        }
-
-        static bool IsEventLike(Type t)
-        {
-            for (; t != null; t = t.BaseType) if (t.Name.StartsWith("UnityEvent")) return true;
-            return false;
         }
 
         static bool Serializable(Type t)
@@ -169,6 +163,7 @@ namespace UnityEngine
             switch (value)
             {
                 case null: return null;
+                case UnityEngine.Events.UnityEventBase e: return e.Clone(v => v is Object o && map.TryGetValue(o, out var r) ? r : v);
                 case Object o: return map.TryGetValue(o, out var m) ? m : o;
                 case string _: return value;
                 case Array a:
