@@ -53,7 +53,6 @@ namespace Host
             var manager = Root("NetworkManager", roots);
             NetworkManager = manager.AddComponent<CustomNetworkManager>();
             NetworkManager.KcpTransport = manager.AddComponent<KcpTransport>();
-            NetworkManager.transport = NetworkManager.KcpTransport;
             manager.AddComponent<NetworkManagerHUD>().enabled = false;
             singles[typeof(CustomNetworkManager)] = NetworkManager;
             singles[typeof(NetworkManagerHUD)] = manager.GetComponent<NetworkManagerHUD>();

@@ -1,4 +1,3 @@
-using System;
 using LeagueOfSea.Trade;
 using TMPro;
 using UnityEngine;

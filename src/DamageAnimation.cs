@@ -13,8 +13,8 @@ public class DamageAnimation : MonoBehaviour
     /// Set by CannonballMovement right after spawning, before Start runs.
     /// </summary>
     public bool IsCrit;
-    public float Duration = 0.8f;
-    public float RiseDistance = 0.01f;
+    private const float Duration = 0.8f;
+    private const float RiseDistance = 0.01f;
 
     private void Start()
     {

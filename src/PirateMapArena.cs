@@ -15,7 +15,7 @@ public class PirateMapArena : MonoBehaviour
     /// Object size on the island: a 128-pixel sprite at 100 pixels per unit becomes about 0.026
     /// world units, close to the 0.022 of a pirate.
     /// </summary>
-    public float EntityScale = 0.02f;
+    private const float EntityScale = 0.02f;
 
     // Type, shown name and place relative to the island's centre (PirateModeConfig.PirateMapWorldPosition).
     // Places stay inside the moving NPCs' patrol limits of x ±0.5 and y ±0.4.

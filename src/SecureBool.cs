@@ -8,8 +8,6 @@ public struct SecureBool
         _value = value;
     }
 
-    public bool Value => _value;
-
     public static implicit operator SecureBool(bool value) => new SecureBool(value);
     public static implicit operator bool(SecureBool value) => value._value;
 

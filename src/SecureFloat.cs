@@ -8,8 +8,6 @@ public struct SecureFloat
         _value = value;
     }
 
-    public float Value => _value;
-
     public static implicit operator SecureFloat(float value) => new SecureFloat(value);
     public static implicit operator float(SecureFloat value) => value._value;
 

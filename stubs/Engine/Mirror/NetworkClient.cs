@@ -1,6 +1,4 @@
 // Stand-in for Mirror's NetworkClient and NetworkTime: the client side in this process, joined to the in-process server through a local connection.
-using System;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -34,19 +32,8 @@ namespace Mirror
     {
         public static bool active { get; internal set; }
         public static bool isConnected { get; internal set; }
-        public static NetworkConnectionToServer connection { get; internal set; }
         public static NetworkIdentity localPlayer { get; internal set; }
         public static ConnectionQuality connectionQuality => isConnected ? ConnectionQuality.EXCELLENT : ConnectionQuality.ESTIMATING;
-
-        static readonly Dictionary<Type, Action<object>> handlers = new Dictionary<Type, Action<object>>();
-
-        public static void RegisterHandler<T>(Action<T> handler) where T : struct, NetworkMessage => handlers[typeof(T)] = msg => handler((T)msg);
-
-        internal static void Receive<T>(T msg)
-        {
-            if (handlers.TryGetValue(typeof(T), out var handler)) handler(msg);
-            else Debug.LogWarning("Unknown message " + typeof(T).Name + " on the client: no handler was registered for it.");
-        }
 
         public static void Send<T>(T msg) where T : struct, NetworkMessage
         {
@@ -54,7 +41,6 @@ namespace Mirror
             NetworkServer.Receive(NetworkServer.localConnection, msg);
         }
 
-        public static bool AddPlayer() => AddPlayer(null, null);
         public static bool AddPlayer(string map) => AddPlayer(map, null);
         public static bool AddPlayer(string map, Vector3 position) => AddPlayer(map, (Vector3?)position);
 
@@ -71,7 +57,6 @@ namespace Mirror
         internal static void ConnectLocal()
         {
             NetworkServer.localConnection = new NetworkConnectionToClient(0);
-            connection = new NetworkConnectionToServer { isAuthenticated = true, isReady = true };
             isConnected = true;
             if (!NetworkServer.Connect(NetworkServer.localConnection)) return;
             foreach (var id in NetworkServer.spawned.Values.ToList())
@@ -82,15 +67,7 @@ namespace Mirror
         internal static void ResetStatics()
         {
             active = isConnected = false;
-            connection = null;
             localPlayer = null;
-            handlers.Clear();
-        }
-
-        internal static void Disconnect()
-        {
-            if (NetworkServer.localConnection != null) NetworkServer.localConnection.Disconnect();
-            else Disconnected();
         }
 
         // The client side ends: its objects get OnStopClient, then the manager's OnClientDisconnect and OnStopClient.
@@ -98,7 +75,6 @@ namespace Mirror
         {
             if (!active) return;
             active = isConnected = false;
-            connection = null;
             localPlayer = null;
             foreach (var id in NetworkServer.spawned.Values.ToList())
                 if (id.isClient)

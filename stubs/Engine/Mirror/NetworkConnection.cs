@@ -1,4 +1,4 @@
-// Stand-in for Mirror's connections: in-process ends of the link between the server and a client (no socket).
+// Stand-in for Mirror's connections: the server's end of a client's in-process link (no socket).
 namespace Mirror
 {
     public abstract class NetworkConnection
@@ -14,15 +14,7 @@ namespace Mirror
 
     public class NetworkConnectionToClient : NetworkConnection
     {
-        public readonly string address = "localhost";
-
         public NetworkConnectionToClient(int connectionId) : base(connectionId) { }
         public override void Disconnect() => NetworkServer.Disconnected(this);
-    }
-
-    public class NetworkConnectionToServer : NetworkConnection
-    {
-        public NetworkConnectionToServer() : base(0) { }
-        public override void Disconnect() => NetworkClient.Disconnect();
     }
 }

@@ -53,7 +53,6 @@ namespace Mirror
         public bool isLocalPlayer => netIdentity?.isLocalPlayer ?? false;
         public bool isOwned => netIdentity?.isOwned ?? false;
         public NetworkConnectionToClient connectionToClient => netIdentity?.connectionToClient;
-        public NetworkConnection connectionToServer => isOwned ? NetworkClient.connection : null;
 
         public virtual void OnStartServer() { }
         public virtual void OnStopServer() { }

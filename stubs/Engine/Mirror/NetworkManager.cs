@@ -1,5 +1,4 @@
-// Stand-in for Mirror's NetworkManager, NetworkManagerHUD and transports: starts and stops the in-process server and client and holds the callbacks.
-using System.Collections.Generic;
+// Stand-in for Mirror's NetworkManager, NetworkManagerHUD and transports: starts the in-process server and client and holds the callbacks.
 using UnityEngine;
 
 namespace Mirror
@@ -10,9 +9,6 @@ namespace Mirror
 
         public string networkAddress = "localhost";
         public GameObject playerPrefab;
-        public List<GameObject> spawnPrefabs = new List<GameObject>();
-        public Transport transport;
-        public int maxConnections = 100;
 
         public virtual void Awake() { singleton = this; }
 
@@ -42,29 +38,7 @@ namespace Mirror
             if (NetworkServer.active) NetworkClient.ConnectLocal();
         }
 
-        public void StartHost()
-        {
-            StartServer();
-            StartClient();
-        }
-
-        public void StopServer()
-        {
-            if (!NetworkServer.active) return;
-            OnStopServer();
-            NetworkServer.Shutdown();
-        }
-
-        public void StopClient() => NetworkClient.Disconnect();
-
-        public void StopHost()
-        {
-            StopClient();
-            StopServer();
-        }
-
         public virtual void OnStartServer() { }
-        public virtual void OnStopServer() { }
         public virtual void OnStartClient() { }
         public virtual void OnStopClient() { }
         public virtual void OnServerConnect(NetworkConnectionToClient conn) { }

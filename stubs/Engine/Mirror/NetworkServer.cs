@@ -50,12 +50,6 @@ namespace Mirror
             }
         }
 
-        public static void SendToAll<T>(T msg) where T : struct, NetworkMessage
-        {
-            if (!active) { Debug.LogWarning("Can not send using NetworkServer.SendToAll<T>(T msg) because NetworkServer is not active"); return; }
-            if (localConnection != null) NetworkClient.Receive(msg);
-        }
-
         // Stand-in only (tests and host): one more player connection in this process, with no client side; OnServerConnect is called for it.
         public static NetworkConnectionToClient ConnectLocalClient()
         {
@@ -173,20 +167,6 @@ namespace Mirror
             identity.Each(b => b.OnStopServer());
             identity.netId = 0;
             identity.isServer = identity.isClient = false;
-        }
-
-        // Stops the server: everyone is disconnected, spawned objects are destroyed and scene objects reset and deactivated.
-        internal static void Shutdown()
-        {
-            DisconnectAll();
-            foreach (var id in spawned.Values.ToList())
-            {
-                Unspawn(id);
-                id.connectionToClient = null;
-                if (id.sceneObject) id.gameObject.SetActive(false);
-                else Object.Destroy(id.gameObject);
-            }
-            ResetStatics();
         }
 
         internal static void ResetStatics()

@@ -12,8 +12,7 @@ public class AstarPath
 
     public NNInfo GetNearest(Vector3 position, NNConstraint constraint)
     {
-        var node = new GraphNode { position = (Int3)position };
-        return new NNInfo { node = node, position = (Vector3)node.position };
+        return new NNInfo { node = new GraphNode { position = (Int3)position } };
     }
 
     public static void StartPath(Path path, bool pushToFront = false)
@@ -53,7 +52,6 @@ namespace Pathfinding
     public struct NNInfo
     {
         public GraphNode node;
-        public Vector3 position;
     }
 
     public class GraphNode

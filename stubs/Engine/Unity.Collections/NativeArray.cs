@@ -14,7 +14,6 @@ namespace Unity.Collections
 
         public NativeArray(int length, Allocator allocator) { items = new T[length]; }
 
-        public int Length => items.Length;
         public T this[int index] { get => items[index]; set => items[index] = value; }
         public void Dispose() { items = null; }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Unity Localization's LocalizeStringEvent: a component whose refresh sends its string (the entry's key) to OnUpdateString.
+// Stand-in for Unity Localization's LocalizeStringEvent: a component whose refresh sends its string (Unity's missing-entry text, as no string table ships) to OnUpdateString.
 using UnityEngine.Events;
 
 namespace UnityEngine.Localization.Components

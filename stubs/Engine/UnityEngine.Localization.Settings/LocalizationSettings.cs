@@ -1,4 +1,4 @@
-// Stand-in for Unity Localization's settings: the game's locales, the selected one with its change event, and a string database with no entries (a look-up returns the key).
+// Stand-in for Unity Localization's settings: the game's locales, the selected one with its change event, and a string database with no entries (a look-up returns Unity's missing-entry text, "No translation found for ...").
 using System;
 using System.Collections.Generic;
 using UnityEngine.Localization.Tables;

@@ -91,7 +91,6 @@ namespace UnityEngine.Networking
             error = err;
             result = r;
             Thread.MemoryBarrier();
-            op.progress = 1f;
             op.isDone = true;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator: holds its controller, speed and the state last played.
+// Stand-in for Unity's Animator: holds its controller and speed; nothing is animated, so Play has nothing to do.
 namespace UnityEngine
 {
     public class RuntimeAnimatorController : Object { }
@@ -7,15 +7,7 @@ namespace UnityEngine
     {
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
-        internal int stateHash;
-        internal int layer;
-        internal float normalizedTime;
 
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
-        {
-            stateHash = stateNameHash;
-            this.layer = layer;
-            this.normalizedTime = normalizedTime;
-        }
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) { }
     }
 }

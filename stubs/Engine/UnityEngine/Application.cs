@@ -5,27 +5,18 @@ using System.IO;
 namespace UnityEngine
 {
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, LinuxServer = 41 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum SystemLanguage { English = 10, Turkish = 37, Unknown = 42 }
 
     public static class Application
     {
         public static bool isBatchMode { get; set; }
         public static bool isMobilePlatform => false;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isFocused => true;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform => isBatchMode ? RuntimePlatform.LinuxServer : RuntimePlatform.LinuxPlayer;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static string version => "1.0";
-        public static string productName => "LeagueOfSea";
         public static string dataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Assets");
         public static string persistentDataPath { get; set; } =
             Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "LeagueOfSea");
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static event Action quitting;
 
         public static void Quit() => Quit(0);
@@ -37,7 +28,5 @@ namespace UnityEngine
             quitting?.Invoke();
             PlayerPrefs.Save();
         }
-
-        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's assets: ScriptableObject, Sprite, Texture2D, Resources (blank placeholders for missing art) and JsonUtility.
+// Stand-in for Unity's assets: ScriptableObject, Sprite, Texture2D (no pixels kept), Resources (blank placeholders for missing art) and JsonUtility.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,50 +23,35 @@ namespace UnityEngine
         internal Object CloneAsset() { var c = (ScriptableObject)MemberwiseClone(); loaded.Add(c); return c; }
     }
 
-    public class Texture : Object
-    {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
-    }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public class Texture : Object { }
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
+    // Nothing reads a texture's pixels back, so they are not kept.
     public class Texture2D : Texture
     {
-        Color[] pixels;
-        public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
+        public Texture2D(int width, int height) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
-        public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
-        public Color[] GetPixels() => (Color[])pixels.Clone();
+        public void SetPixel(int x, int y, Color color) { }
+        public void SetPixels(Color[] colors) { }
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool LoadImage(byte[] data) => false;
     }
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
-        internal static Sprite Blank(string name) => new Sprite { texture = new Texture2D(0, 0) { name = name }, name = name };
+            new Sprite { rect = rect, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
+        internal static Sprite Blank(string name) => new Sprite { name = name };
     }
 
     public static class Resources
     {
         // No art ships: a picture is a blank placeholder, any other missing asset is null, as Unity returns for a missing one.
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => null;
         public static Object Load(string path, Type type)
         {
             string n = path.Substring(path.LastIndexOf('/') + 1);
@@ -77,7 +62,6 @@ namespace UnityEngine
         public static T[] LoadAll<T>(string path) where T : Object => new T[0];
         public static T[] FindObjectsOfTypeAll<T>() where T : Object =>
             ScriptableObject.loaded.OfType<T>().Concat(GameObject.AllObjects.SelectMany(g => g.components.OfType<T>())).Concat(GameObject.AllObjects.OfType<T>()).ToArray();
-        public static void UnloadUnusedAssets() { }
     }
 
     public static class JsonUtility
@@ -99,7 +83,5 @@ namespace UnityEngine
         public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) => obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
-        public static object FromJson(string json, Type type) => JsonConvert.DeserializeObject(json, type, settings);
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, settings);
     }
 }

@@ -50,15 +50,7 @@ namespace UnityEngine
 
     public sealed class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
-        }
+        public static int width { get; } = 1920;
+        public static int height { get; } = 1080;
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour Owner;
         internal readonly IEnumerator Routine;
-        internal readonly string MethodName;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         object waitingFor;
         internal bool Done { get; private set; }
@@ -20,7 +19,6 @@ namespace UnityEngine
         {
             Owner = owner;
             Routine = routine;
-            MethodName = routine.GetType().Name.Split('>')[0].TrimStart('<');
             stack.Push(routine);
         }
 
@@ -36,7 +34,6 @@ namespace UnityEngine
             {
                 case null: return false;
                 case WaitForSeconds w: return Time.time < w.until;
-                case WaitForSecondsRealtime w: return w.keepWaiting;
                 case CustomYieldInstruction c: return c.keepWaiting;
                 case Coroutine c: return !c.Done;
                 case AsyncOperation op: return !op.isDone;
@@ -58,8 +55,7 @@ namespace UnityEngine
                 if (Done) return;
                 if (!more) { stack.Pop(); continue; }
                 object current = top.Current;
-                if (current is WaitForSecondsRealtime r) r.Begin();
-                else if (current is IEnumerator nested && !(current is CustomYieldInstruction)) { stack.Push(nested); continue; }
+                if (current is IEnumerator nested && !(current is CustomYieldInstruction)) { stack.Push(nested); continue; }
                 if (current is WaitForSeconds w) w.until = Time.time + w.seconds;
                 waitingFor = current;
                 return;
@@ -74,8 +70,6 @@ namespace UnityEngine
         internal float until;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -85,27 +79,11 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        public float waitTime { get; set; }
-        float until = -1f;
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        internal void Begin() => until = Time.realtimeSinceStartup + waitTime;
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
 
     public class AsyncOperation : YieldInstruction
@@ -116,9 +94,6 @@ namespace UnityEngine
             get => done;
             set { if (done == value) return; done = value; if (value) completed?.Invoke(this); }
         }
-        public float progress { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
     }
 }

@@ -24,8 +24,6 @@ namespace UnityEngine
             invokes.Add(new Invocation { Target = target, Method = method, At = Time.time + time, Repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour target, string method) =>
             invokes.RemoveAll(i => i.Target == (object)target && (method == null || i.Method == method));
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            invokes.Any(i => i.Target == (object)target && (method == null || i.Method == method));
         internal static void QueueDestroy(Object obj, float delay) => doomed.Add((obj, Time.time + delay));
 
         // One frame: Start, FixedUpdate steps with the 2D triggers, Update, coroutines, Invoke, LateUpdate, then the destroyed objects go.

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Input: key, mouse, touch and axis state set by the host or tests, with per-frame Down/Up edges.
+// Stand-in for Unity's Input: key and mouse state set by the host or tests, with the per-frame Down edge; there is no touch screen.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,59 +8,43 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
-        public TouchPhase phase { get; set; }
+        public Vector2 position { get; }
+        public TouchPhase phase { get; }
     }
 
     public static class Input
     {
-        private static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
-        private static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
-        private static List<Touch> _touches = new List<Touch>();
+        private static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; private set; }
         public static bool multiTouchEnabled { get; set; } = true;
-        public static int touchCount => _touches.Count;
-        public static Touch GetTouch(int index) => _touches[index];
+        public static int touchCount => 0;
+        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
 
         public static bool GetKey(KeyCode key) => _held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => _up.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
-        // "Horizontal" and "Vertical" come from the arrow and WASD keys unless a value was set with SetAxis.
+        // "Horizontal" and "Vertical" come from the arrow and WASD keys.
         public static float GetAxisRaw(string axisName)
         {
-            if (_axes.TryGetValue(axisName, out float v) && v != 0f) return v;
             if (axisName == "Horizontal") return Keys(KeyCode.RightArrow, KeyCode.D) - Keys(KeyCode.LeftArrow, KeyCode.A);
             if (axisName == "Vertical") return Keys(KeyCode.UpArrow, KeyCode.W) - Keys(KeyCode.DownArrow, KeyCode.S);
             return 0f;
         }
-        public static float GetAxis(string axisName) => GetAxisRaw(axisName);
         private static float Keys(KeyCode a, KeyCode b) => GetKey(a) || GetKey(b) ? 1f : 0f;
 
-        // Stand-in only: the host's and tests' way to press and release keys, buttons and touches.
+        // Stand-in only: the host's and tests' way to press and release keys and buttons.
         public static void SetKey(KeyCode key, bool down)
         {
             if (down && _held.Add(key)) _down.Add(key);
-            else if (!down && _held.Remove(key)) _up.Add(key);
+            else if (!down) _held.Remove(key);
         }
         public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
-        public static void SetTouches(params Touch[] touches) => _touches = new List<Touch>(touches);
-        public static void SetAxis(string axisName, float value) => _axes[axisName] = value;
 
-        // End of frame: Down/Up edges clear, ended touches go, began/moved touches become stationary.
-        internal static void EndFrame()
-        {
-            _down.Clear();
-            _up.Clear();
-            _touches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
-            for (int i = 0; i < _touches.Count; i++) { Touch t = _touches[i]; t.phase = TouchPhase.Stationary; _touches[i] = t; }
-        }
+        // End of frame: the Down edges clear.
+        internal static void EndFrame() => _down.Clear();
     }
 
     public enum KeyCode

@@ -1,12 +1,10 @@
-// Stand-in for Unity's QualitySettings and GUIUtility clipboard: plain state holders.
+// Stand-in for Unity's QualitySettings and GUIUtility clipboard: they hold what the scripts set; a quality level changes nothing here.
 namespace UnityEngine
 {
     public sealed class QualitySettings
     {
         public static int vSyncCount { get; set; }
-        private static int _level;
-        public static int GetQualityLevel() => _level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => _level = index;
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { }
     }
 
     public class GUIUtility

@@ -1,4 +1,4 @@
-// Stand-in for Unity's 2D physics: ray/point/circle queries and trigger callbacks as plain geometry over the live 2D colliders' world shapes.
+// Stand-in for Unity's 2D physics: ray and circle queries and trigger callbacks as plain geometry over the live 2D colliders' world shapes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,40 +19,24 @@ namespace UnityEngine
             extents = new Vector3((max.x - min.x) * 0.5f, (max.y - min.y) * 0.5f, (max.z - min.z) * 0.5f);
             center = new Vector3(min.x + extents.x, min.y + extents.y, min.z + extents.z);
         }
-        public bool Contains(Vector3 p)
-        {
-            Vector3 a = min, b = max;
-            return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
-        }
         public override string ToString() => $"Center: {center}, Extents: {extents}";
     }
 
     public struct LayerMask
     {
         private int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
         // Unity's built-in layers; user layers have no names here.
         private static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(Names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names.Length ? Names[layer] : "";
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
     }
 
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public enum CapsuleDirection2D { Vertical = 0, Horizontal = 1 }
@@ -77,7 +61,6 @@ namespace UnityEngine
                 return b;
             }
         }
-        public bool OverlapPoint(Vector2 point) { var s = WorldShape(); return s != null && s.Contains(point.x, point.y); }
 
         // The collider's shape in world space, or null when it has none.
         internal virtual Shape2D WorldShape() => null;
@@ -130,14 +113,11 @@ namespace UnityEngine
             get => _paths.Count;
             set { while (_paths.Count < value) _paths.Add(new Vector2[0]); if (value < _paths.Count) _paths.RemoveRange(value, _paths.Count - value); }
         }
-        public Vector2[] points { get => GetPath(0); set => SetPath(0, value); }
-        public Vector2[] GetPath(int index) => (Vector2[])_paths[index].Clone();
         public void SetPath(int index, Vector2[] points)
         {
             if (index >= pathCount) pathCount = index + 1;
             _paths[index] = (Vector2[])points.Clone();
         }
-        public void SetPath(int index, List<Vector2> points) => SetPath(index, points.ToArray());
         internal override Shape2D WorldShape()
         {
             var polys = _paths.Where(p => p.Length > 0).Select(p => p.Select(v => World(v.x, v.y)).ToArray()).ToArray();
@@ -288,17 +268,10 @@ namespace UnityEngine
             {
                 float t = len > 0f ? s.RayEntry(origin.x, origin.y, dx, dy) : (s.Contains(origin.x, origin.y) ? 0f : -1f);
                 if (t < 0f || t > distance) continue;
-                hits.Add(new RaycastHit2D { collider = c, distance = t, point = new Vector2(origin.x + dx * t, origin.y + dy * t) });
+                hits.Add(new RaycastHit2D { collider = c, distance = t });
             }
             return hits.OrderBy(h => h.distance).ThenBy(h => h.collider.transform.position.z).ToArray();
         }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) => OverlapPointAll(point, layerMask).FirstOrDefault();
-
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers) =>
-            Live(layerMask).Where(e => e.shape.Contains(point.x, point.y)).Select(e => e.col).OrderBy(c => c.transform.position.z).ToArray();
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) => OverlapCircleAll(point, radius, layerMask).FirstOrDefault();
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
         {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Random: a seeded xorshift128 generator with Range, value and unit-shape samples.
+// Stand-in for Unity's Random: a seeded xorshift128 generator with Range and value.
 using System;
 
 namespace UnityEngine
@@ -36,25 +36,5 @@ namespace UnityEngine
             if (span > 0) return (int)(minInclusive + (long)(Next() % (ulong)span));
             return (int)(minInclusive - (long)(Next() % (ulong)(-span)));
         }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = value * Mathf.PI * 2f, r = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f), angle = value * Mathf.PI * 2f, r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r, z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Cbrt(value);
     }
 }
