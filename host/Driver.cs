@@ -19,7 +19,7 @@ namespace Host
         static float waitUntil;
 
         public const string Help = "commands, one a frame: click NAME | type NAME TEXT | submit NAME | set NAME VALUE | key KEYCODE | mouse B X Y | "
-            + "point NAME [X Y [B]] | drag NAME NAME | show NAME | wait SECONDS | quit  (NAME: an object of the scene, or a path PARENT/CHILD/...; "
+            + "point NAME [X Y [B]] | drag NAME NAME | show NAME | wait SECONDS | quit  (NAME: an object of the scene, or a path PARENT/CHILD/... where a CHILD may be a number, its place; in quotes if it has spaces; "
             + "B: 0 left, 1 right; mouse X Y: a world point; point X Y: a screen point)";
 
         public static void Start()
@@ -34,8 +34,13 @@ namespace Host
             if (held.HasValue) { Input.SetKey(held.Value, false); held = null; }
             if (Time.frameCount > 0 && Time.time >= waitUntil && lines.TryDequeue(out var line))
             {
-                string[] parts = line.Trim().Split(' ', 3);
-                try { Do(parts[0], parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? parts[2] : ""); }
+                // A NAME with spaces is written in quotes.
+                string[] parts = line.Trim().Split(' ', 2);
+                string rest = parts.Length > 1 ? parts[1].Trim() : "";
+                bool quoted = rest.StartsWith("\"");
+                int end = quoted ? rest.IndexOf('"', 1) : rest.IndexOf(' ');
+                string name = end < 0 ? rest.Trim('"') : rest.Substring(quoted ? 1 : 0, end - (quoted ? 1 : 0));
+                try { Do(parts[0], name, end < 0 ? "" : rest.Substring(end + 1).Trim()); }
                 catch (Exception e) { Console.WriteLine(e.Message); }
             }
         }
@@ -76,7 +81,7 @@ namespace Host
                     Send<IPointerClickHandler>(target, h => h.OnPointerClick(click));
                     break;
                 case "drag":
-                    GameObject from = Find(name, typeof(IBeginDragHandler)), to = Find(text, typeof(IDropHandler));
+                    GameObject from = Find(name, typeof(IBeginDragHandler)), to = Find(text.Trim('"'), typeof(IDropHandler));
                     Vector2 start = ScreenPoint(from), end = ScreenPoint(to);
                     var drag = Pointer(to, end);
                     drag.delta = end - start;
@@ -120,11 +125,18 @@ namespace Host
         {
             for (Transform t = go.transform; t != null; t = t.parent)
             {
-                var handlers = t.GetComponents<T>();
+                var handlers = t.gameObject.GetComponents<T>();
                 if (handlers.Length == 0) continue;
                 foreach (var h in handlers) call(h);
                 return;
             }
+        }
+
+        // A child by its name, else by its place (0 the first) where rows share a name.
+        static Transform[] Children(Transform t, string name)
+        {
+            var named = t.Cast<Transform>().Where(c => c.name == name).ToArray();
+            return named.Length > 0 || !int.TryParse(name, out int i) || i >= t.childCount ? named : new[] { t.GetChild(i) };
         }
 
         // An object by its name or path; where several share it, one with the component wanted, then an active one.
@@ -132,7 +144,7 @@ namespace Host
         {
             string[] names = path.Split('/');
             var found = Resources.FindObjectsOfTypeAll<Transform>().Where(t => t.name == names[0]);
-            foreach (var n in names.Skip(1)) found = found.SelectMany(t => t.Cast<Transform>()).Where(t => t.name == n);
+            foreach (var n in names.Skip(1)) found = found.SelectMany(t => Children(t, n));
             return found.Select(t => t.gameObject).OrderBy(g => wanted != null && g.GetComponent(wanted) == null).ThenBy(g => !g.activeInHierarchy).FirstOrDefault()
                 ?? throw new ArgumentException("no object named " + path);
         }

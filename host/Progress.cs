@@ -1,5 +1,6 @@
 // The scene's objects and prefabs for the progress jobs.
 using System.Collections.Generic;
+using System.Linq;
 using Mirror;
 using TMPro;
 using UnityEngine;
@@ -141,6 +142,14 @@ namespace Host
                 places.Positions = new List<Vector3> { centre };
                 for (int n = 1; n <= 12; n++)
                     places.Positions.Add(centre + 0.35f * new Vector3(Mathf.Cos(n * Mathf.PI / 6f), Mathf.Sin(n * Mathf.PI / 6f), 0f));
+                // The island's trigger round its tower places, where a fleet's leader reaches the upgrade page. It is kept
+                // out of the clicks' raycasts (layer Ignore Raycast), so a click inside finds the ship or tower there.
+                var area = Child(go, "Island");
+                area.tag = "Island";
+                area.layer = 2;
+                var ring = area.AddComponent<CircleCollider2D>();
+                ring.isTrigger = true;
+                ring.radius = places.Positions.Max(p => Vector3.Distance(p, centre)) + 0.05f;
                 var island = go.AddComponent<IslandMap>();
                 island.Map = map;
                 Scene.Wire(island);

@@ -64,7 +64,7 @@ namespace Host
             Root("Canvas", roots).AddComponent<Canvas>();
             Root("EventSystem", roots).AddComponent<UnityEngine.EventSystems.EventSystem>();
 
-            var camera = Root("Main Camera", roots);
+            var camera = Root("MainCamera", roots);
             camera.tag = "MainCamera";
             singles[typeof(Camera)] = camera.AddComponent<Camera>();
             singles[typeof(Cinemachine.CinemachineVirtualCamera)] = camera.AddComponent<Cinemachine.CinemachineVirtualCamera>();
@@ -130,6 +130,7 @@ namespace Host
             login.loginPanel = client.LoginPage;
             login.registerPanel = client.RegisterPage;
             login.savedAccountRowTemplate = null;
+            Buttons(client.LoginPage, client.PageRegister, client.QuitGame);
             var saved = new GameObject("SavedAccountsContent", typeof(RectTransform));
             saved.transform.SetParent(client.LoginPage.transform, false);
             login.savedAccountsContent = saved.transform;

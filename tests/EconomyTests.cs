@@ -49,7 +49,7 @@ namespace Tests
         // A click on a cannon row opens the transfer panel; the count is typed and the transfer button clicked.
         static void Transfer(BallController balls, GameObject side, string count)
         {
-            balls.TransferBallUI(Row(side, "15"));
+            Click(Row(side, "15").gameObject, "TransferBallUI");
             balls.TransferCountInput.text = count;
             Click(balls.TransferGO, "TransferBallVoid");
             EngineLoop.Frame();

@@ -171,7 +171,7 @@ namespace Tests
             var quests = OpenQuests();
             var db = Game.Get<DatabaseController>();
 
-            quests.SwitchQuest(QuestEntries(quests).Single(q => q.QuestId == 12));
+            QuestEntries(quests).Single(q => q.QuestId == 12).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(quests.Sure1TopLeftGO.activeSelf);
             quests.OpenSure1();
             quests.Sure1Void();
@@ -262,6 +262,17 @@ namespace Tests
             fleets.CreateFleetFleetTagInputField.text = "BLK";
             fleets.CreateFleetVoid();
             Game.Until(() => player.Fleet == "BLK" && fleets.PlayerFleetData != null, what: "the new fleet");
+            // The island's trigger offers its upgrade page only to a leader of the fleet that holds it.
+            var canvas = Game.Get<CanvasController>();
+            void Sail(Vector3 offset)
+            {
+                player.GetComponent<Pathfinding.AILerp>().Teleport(island.transform.position + offset);
+                player.transform.position = island.transform.position + offset;
+                EngineLoop.Frame();
+            }
+            Sail(new Vector3(0.55f, 0f, 0f));
+            Sail(Vector3.zero);
+            Assert.False(canvas.UpgraderUI.activeSelf);
 
             foreach (var tower in Towers("1/1").Where(t => t.Hp > 0))
             {
@@ -281,8 +292,11 @@ namespace Tests
             fleets.DON_SendGoldDonation(amount);
             amount.text = "10000";
             fleets.DON_SendPearlDonation(amount);
-            Game.Get<CanvasController>().OpenUpgradePage();
-            var page = Game.Get<CanvasController>().FleetUpgradePage;
+            Sail(new Vector3(0.55f, 0f, 0f));
+            Sail(Vector3.zero);
+            Assert.True(canvas.UpgraderUI.activeSelf);
+            canvas.UpgraderUI.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            var page = canvas.FleetUpgradePage;
             page.ChangeTowerPage("2");
             Assert.False(page.CantUpgradeUI.activeSelf);
 
@@ -299,6 +313,8 @@ namespace Tests
             Assert.Equal(1, upgraded.Level);
             Assert.Equal(7500000 / 3, upgraded.Hp);
             Game.Until(() => backend.Log.ToList().Any(l => l.Contains("update_tower_level -> success")), what: "the stored level");
+            Sail(new Vector3(0.55f, 0f, 0f));
+            Assert.False(canvas.UpgraderUI.activeSelf);
         }
 
         // A gift code's pearls and ticket, then the item menu's ticket button and the entry countdown.

@@ -275,7 +275,7 @@ namespace Tests
             Fleet.AddFriendlyFleetUI();
             Game.Until(() => Row(Fleet.FF_ParentGO, "Draft(Clone)") != null, what: "the friendly fleet");
             Assert.Equal(2, Fleet.FF_ParentGO.transform.childCount);
-            Fleet.RemoveFriendlyFleet(Row(Fleet.FF_ParentGO, "Draft(Clone)").Find("Name").GetComponent<TMPro.TextMeshProUGUI>());
+            Row(Fleet.FF_ParentGO, "Draft(Clone)").Find("RemoveFriendlyFleet").GetComponent<Button>().onClick.Invoke();
             Game.Until(() => Fleet.FF_ParentGO.transform.childCount == 1, what: "the removal");
             Assert.Equal("", Fleet.PlayerFleetData.FriendlyFleets);
 
