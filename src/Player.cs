@@ -834,6 +834,7 @@ public class Player : NetworkBehaviour
     [TargetRpc] public void RpcGiveItem(NetworkConnectionToClient conn, string itemName, int quantity)
     {
         var client = NetworkClient.localPlayer.GetComponent<AttackSystem>();
+        client.CanvasController.DatabaseController.SwitchCaseUpdate(new List<string>() { itemName }, new List<int>() { quantity }, false);
         client.CanvasController.KillInfoTextWriter(CanvasController.Localize("TenderWon", quantity, itemName));
     }
 

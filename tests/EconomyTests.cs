@@ -216,8 +216,8 @@ namespace Tests
 
         static string Highest(string lot) => Canvas.TenderGO.transform.Find(lot + "/CurrentBid").GetComponent<TextMeshProUGUI>().text;
 
-        // J24: a higher bid takes the gold, shows the new highest bidder and tells the outbid one. The second player has
-        // no client of its own: the line its TargetRpc carries shows on the one HUD of this process.
+        // J24: a higher bid takes the gold, shows the new highest bidder and tells the outbid one; at the tender's end the
+        // winner gets the lot. The second player has no client of its own: the line its TargetRpc carries shows on the one HUD.
         [Fact]
         public void AHigherTenderBidTakesTheGoldAndTellsTheOutbidPlayer()
         {
@@ -235,6 +235,10 @@ namespace Tests
             Assert.Contains("'YouWon'", Game.Get<TenderController>().TenderBidResultTMP.text);
             Assert.Contains("'YouLostBid'", KillInfo());
             Assert.NotEqual("", Canvas.TenderGO.GetComponent<TenderTimerController>().TimerTMP.text);
+
+            Game.Get<TenderController>().GiveItemsAndResetTender();
+            Assert.Equal(10, (long)Db.Rocket);
+            Assert.Equal("-", Highest("Rocket"));
         }
 
         // J24: a bid beyond the player's gold or pearls is refused before it is sent; one not above the highest loses.
