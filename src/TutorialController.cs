@@ -24,6 +24,11 @@ public class TutorialController : MonoBehaviour
     private string[] ShootableTargets = new[] { "Enemy", "Npc", "Monster", "Admiral", "Tower" };
     private void Start()
     {
+        if (CanvasController.DatabaseController.IsTutorialPassed)
+        {
+            LeagueOfSeaTutorialUI.SetActive(false);
+            return;
+        }
         StartCoroutine(LeagueOfSeaFade(LeagueOfSeaTutorialUI));
         InTutorial = true;
     }

@@ -383,7 +383,8 @@ namespace Tests
         public void TutorialRunsFromTheSeaClickToTheCode()
         {
             using var backend = new Backend("--code", "WELCOME=Gold:1000");
-            Game.Start();
+            string data = System.IO.Directory.CreateTempSubdirectory("los").FullName;
+            Game.Start(dataPath: data);
             var player = AccountTests.LogIn();
             var tutorial = Game.Get<TutorialController>();
             Game.Fast(() => tutorial.InSeaClick, 12f, "the sea-click page");
@@ -405,7 +406,7 @@ namespace Tests
             code.text = "HELLO";
             tutorial.FinishTutorial();
             Assert.True(tutorial.FourthPage.activeSelf);
-            code.text = "WELCOME";
+            code.text = "welcome";
             tutorial.FinishTutorial();
 
             Assert.False(tutorial.FourthPage.activeSelf);
@@ -418,6 +419,16 @@ namespace Tests
             Game.Get<ClientSocketController>().Send("player_data", "{\"username\":\"alice\",\"password\":\"secret1\"}", r => stored = r);
             Game.Until(() => stored != null, what: "the player_data reply");
             Assert.Contains("\"IsTutorialPassed\":true", stored);
+
+            // The next login of the player who passed it has no tutorial.
+            Game.Start(dataPath: data);
+            var client = Game.Get<ClientManager>();
+            Game.Until(() => client.OnlineTMP.text != "", what: "the version check");
+            client.LoginButton.onClick.Invoke();
+            Game.Until(() => client.GamePage.activeSelf, 15f, "the game page");
+            EngineLoop.Frame();
+            Assert.False(Game.Get<TutorialController>().InTutorial);
+            Assert.False(Game.Get<TutorialController>().LeagueOfSeaTutorialUI.activeSelf);
         }
     }
 }

@@ -38,7 +38,7 @@ static class Program
     {
         int port = 8080;
         string version = "1.0";
-        var codes = new Dictionary<string, string>();
+        var codes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         var announcements = new List<string>();
         for (int i = 0; i < args.Length; i += 2)
         {
