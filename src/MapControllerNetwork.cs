@@ -457,7 +457,7 @@ public class MapControllerNetwork : NetworkBehaviour
         if (attackerGO == null || attackerGO != gameObject) return;
 
         PirateDestructible entity = PirateMapArena.Instance != null ? PirateMapArena.Instance.GetEntityById(entityId) : null;
-        if (entity != null)
+        if (entity != null && !isLocalPlayer)
         {
             entity.ApplyNetworkDamage(attackerGO, damage, slotIndex);
         }

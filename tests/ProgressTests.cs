@@ -345,6 +345,21 @@ namespace Tests
             Assert.Equal(30000, alice.GetComponent<MapControllerNetwork>().ServerVerifiedPearlBalance);
             Assert.Contains(canvas.KillInfoParent.transform.Cast<Transform>(), t => t.GetComponent<TextMeshProUGUI>().text.Contains("bob'yi öldürdü! (+10.000"));
 
+            // An arena chest, picked with a click and sailed to, is fought to its end: its reward, then its respawn.
+            var chest = PirateMapArena.Instance.GetEntityById(1);
+            Game.Click(chest.transform.position);
+            SailTo(alice, chest.transform.position);
+            Game.Fast(() => Vector2.Distance(alice.transform.position, chest.transform.position) < 0.02f, 30f, "arrival");
+            Game.Press(KeyCode.Alpha1);
+            Game.Press(KeyCode.F);
+            Game.Fast(() => chest.IsDead, 60f, "the chest's end");
+            Assert.StartsWith("👑 Hazine Sandığı açıldı!", LastKillInfo());
+            Assert.True(Game.Get<DatabaseController>().Eliteball > 0);
+            float end = Time.time;
+            Game.Fast(() => !chest.IsDead, 40f, "respawn");
+            Assert.True(Time.time - end >= chest.RespawnSeconds);
+            Assert.Equal(3000, chest.CurrentHp);
+
             canvas.ExitRaidMap("PrivateKeyForFunction");
             Game.Fast(() => alice.Map == "1/1", 11f, "exit");
             Assert.False(PirateSceneUIManager.Instance.IsPirateUIOpen);
