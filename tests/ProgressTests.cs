@@ -361,6 +361,21 @@ namespace Tests
             Assert.Equal(30000, alice.GetComponent<MapControllerNetwork>().ServerVerifiedPearlBalance);
             Assert.Contains(canvas.KillInfoParent.transform.Cast<Transform>(), t => t.GetComponent<TextMeshProUGUI>().text.Contains("bob'yi öldürdü! (+10.000"));
 
+            // An arena chest, picked with a click and sailed to, is fought to its end: its reward, then its respawn.
+            var chest = PirateMapArena.Instance.GetEntityById(1);
+            Game.Click(chest.transform.position);
+            SailTo(alice, chest.transform.position);
+            Game.Fast(() => Vector2.Distance(alice.transform.position, chest.transform.position) < 0.02f, 30f, "arrival");
+            Game.Press(KeyCode.Alpha1);
+            Game.Press(KeyCode.F);
+            Game.Fast(() => chest.IsDead, 60f, "the chest's end");
+            Assert.StartsWith("👑 Hazine Sandığı açıldı!", LastKillInfo());
+            Assert.True(Game.Get<DatabaseController>().Eliteball > 0);
+            float end = Time.time;
+            Game.Fast(() => !chest.IsDead, 40f, "respawn");
+            Assert.True(Time.time - end >= chest.RespawnSeconds);
+            Assert.Equal(3000, chest.CurrentHp);
+
             canvas.ExitRaidMap("PrivateKeyForFunction");
             Game.Fast(() => alice.Map == "1/1", 11f, "exit");
             Assert.False(PirateSceneUIManager.Instance.IsPirateUIOpen);
@@ -399,7 +414,8 @@ namespace Tests
         public void TutorialRunsFromTheSeaClickToTheCode()
         {
             using var backend = new Backend("--code", "WELCOME=Gold:1000");
-            Game.Start();
+            string data = System.IO.Directory.CreateTempSubdirectory("los").FullName;
+            Game.Start(dataPath: data);
             var player = AccountTests.LogIn();
             var tutorial = Game.Get<TutorialController>();
             Game.Fast(() => tutorial.InSeaClick, 12f, "the sea-click page");
@@ -421,7 +437,7 @@ namespace Tests
             code.text = "HELLO";
             tutorial.FinishTutorial();
             Assert.True(tutorial.FourthPage.activeSelf);
-            code.text = "WELCOME";
+            code.text = "welcome";
             tutorial.FinishTutorial();
 
             Assert.False(tutorial.FourthPage.activeSelf);
@@ -434,6 +450,16 @@ namespace Tests
             Game.Get<ClientSocketController>().Send("player_data", "{\"username\":\"alice\",\"password\":\"secret1\"}", r => stored = r);
             Game.Until(() => stored != null, what: "the player_data reply");
             Assert.Contains("\"IsTutorialPassed\":true", stored);
+
+            // The next login of the player who passed it has no tutorial.
+            Game.Start(dataPath: data);
+            var client = Game.Get<ClientManager>();
+            Game.Until(() => client.OnlineTMP.text != "", what: "the version check");
+            client.LoginButton.onClick.Invoke();
+            Game.Until(() => client.GamePage.activeSelf, 15f, "the game page");
+            EngineLoop.Frame();
+            Assert.False(Game.Get<TutorialController>().InTutorial);
+            Assert.False(Game.Get<TutorialController>().LeagueOfSeaTutorialUI.activeSelf);
         }
     }
 }
