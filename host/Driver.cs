@@ -49,7 +49,12 @@ namespace Host
         {
             switch (command)
             {
-                case "click": Find(name, typeof(Button)).GetComponent<Button>().onClick.Invoke(); break;
+                case "click":
+                    // As the event system clicks: only an active, interactable button answers.
+                    var button = Find(name, typeof(Button)).GetComponent<Button>();
+                    if (!button.isActiveAndEnabled || !button.interactable) Console.WriteLine(name + ": not clickable now");
+                    button.OnPointerClick(Pointer(button.gameObject, ScreenPoint(button.gameObject)));
+                    break;
                 case "type": Find(name, typeof(TMP_InputField)).GetComponent<TMP_InputField>().text = text; break;
                 case "submit":
                     var field = Find(name, typeof(TMP_InputField)).GetComponent<TMP_InputField>();
@@ -118,7 +123,7 @@ namespace Host
 
         // Where an element is on the screen: a UI element's position is in screen pixels; a world object is seen through the camera.
         static Vector2 ScreenPoint(GameObject go) =>
-            go.GetComponentInParent<Canvas>() != null ? (Vector2)go.transform.position : (Vector2)Camera.main.WorldToScreenPoint(go.transform.position);
+            go.transform is RectTransform ? (Vector2)go.transform.position : (Vector2)Camera.main.WorldToScreenPoint(go.transform.position);
 
         // As the event system does: the event goes to the handlers of the nearest object, the element or a parent, that has one.
         static void Send<T>(GameObject go, Action<T> call)

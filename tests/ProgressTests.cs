@@ -268,7 +268,7 @@ namespace Tests
             {
                 player.GetComponent<Pathfinding.AILerp>().Teleport(island.transform.position + offset);
                 player.transform.position = island.transform.position + offset;
-                EngineLoop.Frame();
+                EngineLoop.Run(0.1f); // a few physics steps
             }
             Sail(new Vector3(0.55f, 0f, 0f));
             Sail(Vector3.zero);
