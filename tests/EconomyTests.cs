@@ -347,7 +347,8 @@ namespace Tests
             using var backend = Begin();
             Player me = AccountTests.LogIn();
             var pearl = PearlOf("1/1");
-            var at = pearl.transform.position;
+            // The pearl lies where no tower stands (a tower there would take the click).
+            var at = pearl.transform.position = new Vector3(0.2f, 0.1f, 0f);
             var before = Holdings();
             // The ship starts a short sail from the pearl.
             var start = at + new Vector3(0.05f, 0f, 0f);
