@@ -134,7 +134,9 @@ namespace Host
                 name.HasTimerItem = item == "Rocket" || item == "SpeedStone";
                 // The button's picture, its count (the canvas's count text of the item) and its timer, in that order.
                 Child(button, "Image").AddComponent<Image>();
-                Set(canvas, item + "CountTMP", Child(button, "HarpoonCount").AddComponent<TextMeshProUGUI>());
+                var count = (Component)typeof(CanvasController).GetField(item + "CountTMP").GetValue(canvas);
+                count.name = "HarpoonCount";
+                count.transform.SetParent(button.transform, false);
                 Child(button, "Time").AddComponent<TextMeshProUGUI>();
                 button.AddComponent<ItemDragger>();
                 canvas.SlotButtons.Add(name);
