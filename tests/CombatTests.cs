@@ -26,12 +26,7 @@ namespace Tests
             NetworkServer.spawned.Values.Select(i => i.GetComponent<T>()).First(c => c != null && c.GetComponent<NpcData>().NpcMap == map);
 
         // Puts the ship beside the target, as sailing there would.
-        static void Beside(Player me, Component target)
-        {
-            var at = target.transform.position + new Vector3(0.01f, 0f, 0f);
-            me.GetComponent<Pathfinding.AILerp>().Teleport(at);
-            me.transform.position = at;
-        }
+        static void Beside(Player me, Component target) => Game.Teleport(me, target.transform.position + new Vector3(0.01f, 0f, 0f));
 
         static string KillInfo() =>
             string.Join("\n", Game.Get<CanvasController>().KillInfoParent.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Select(t => t.text));

@@ -352,8 +352,7 @@ namespace Tests
             var before = Holdings();
             // The ship starts a short sail from the pearl.
             var start = at + new Vector3(0.05f, 0f, 0f);
-            me.GetComponent<Pathfinding.AILerp>().Teleport(start);
-            me.transform.position = start;
+            Game.Teleport(me, start);
 
             Input.SetMousePosition(Canvas.Camera.GetComponent<Camera>().WorldToScreenPoint(at));
             Input.SetMouseButton(0, true);

@@ -91,6 +91,13 @@ namespace Tests
             Until(() => !net.EnterCodeWaitGO.activeSelf, what: "the code's reply");
         }
 
+        // Puts the ship at a point, as sailing there would.
+        public static void Teleport(Player player, Vector3 at)
+        {
+            player.GetComponent<Pathfinding.AILerp>().Teleport(at);
+            player.transform.position = at;
+        }
+
         // A key pressed for one frame.
         public static void Press(KeyCode key)
         {

@@ -266,8 +266,7 @@ namespace Tests
             var canvas = Game.Get<CanvasController>();
             void Sail(Vector3 offset)
             {
-                player.GetComponent<Pathfinding.AILerp>().Teleport(island.transform.position + offset);
-                player.transform.position = island.transform.position + offset;
+                Game.Teleport(player, island.transform.position + offset);
                 EngineLoop.Run(0.1f); // a few physics steps
             }
             Sail(new Vector3(0.55f, 0f, 0f));
