@@ -226,6 +226,7 @@ namespace Tests
         {
             player = AccountTests.LogIn();
             Game.Until(() => GameObject.FindGameObjectsWithTag("Tower").Length == 12 * 22, what: "the islands' towers");
+            EngineLoop.Frame(); // their Start, which loads the guns
             return GameObject.Find("1/1").GetComponent<IslandMap>();
         }
 
@@ -344,6 +345,7 @@ namespace Tests
             var bob = Game.JoinSecondPlayer(2, "bob", Vector3.zero, hp: 300);
             var bobNet = bob.GetComponent<MapControllerNetwork>();
             bobNet.RequestEnterPirateMapCMD(bob.gameObject, 20000, 1, "1/1", Vector3.zero, 300, 300, 100);
+            Game.Teleport(bob, alice.transform.position + new Vector3(0.1f, 0f, 0f)); // out of reach: the key sails alice to him
             SailTo(bob, alice.transform.position);
             alice.GetComponent<AttackSystem>().SetTargetComponents(bob.gameObject);
             EngineLoop.Frame();
