@@ -51,6 +51,10 @@ namespace Tests
         {
             var alice = AccountTests.LogIn();
             var bob = Game.JoinSecondPlayer(2, "bob", alice.transform.position + new Vector3(apart, 0f, 0f));
+            // An NPC or monster that wanders over bob just then would take the click instead; it is taken off the sea first.
+            foreach (var npc in Physics2D.OverlapCircleAll(bob.transform.position, 0.05f).Where(c => c.GetComponent<NpcData>() != null))
+                UnityEngine.Object.Destroy(npc.gameObject);
+            EngineLoop.Frame();
             Game.Click(bob.transform.position);
             return (alice, bob);
         }
