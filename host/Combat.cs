@@ -141,6 +141,7 @@ namespace Host
                 button.AddComponent<ItemDragger>();
                 canvas.SlotButtons.Add(name);
             }
+            // The hotbar: its four slots side by side at the bottom of the screen.
             var hotbar = Child(canvas.gameObject, "Hotbar");
             hotbar.AddComponent<Canvas>();
             Hotbar = new ItemSlot[4];
@@ -149,6 +150,7 @@ namespace Host
                 var slot = Child(hotbar, "ItemSlot" + (i + 1));
                 slot.AddComponent<Image>();
                 slot.AddComponent<Button>();
+                slot.transform.position = new Vector3(810f + 100f * i, 60f, 0f);
                 Child(slot, "CooldownImage").AddComponent<Image>();
                 Child(slot, "ItemCount").AddComponent<TextMeshProUGUI>();
                 Child(slot, "TimerTMP").AddComponent<TextMeshProUGUI>();

@@ -79,7 +79,7 @@ namespace Host
                 checkmark.transform.SetParent(row.transform, false);
             }
             var language = Scene.Get<LanguageController>();
-            Scene.Buttons(panel, canvas.ResetKeyBindings, canvas.SettingsConfiguration, canvas.CloseGame, language.OpenChooseLanguagePage);
+            Scene.Buttons(panel, canvas.ResetKeyBindings, canvas.ResetAllUIPositions, canvas.SettingsConfiguration, canvas.CloseGame, language.OpenChooseLanguagePage);
             Scene.Buttons(language.ChooseLanguagePage, language.CloseChooseLanguagePage);
             var joystick = Child(panel, "JoystickSpeed");
             Child(joystick, "Text").AddComponent<TextMeshProUGUI>();

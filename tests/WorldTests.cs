@@ -43,14 +43,15 @@ namespace Tests
         {
             using var backend = new Backend();
             var player = LogIn();
-            var target = new Vector3(0.1f, 0.05f, 0f);
+            // A point beside the ship, where the camera centres it: no HUD element lies over it.
+            var target = new Vector3(0.005f, 0.005f, 0f);
 
             Game.Click(target);
 
-            Assert.Equal(new Vector2(0.1f, 0.05f), player.GetComponent<PlayerMovementController>().Destination);
+            Assert.Equal(new Vector2(0.005f, 0.005f), player.GetComponent<PlayerMovementController>().Destination);
             Game.Fast(() => Vector2.Distance(player.transform.position, target) < 0.001f, 10f, "the ship to arrive");
             EngineLoop.Run(0.2f);
-            Assert.Equal(new Vector2(0.1f, 0.05f), player.GetComponent<PlayerMovementController2>().ServerPosition);
+            Assert.Equal(new Vector2(0.005f, 0.005f), player.GetComponent<PlayerMovementController2>().ServerPosition);
         }
 
         [Fact]
@@ -315,7 +316,7 @@ namespace Tests
 
             Canvas.SettingsGO.GetComponentInChildren<ResetMovableUIObject>(true).OnPointerClick(new PointerEventData(EventSystem.current));
             Assert.Equal(home, minimap.anchoredPosition);
-            Canvas.ResetAllUIPositions();
+            Canvas.SettingsGO.transform.Find("ResetAllUIPositions").GetComponent<Button>().onClick.Invoke();
             Assert.Equal("100%", hud.Find("HudScaleCount").GetComponent<TextMeshProUGUI>().text);
             Assert.False(Canvas.CameraHeightObjects[2].activeSelf);
         }
