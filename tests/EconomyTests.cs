@@ -354,10 +354,7 @@ namespace Tests
             var start = at + new Vector3(0.05f, 0f, 0f);
             Game.Teleport(me, start);
 
-            Input.SetMousePosition(Canvas.Camera.GetComponent<Camera>().WorldToScreenPoint(at));
-            Input.SetMouseButton(0, true);
-            EngineLoop.Frame();
-            Input.SetMouseButton(0, false);
+            Game.Click(at);
             for (int i = 0; i < 60 * 60 && pearl.transform.position == at; i++) EngineLoop.Frame();
             Assert.True(Vector2.Distance(me.transform.position, at) <= 0.01f);
             Assert.True(Vector2.Distance(pearl.transform.position, at) > 0.35f);
