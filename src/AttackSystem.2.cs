@@ -138,9 +138,8 @@ public partial class AttackSystem : NetworkBehaviour
         // --- HEDEF SEÇİMİ VE ATIŞ (MOBİL / PC) ---
         if (Application.isMobilePlatform)
         {
-            if (Input.touchCount > 0)
+            if (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began && !IsPointerOverUIObjectAndroid())
             {
-                if (IsPointerOverUIObjectAndroid()) return;
 
                 _screenPoint = Camera.ScreenToWorldPoint(Input.mousePosition);
                 _screenPoint.z = 0;
