@@ -177,7 +177,7 @@ public class BottomBarFoldController : MonoBehaviour
         // The state is read from the actual position, with the midpoint as threshold, so a click
         // during a slide reverses from where the bar is. Example: 0 and -245 give a threshold of
         // -122.5.
-        if (slidingContent != null)
+        if (slidingContent != null && !_verticalMode)
         {
             float midX = (openX + closedX) * 0.5f;
             isCollapsed = slidingContent.anchoredPosition.x < midX;
