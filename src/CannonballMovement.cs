@@ -244,16 +244,19 @@ public class CannonballMovement : MonoBehaviour
                 }
 
                 // Defeat handling for the local player; the Target null and Player null cases are
-                // routed to the system-ship name or the canvas found by name.
+                // routed to the owner or system-ship name and the canvas found by name.
                 if (_isMe)
                 {
-                    if (Player && Target == null)
+                    if (Target == null)
                     {
                         var canvasController =
                             GameObject.Find("CanvasController").GetComponent<CanvasController>();
-                        canvasController.IAmDied(canvasController.Localize("SystemShip"));
+                        string killer = Player && Player.GetComponent<Player>() != null
+                            ? Player.GetComponent<Player>().Name
+                            : canvasController.Localize("SystemShip");
+                        canvasController.IAmDied(killer);
                         canvasController.KillInfoTextWriter(
-                            canvasController.Localize("YouWereSunk", canvasController.Localize("SystemShip")));
+                            canvasController.Localize("YouWereSunk", killer));
 
                     }
 
@@ -371,13 +374,16 @@ public class CannonballMovement : MonoBehaviour
 
                 if (_isMe)
                 {
-                    if (Player && Target == null)
+                    if (Target == null)
                     {
                         var canvasController =
                             GameObject.Find("CanvasController").GetComponent<CanvasController>();
-                        canvasController.IAmDied(canvasController.Localize("SystemShip"));
+                        string killer = Player && Player.GetComponent<Player>() != null
+                            ? Player.GetComponent<Player>().Name
+                            : canvasController.Localize("SystemShip");
+                        canvasController.IAmDied(killer);
                         canvasController.KillInfoTextWriter(
-                            canvasController.Localize("YouWereSunk", canvasController.Localize("SystemShip")));
+                            canvasController.Localize("YouWereSunk", killer));
                     }
 
                     try
