@@ -297,7 +297,7 @@ public partial class CanvasController
         if(PlayerPrefs.GetInt("ItemMenuLocked") == 1)
         {
             ItemMenuLocked = true;
-            OpenHarpoonMenu();
+            OpenItemMenu();
         }
         SetupSeizeButtonRuntime();
         SetupItemMenuPirateTicket();
