@@ -243,11 +243,12 @@ public partial class CanvasController : MonoBehaviour
         if (key != "PrivateKeyForFunction") return;
         // A second letter "A" is rewritten to "B" before the lookup, so the smallest accepted
         // letter pair always ends in B.
+        if (MoveCoordinateLetter.text.Length < 2 || !int.TryParse(MoveCoordinateNumber.text, out _)) return;
         if (MoveCoordinateLetter.text[1].ToString().ToUpper() == "A") MoveCoordinateLetter.text = MoveCoordinateLetter.text[0].ToString().ToUpper() + "B";
         Vector3 Destination = (Vector3)this.Player.GetComponent<CoordinateSystem>().GetWorldPosition(int.Parse(MoveCoordinateNumber.text), MoveCoordinateLetter.text.ToUpper());
         // Rejects a destination whose nearest graph node cannot be walked, before the range checks
-        // below. This lookup runs before the number and letters are validated, and int.Parse
-        // throws on text that is not a number.
+        // below. This lookup runs after the number is known to parse and the letter field holds
+        // two characters, but before their ranges are validated.
         if (!AstarPath.active.GetNearest(Destination).node.Walkable) return;
         // The number must be 0 to 31 inclusive.
         if (int.Parse(MoveCoordinateNumber.text) > 31 || int.Parse(MoveCoordinateNumber.text) < 0) return;
