@@ -449,9 +449,10 @@ public partial class CanvasController : MonoBehaviour
         LogbookUI.SetActive(false);
         IsLogbookOpen = false;
 
-        // OpenShip toggles the ship panel, so this may leave it open; it also closes the
-        // leaderboard before the logic below.
-        OpenShip();
+        // The fleet panel is closed here as well; the leaderboard flag is left untouched for the
+        // logic below.
+        IsFleetOpen = false;
+        FleetGO.SetActive(false);
 
         // The first call loads the leaderboard and always opens it; later calls toggle it.
         if (IsLeaderboardFirst)

@@ -52,6 +52,9 @@ namespace Tests
             Assert.Equal(new[] { "500", "0", "0" }, Rows(boards.LeaderboardOBJParentGO, "Point"));
             Assert.Equal("1", boards.Bottom3_1GO.transform.Find("Place").GetComponent<TextMeshProUGUI>().text);
             Assert.True(Game.Get<CanvasController>().LeaderboardGO.activeSelf);
+            Game.Get<CanvasController>().OpenLeaderboard();
+            Assert.False(Game.Get<CanvasController>().LeaderboardGO.activeSelf);
+            Assert.False(Game.Get<CanvasController>().ShipGO.activeSelf);
         }
 
         [Fact]
