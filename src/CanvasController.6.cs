@@ -289,11 +289,11 @@ public partial class CanvasController : MonoBehaviour
         if (SettingsConfiguration_bool)
         {
             SettingsConfiguration_bool = false;
-            // Closing hides only DamageInfo1Config, while opening shows both damage panels.
-            // DamageInfo2Config therefore stays visible after closing.
+            // Closing hides both damage panels, matching what opening shows.
             foreach (var elem in ConfigurationUIElements)
                 elem.SetActive(false);
             DamageInfo1Config.SetActive(false);
+            DamageInfo2Config.SetActive(false);
         }
         else
         {
