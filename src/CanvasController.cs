@@ -315,7 +315,7 @@ public partial class CanvasController : MonoBehaviour
     public GameObject ItemPrefab;
     public Dictionary<string, ActiveItemInfo> Items;
     public List<ItemSprites> ItemSpritesList;
-    public Dictionary<string, Sprite> ItemSprites;
+    public Dictionary<string, Sprite> ItemSprites = new Dictionary<string, Sprite>();
     public GameObject GunpowderUI;
     public GameObject GunpowderUI2;
     public GameObject ArmorUI;
