@@ -164,8 +164,8 @@ public class CanvasControllerNetwork : NetworkBehaviour
         int price = itemToCalculate[0];
         int price2 = itemToCalculate[1];
 
-        int total = (int)System.Math.Round(price * paymentAmount * (1f - discountcount / 100f), MidpointRounding.AwayFromZero);
-        int total2 = (int)System.Math.Round(price2 * paymentAmount * (1f - discountcount / 100f), MidpointRounding.AwayFromZero);
+        long total = (long)System.Math.Round((double)price * paymentAmount * (1f - discountcount / 100f), MidpointRounding.AwayFromZero);
+        long total2 = (long)System.Math.Round((double)price2 * paymentAmount * (1f - discountcount / 100f), MidpointRounding.AwayFromZero);
 
         if (DatabaseController != null)
         {
@@ -230,13 +230,13 @@ public class CanvasControllerNetwork : NetworkBehaviour
         int itemGold = itemToCalculate[0];
         int itemPearl = itemToCalculate[1];
 
-        int totalGold = (int)System.Math.Round(
-            itemGold * paymentAmount * (1f - discount / 100f),
+        long totalGold = (long)System.Math.Round(
+            (double)itemGold * paymentAmount * (1f - discount / 100f),
             MidpointRounding.AwayFromZero
         );
 
-        int totalPearl = (int)System.Math.Round(
-            itemPearl * paymentAmount * (1f - discount / 100f),
+        long totalPearl = (long)System.Math.Round(
+            (double)itemPearl * paymentAmount * (1f - discount / 100f),
             MidpointRounding.AwayFromZero
         );
 
@@ -786,6 +786,9 @@ public class CanvasControllerNetwork : NetworkBehaviour
             return;
 
         string id = SpyIDINP.text.Trim();
+
+        if ((long)DatabaseController.Pearl < 50)
+            return;
 
         DatabaseController.Pearl -= 50;
 

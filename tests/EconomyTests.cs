@@ -169,6 +169,8 @@ namespace Tests
 
             Buy("Hollowball", "201");
             Buy("Hollowball", "");
+            // 858993460 at 5 gold is 4294967300, past the int range.
+            Buy("Hollowball", "858993460");
             EngineLoop.Run(0.5f);
             Assert.Equal(1000, (long)Db.Gold);
             Assert.Equal(0, (long)Db.Hollowball);
@@ -330,6 +332,11 @@ namespace Tests
             Assert.Equal(50, (long)Db.Pearl);
             Net.SpyIDINP.text = "8";
             Click(Canvas.SpyGO, "SpyVoid");
+            Assert.Equal("No translation found for 'NotOnline' in Localization", Net.SpyResultTMP.text);
+            // With no pearls left the spy takes nothing and shows nothing.
+            Net.SpyIDINP.text = "7";
+            Click(Canvas.SpyGO, "SpyVoid");
+            Assert.Equal(0, (long)Db.Pearl);
             Assert.Equal("No translation found for 'NotOnline' in Localization", Net.SpyResultTMP.text);
         }
 
