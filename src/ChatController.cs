@@ -180,7 +180,8 @@ public class ChatController : NetworkBehaviour
         string fl = CanvasController.PPlayerC != null ? CanvasController.PPlayerC.Fleet : "";
         string ch = FleetChatBool ? "fleet" : "global";
 
-        DispatchChatToWeb(pId, pName, fl, ch, sanitizedMessage);
+        if (!sanitizedMessage.Contains("/w"))
+            DispatchChatToWeb(pId, pName, fl, ch, sanitizedMessage);
 
         SendMessageCMD(CanvasController.PPlayerC.Id.ToString(), message, text, GlobalChatBool, FleetChatBool, CanvasController.PPlayerC.Fleet);
         MessageInput.text = "";
@@ -201,7 +202,7 @@ public class ChatController : NetworkBehaviour
         else
             SendMessageRPC(text, globalChatBool, fleetChatBool, fleet);
 
-        if (!this.isClient)
+        if (!this.isClient && !serverText.Contains("/w"))
         {
             string channel = fleetChatBool ? "fleet" : "global";
 

@@ -85,6 +85,10 @@ namespace Tests
             Assert.Contains("From alice to you:</color> <color=white>meet at the island", Chat.GlobalChatINP.text);
             Assert.DoesNotContain("alice: <color=white>/w", Chat.GlobalChatINP.text);
             Assert.Contains(Chat.GlobalChatMessages, m => m.Contains("NotOnline"));
+            // No whisper reaches the web chat: the next global line does, alone.
+            Say("bye");
+            Game.Until(() => Logged(backend, "http [global] 1:alice [] bye") && Logged(backend, "ws [global] :alice [] bye"), what: "the backend's chat log");
+            Assert.False(Logged(backend, "meet at the island"));
         }
 
         [Fact]
