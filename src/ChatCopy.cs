@@ -10,15 +10,16 @@ public class ChatCopy : MonoBehaviour
     public TMP_InputField inputField;
     public TMP_InputField inputField2;
     private bool isListening = false;
+    private TMP_InputField activeField;
 
     void Start()
     {
         // Only inputField is checked here; inputField2 is used without a null check.
         if (inputField == null) return;
 
-        inputField.onSelect.AddListener((a) => StartListening());
+        inputField.onSelect.AddListener((a) => { activeField = inputField; StartListening(); });
         inputField.onDeselect.AddListener((a) => StopListening());
-        inputField2.onSelect.AddListener((a) => StartListening());
+        inputField2.onSelect.AddListener((a) => { activeField = inputField2; StartListening(); });
         inputField2.onDeselect.AddListener((a) => StopListening());
     }
 
@@ -48,18 +49,18 @@ public class ChatCopy : MonoBehaviour
     {
         try
         {
-            // Selection indices are read from inputField even when inputField2 raised the select
-            // event.
-            int start = inputField.selectionStringAnchorPosition;
-            int end = inputField.selectionStringFocusPosition;
+            // Selection indices are read from the field that raised the select event.
+            TMP_InputField field = activeField != null ? activeField : inputField;
+            int start = field.selectionStringAnchorPosition;
+            int end = field.selectionStringFocusPosition;
 
             // Anchor and focus swap when the user selects right to left, so order them before
             // taking the substring.
             if (start > end) { int t = start; start = end; end = t; }
             // An empty selection or indices outside the text leave the clipboard unchanged.
-            if (start == end || start < 0 || end > inputField.text.Length) return;
+            if (start == end || start < 0 || end > field.text.Length) return;
 
-            string selectedText = inputField.text.Substring(start, end - start);
+            string selectedText = field.text.Substring(start, end - start);
             if (string.IsNullOrEmpty(selectedText)) return;
 
             GUIUtility.systemCopyBuffer = CleanTextFromTags(selectedText);
