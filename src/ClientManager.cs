@@ -261,6 +261,13 @@ public class ClientManager : NetworkBehaviour
             yield return new WaitForSeconds(0.1f);
         }
 
+        if (!NetworkClient.isConnected)
+        {
+            CanvasController.LoadingGOLogin.SetActive(false);
+            LoginErrorTMP.text = TradeLocalizer.Get("auth.login_failed");
+            yield break;
+        }
+
         LoginMessage lm = new LoginMessage()
         {
             Username = LoginUsernameINP.text,
