@@ -38,6 +38,7 @@ public class ClientSocketController : MonoBehaviour
     public ClientManager ClientManager;
     public WebSocket WebSocket;
     private Dictionary<string, Action<string>> actionCallbacks = new Dictionary<string, Action<string>>();
+    private Dictionary<string, Queue<Action<string>>> waitingCallbacks = new Dictionary<string, Queue<Action<string>>>();
 
     private WebSocketOpenEventHandler onOpenHandler;
     private WebSocketErrorEventHandler onErrorHandler;
@@ -106,6 +107,8 @@ public class ClientSocketController : MonoBehaviour
                 {
                     call?.Invoke(message);
                     actionCallbacks.Remove(response.action);
+                    if (waitingCallbacks.TryGetValue(response.action, out var next) && next.Count > 0)
+                        actionCallbacks[response.action] = next.Dequeue();
                 }
             }
             catch
@@ -156,7 +159,21 @@ public class ClientSocketController : MonoBehaviour
             string fullMessageJson = JsonConvert.SerializeObject(fullMessage);
 
             if (callback != null)
-                actionCallbacks[action] = callback;
+            {
+                if (actionCallbacks.ContainsKey(action))
+                {
+                    if (!waitingCallbacks.TryGetValue(action, out var waiting))
+                    {
+                        waiting = new Queue<Action<string>>();
+                        waitingCallbacks[action] = waiting;
+                    }
+                    waiting.Enqueue(callback);
+                }
+                else
+                {
+                    actionCallbacks[action] = callback;
+                }
+            }
 
             WebSocket.SendText(fullMessageJson);
         }
