@@ -232,6 +232,9 @@ public partial class DatabaseController : NetworkBehaviour
         }
         Design = designToLoad; 
 
+        Hp = playerData.Hp;
+        Position = ParseVector3(playerData.Position);
+
         PreviousMap = playerData.PreviousMap;
         Map = playerData.Map;
 
@@ -256,9 +259,6 @@ public partial class DatabaseController : NetworkBehaviour
             // Persist corrected world/checkpoint back to server
             UpdateValue(ref Map, nameof(Map), "PrivateUpdate");
         }
-
-        Hp = playerData.Hp;
-        Position = ParseVector3(playerData.Position);
 
         Gold = playerData.Gold;
         Pearl = playerData.Pearl;
@@ -607,6 +607,7 @@ public partial class DatabaseController : NetworkBehaviour
                 CanvasController.CurrentCannonTMPAndroid.color = Color.white;
                 CanvasController.CurrentCannonTMP.text = value.ToString();
                 CanvasController.CurrentCannonTMP2.text = value.ToString();
+                CanvasController.CurrentCannonTMPAndroid.text = value.ToString();
             }
         }
         else if (CanvasController.PAttackSystemC.Harpoon == name)
@@ -627,6 +628,7 @@ public partial class DatabaseController : NetworkBehaviour
                 CanvasController.CurrentHarpoonTMPAndroid.color = Color.white;
                 CanvasController.CurrentHarpoonTMP.text = value.ToString();
                 CanvasController.CurrentHarpoonTMP2.text = value.ToString();
+                CanvasController.CurrentHarpoonTMPAndroid.text = value.ToString();
             }
         }
     }
