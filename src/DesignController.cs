@@ -324,7 +324,7 @@ public class DesignController : NetworkBehaviour
             shipInventory.Clear();
             shipInventory = null;
         }
-        else if (design.Ep > (long)CanvasController.DatabaseController.Ep)
+        else if (design.AdminShip || design.Ep > (long)CanvasController.DatabaseController.Ep)
         {
             if ((bool)CanvasController.DatabaseController.Admin == false)
             {
