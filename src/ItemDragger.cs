@@ -20,8 +20,12 @@ public class ItemDragger : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         // Initialize references
         image = GetComponent<Image>();
         // Unity objects should not use ??, because a destroyed component is not truly null; here
-        // it assumes the lookup returns a real null.
-        canvasGroup = GetComponent<CanvasGroup>() ?? gameObject.AddComponent<CanvasGroup>();
+        // the lookup result is checked with Unity's == operator.
+        canvasGroup = GetComponent<CanvasGroup>();
+        if (canvasGroup == null)
+        {
+            canvasGroup = gameObject.AddComponent<CanvasGroup>();
+        }
 
         if (transform.childCount > 0)
         {
