@@ -178,6 +178,7 @@ public class LeaderboardController : MonoBehaviour
                 break;
         }
 
+        currentPage = 0;
         ProcessData(currentDataList);
     }
 
@@ -188,23 +189,25 @@ public class LeaderboardController : MonoBehaviour
     {
         RankCalculationTMP.text = CanvasController.Localize("RankCalculation") + ": (" + CanvasController.Localize("ElitePointLeaderboard") + " / 100) + (" + CanvasController.Localize("ExperiencePointLeaderboard") + " / 100) + (" + CanvasController.Localize("BattlePointLeaderboard") + " * 10)";
         CurrentPageNameTMP.text = CanvasController.Localize("Rank");
-        GetData("rank");
-
         currentDataList = RankDataList;
+
+        GetData("rank");
     }
 
     private void GetData(string apiurl)
     {
-        CanvasController.ClientSocketController.Send("get_" + apiurl, "", GetDataCallback);
+        DataList targetDataList = currentDataList;
+        CanvasController.ClientSocketController.Send("get_" + apiurl, "", response => GetDataCallback(response, targetDataList));
     }
 
-    private void GetDataCallback(string response)
+    private void GetDataCallback(string response, DataList targetDataList)
     {
         WebSocketResponse webSocketResponse = JsonConvert.DeserializeObject<WebSocketResponse>(response);
 
-        currentDataList.DataListData = JsonUtility.FromJson<DataList>(webSocketResponse.data.ToString()).DataListData;
+        targetDataList.DataListData = JsonUtility.FromJson<DataList>(webSocketResponse.data.ToString()).DataListData;
 
-        ProcessData(currentDataList);
+        if (targetDataList == currentDataList)
+            ProcessData(currentDataList);
     }
 
     private void ProcessData(DataList dataList)
@@ -260,15 +263,21 @@ public class LeaderboardController : MonoBehaviour
             Bottom3_1GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().color = Color.green;
             Bottom3_1GO.transform.Find("Point").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr].Point.ToString("#,0").Replace(',', '.');
 
-            Bottom3_2GO.transform.Find("Place").GetComponent<TextMeshProUGUI>().text = (indCurr + 2).ToString();
-            Bottom3_2GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr + 1].Name;
-            Bottom3_2GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().color = leaderboardDefaultColor;
-            Bottom3_2GO.transform.Find("Point").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr + 1].Point.ToString("#,0").Replace(',', '.');
+            if (dataList.DataListData.Count > 1)
+            {
+                Bottom3_2GO.transform.Find("Place").GetComponent<TextMeshProUGUI>().text = (indCurr + 2).ToString();
+                Bottom3_2GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr + 1].Name;
+                Bottom3_2GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().color = leaderboardDefaultColor;
+                Bottom3_2GO.transform.Find("Point").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr + 1].Point.ToString("#,0").Replace(',', '.');
+            }
 
-            Bottom3_3GO.transform.Find("Place").GetComponent<TextMeshProUGUI>().text = (indCurr + 3).ToString();
-            Bottom3_3GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr + 2].Name;
-            Bottom3_3GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().color = leaderboardDefaultColor;
-            Bottom3_3GO.transform.Find("Point").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr + 2].Point.ToString("#,0").Replace(',', '.');
+            if (dataList.DataListData.Count > 2)
+            {
+                Bottom3_3GO.transform.Find("Place").GetComponent<TextMeshProUGUI>().text = (indCurr + 3).ToString();
+                Bottom3_3GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr + 2].Name;
+                Bottom3_3GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().color = leaderboardDefaultColor;
+                Bottom3_3GO.transform.Find("Point").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr + 2].Point.ToString("#,0").Replace(',', '.');
+            }
         }
         else if (indCurr != -1)
         {
@@ -284,10 +293,13 @@ public class LeaderboardController : MonoBehaviour
                 Bottom3_2GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().color = leaderboardDefaultColor;
                 Bottom3_2GO.transform.Find("Point").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr - 1].Point.ToString("#,0").Replace(',', '.');
 
-                Bottom3_1GO.transform.Find("Place").GetComponent<TextMeshProUGUI>().text = (indCurr - 1).ToString();
-                Bottom3_1GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr - 2].Name;
-                Bottom3_1GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().color = leaderboardDefaultColor;
-                Bottom3_1GO.transform.Find("Point").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr - 2].Point.ToString("#,0").Replace(',', '.');
+                if (indCurr >= 2)
+                {
+                    Bottom3_1GO.transform.Find("Place").GetComponent<TextMeshProUGUI>().text = (indCurr - 1).ToString();
+                    Bottom3_1GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr - 2].Name;
+                    Bottom3_1GO.transform.Find("Name").GetComponent<TextMeshProUGUI>().color = leaderboardDefaultColor;
+                    Bottom3_1GO.transform.Find("Point").GetComponent<TextMeshProUGUI>().text = dataList.DataListData[indCurr - 2].Point.ToString("#,0").Replace(',', '.');
+                }
             }
             else
             {
