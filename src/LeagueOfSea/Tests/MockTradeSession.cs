@@ -493,7 +493,7 @@ namespace LeagueOfSea.Tests
 
             // Quantities are summed per key so that several slots with the same item are checked
             // against the total owned, not one slot at a time.
-            var totalA = new Dictionary<string, long>();
+            var totalA = new Dictionary<string, long> { ["Gold"] = OfferA.Gold, ["Pearl"] = OfferA.Pearl };
             foreach (var s in OfferA.Slots)
             {
                 if (s.Quantity > 0)
@@ -513,7 +513,7 @@ namespace LeagueOfSea.Tests
                 }
             }
 
-            var totalB = new Dictionary<string, long>();
+            var totalB = new Dictionary<string, long> { ["Gold"] = OfferB.Gold, ["Pearl"] = OfferB.Pearl };
             foreach (var s in OfferB.Slots)
             {
                 if (s.Quantity > 0)
