@@ -486,7 +486,12 @@ namespace LeagueOfSea.Trade
             }
 
             // Eşya miktarı kontrolü
-            Dictionary<string, long> reqA = new Dictionary<string, long>();
+            Dictionary<string, long> reqA = new Dictionary<string, long>
+            {
+                { "Gold", Math.Max(0L, session.OfferA.Gold) },
+                { "Pearl", Math.Max(0L, session.OfferA.Pearl) },
+                { "TradeItem", 1 }
+            };
             foreach (var item in session.OfferA.Items)
             {
                 if (item.Quantity > 0)
@@ -511,7 +516,11 @@ namespace LeagueOfSea.Trade
                 yield break;
             }
 
-            Dictionary<string, long> reqB = new Dictionary<string, long>();
+            Dictionary<string, long> reqB = new Dictionary<string, long>
+            {
+                { "Gold", Math.Max(0L, session.OfferB.Gold) },
+                { "Pearl", Math.Max(0L, session.OfferB.Pearl) }
+            };
             foreach (var item in session.OfferB.Items)
             {
                 if (item.Quantity > 0)
