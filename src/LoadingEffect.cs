@@ -43,7 +43,7 @@ public class LoadingEffect : MonoBehaviour
 
     private void OnDisable()
     {
-        StopCoroutine(LoadingAnimation());
+        StopAllCoroutines();
         ImageUI.sprite = DefaultSprite;
     }
 }
