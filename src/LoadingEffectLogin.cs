@@ -27,7 +27,7 @@ public class LoadingEffectLogin : MonoBehaviour
 
     private void OnDisable()
     {
-        StopCoroutine(RotateLoadingGO());
+        StopAllCoroutines();
         LoadingGO.transform.rotation = Quaternion.identity;
 
     }
