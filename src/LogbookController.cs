@@ -28,7 +28,6 @@ public class LogbookController : MonoBehaviour
         if (isVerified != "PrivateUpdate") return;
 
         Json = Json + newData + ",";
-        Json = "";
     }
 
     public void UpdateDataClient()
