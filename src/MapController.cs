@@ -642,6 +642,7 @@ public class MapController : NetworkBehaviour
         if (other.gameObject.tag == "Corner")
         {
             cornerMap = "";
+            Map = DatabaseController.Map;
             MapJumpGO.SetActive(false);
             MapJumpGO2.SetActive(false);
             canJump = false;
