@@ -45,8 +45,8 @@ public class MarketDiscountController : MonoBehaviour
 
         foreach (TextMeshProUGUI _discountTMP in DiscountTMPs)
         {
-            // Throws if the text holds anything but digits and dots, or exceeds int range.
-            int _discountedPrice = (int)int.Parse(_discountTMP.text.Replace(".", ""));
+            // Throws if the text holds anything but digits and dots, or exceeds long range.
+            long _discountedPrice = long.Parse(_discountTMP.text.Replace(".", ""));
 
             // Integer division rounds the cut down, e.g. 15% of 5.000.003 is 750.000, giving
             // 4.250.003.
@@ -65,7 +65,7 @@ public class MarketDiscountController : MonoBehaviour
         {
             // Divides by (1 - discount) to restore the price, rounding to undo truncation, e.g.
             // 4.250.000 / 0.85 = 5.000.000.
-            _discountTMP.text = ((int)System.Math.Round(((int.Parse(_discountTMP.text.Replace(".", ""))) / (1 - ((float)DiscountCount / 100))), System.MidpointRounding.AwayFromZero)).ToString("n0").Replace(',', '.');
+            _discountTMP.text = ((long)System.Math.Round(((long.Parse(_discountTMP.text.Replace(".", ""))) / (1 - ((float)DiscountCount / 100))), System.MidpointRounding.AwayFromZero)).ToString("n0").Replace(',', '.');
         }
     }
 }
