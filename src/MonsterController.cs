@@ -120,7 +120,8 @@ public class MonsterController : NetworkBehaviour
             // final hit.
             if (!PVENPC) _lastShooterObject = Target;
 
-            _lastShooterObject.GetComponent<AttackSystem>().PrizeDisplay(_lastShooterObject.GetComponent<NetworkIdentity>().connectionToClient, NpcData.NpcPrizeKeysList, NpcData.NpcPrizeValuesList);
+            if (_lastShooterObject != null)
+                _lastShooterObject.GetComponent<AttackSystem>().PrizeDisplay(_lastShooterObject.GetComponent<NetworkIdentity>().connectionToClient, NpcData.NpcPrizeKeysList, NpcData.NpcPrizeValuesList);
             // Prize is sent before the delayed respawn; Setter runs one second after Respawn, so
             // Hp is restored about 2.2 seconds after death.
             Invoke("Respawn", 1.2f);
@@ -140,5 +141,7 @@ public class MonsterController : NetworkBehaviour
     {
         Hp = FullHp;
         isDead = false;
+        _lastShooterId = 0;
+        _lastShooterObject = null;
     }
 }
