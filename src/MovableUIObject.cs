@@ -202,7 +202,7 @@ public class MovableUIObject : MonoBehaviour, IPointerDownHandler, IBeginDragHan
         // 90. For example 89.6 gives 0, while 0 or 270 give 90.
         float target = Mathf.Abs(Mathf.DeltaAngle(current, 90f)) < 1f ? 0f : 90f;
         SetRotation(target);
-        if (autoSavePosition) SaveRotation(target);
+        if (autoSavePosition) { SaveRotation(target); SavePosition(); }
     }
 
     private void SetRotation(float degrees)
@@ -735,17 +735,17 @@ public class MovableUIObject : MonoBehaviour, IPointerDownHandler, IBeginDragHan
         if (string.IsNullOrEmpty(saveKey) || rectTransform == null) return;
         // The position is only restored when both axes are stored. Rotation is restored on its own
         // key.
+        if (PlayerPrefs.HasKey(saveKey + "_Rot"))
+        {
+            // This goes through SetRotation so the mask settings are applied too. The saved
+            // position is set afterwards and replaces the centre compensation.
+            SetRotation(PlayerPrefs.GetFloat(saveKey + "_Rot"));
+        }
         if (PlayerPrefs.HasKey(saveKey + "_X") && PlayerPrefs.HasKey(saveKey + "_Y"))
         {
             float x = PlayerPrefs.GetFloat(saveKey + "_X");
             float y = PlayerPrefs.GetFloat(saveKey + "_Y");
             rectTransform.anchoredPosition = new Vector2(x, y);
-        }
-        if (PlayerPrefs.HasKey(saveKey + "_Rot"))
-        {
-            // This goes through SetRotation so the centre compensation and the mask settings are
-            // applied too.
-            SetRotation(PlayerPrefs.GetFloat(saveKey + "_Rot"));
         }
     }
 
@@ -756,13 +756,13 @@ public class MovableUIObject : MonoBehaviour, IPointerDownHandler, IBeginDragHan
     {
         if (rectTransform != null)
         {
+            // The angle goes through SetRotation so masks and the fold controller are restored;
+            // the default position is set afterwards and replaces the centre compensation.
+            SetRotation(0f);
             if (hasDefaultPosition)
             {
                 rectTransform.anchoredPosition = defaultPosition;
             }
-            // The angle is set directly here, without the centre compensation or mask handling
-            // that SetRotation applies.
-            rectTransform.localEulerAngles = Vector3.zero;
 
             if (!string.IsNullOrEmpty(saveKey))
             {
