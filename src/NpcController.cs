@@ -237,10 +237,7 @@ public class NpcController : NetworkBehaviour
             }
         }
 
-        if (newValue == 0)
-        {
-            NpcMinimapSpriteRenderer.enabled = false;
-        }
+        NpcMinimapSpriteRenderer.enabled = newValue != 0;
     }
     #endregion ClientAndServer
     
@@ -302,9 +299,12 @@ public class NpcController : NetworkBehaviour
                 _lastShooterObject = Target;
             }
 
-            AttackSystem AS = _lastShooterObject.GetComponent<AttackSystem>();
-            var ident = _lastShooterObject.GetComponent<NetworkIdentity>();
-            AS.PrizeDisplay(ident.connectionToClient, NpcData.NpcPrizeKeysList, NpcData.NpcPrizeValuesList);
+            if (_lastShooterObject != null)
+            {
+                AttackSystem AS = _lastShooterObject.GetComponent<AttackSystem>();
+                var ident = _lastShooterObject.GetComponent<NetworkIdentity>();
+                AS.PrizeDisplay(ident.connectionToClient, NpcData.NpcPrizeKeysList, NpcData.NpcPrizeValuesList);
+            }
             // Respawn after 1.5 s, then Setter restores HP 1 s after that, so the ship is moved
             // before it is alive again.
             Invoke(nameof(Respawn), 1.5f);
@@ -342,6 +342,8 @@ public class NpcController : NetworkBehaviour
         _inInvoke = false;
         shootTimer = 0;
         isDead = false;
+        _lastShooterId = 0;
+        _lastShooterObject = null;
         
         NpcMovementController.isStopped = true;
         NpcMovementController.IdleBeforeNextMoveCaller();
