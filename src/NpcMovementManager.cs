@@ -84,7 +84,7 @@ public class NpcMovementManager : MonoBehaviour
             {
                 npc.transform.position = new float3(_targets[i].x, _targets[i].y, 0f);
                 npc._currentPathIndex++;
-                if (npc._currentPathIndex >= npc._serverPath.Count)
+                if (npc._serverPath == null || npc._currentPathIndex >= npc._serverPath.Count)
                 {
                     npc.isStopped = true;
                     npc.IdleBeforeNextMoveCaller();
