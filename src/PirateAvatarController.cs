@@ -27,6 +27,11 @@ public class PirateAvatarController : MonoBehaviour
     private Vector3 _originalReticleScale;
     private Quaternion _originalReticleRot;
     private bool _hasSavedReticleTransform = false;
+    private Vector3 _originalTargetReticlePos;
+    private Vector3 _originalTargetReticleScale;
+    private Quaternion _originalTargetReticleRot;
+    private int _originalTargetReticleSortingOrder;
+    private bool _hasSavedTargetReticleTransform = false;
 
     private Vector3 _lastFramePosition;
     private bool _hasLastFramePosition = false;
@@ -487,9 +492,18 @@ public class PirateAvatarController : MonoBehaviour
         Transform targetReticle = transform.Find("GameObject/TargetPlayerReticle") ?? transform.Find("TargetPlayerReticle");
         if (targetReticle != null)
         {
-            // The target reticle is changed on entry but never restored on exit.
+            // The target reticle is changed on entry and restored on exit.
             if (activate)
             {
+                if (!_hasSavedTargetReticleTransform)
+                {
+                    _originalTargetReticlePos = targetReticle.localPosition;
+                    _originalTargetReticleScale = targetReticle.localScale;
+                    _originalTargetReticleRot = targetReticle.localRotation;
+                    SpriteRenderer savedTargetSprite = targetReticle.GetComponent<SpriteRenderer>();
+                    if (savedTargetSprite != null) _originalTargetReticleSortingOrder = savedTargetSprite.sortingOrder;
+                    _hasSavedTargetReticleTransform = true;
+                }
                 targetReticle.localEulerAngles = new Vector3(32.25f, 0f, 0f);
                 targetReticle.localPosition = new Vector3(0f, -0.0035f, 0f);
                 targetReticle.localScale = new Vector3(0.013f, 0.017f, 1f);
@@ -499,6 +513,14 @@ public class PirateAvatarController : MonoBehaviour
                 {
                     targetSprite.sortingOrder = 105;
                 }
+            }
+            else if (_hasSavedTargetReticleTransform)
+            {
+                targetReticle.localPosition = _originalTargetReticlePos;
+                targetReticle.localScale = _originalTargetReticleScale;
+                targetReticle.localRotation = _originalTargetReticleRot;
+                SpriteRenderer restoredTargetSprite = targetReticle.GetComponent<SpriteRenderer>();
+                if (restoredTargetSprite != null) restoredTargetSprite.sortingOrder = _originalTargetReticleSortingOrder;
             }
         }
     }
