@@ -222,7 +222,7 @@ public class PirateDestructible : MonoBehaviour
         {
             if (Mathf.Abs(moveDir.x) > Mathf.Abs(moveDir.y))
             {
-                _currentAngle = moveDir.x > 0 ? 1 : 2; // Right / Left
+                _currentAngle = moveDir.x > 0 ? 3 : 2; // DownRight / DownLeft
             }
             else
             {
