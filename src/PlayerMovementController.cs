@@ -697,7 +697,7 @@ public class PlayerMovementController : NetworkBehaviour
                 }
                 else
                 {
-                    if (_lastIndex > 4)
+                    if (_lastIndex >= 4)
                     {
                         _lastIndex = _lastIndex - 4;
                     }
