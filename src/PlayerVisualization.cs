@@ -31,9 +31,10 @@ public class TakeDamageInfo : MonoBehaviour, IPointerClickHandler
                 return;
             }
             
-            // Hides the marker child on the previous target before switching; this assumes a
+            // Hides the marker child on the previous target before switching, if a
             // previous target exists.
-            attackSystem.Target.transform.GetChild(0).GetChild(1).gameObject.SetActive(false);
+            if (attackSystem.Target != null)
+                attackSystem.Target.transform.GetChild(0).GetChild(1).gameObject.SetActive(false);
 
             // TargetType is 0 for Enemy, 1 for Npc and 2 for Monster; other tags leave the target
             // unchanged.
@@ -55,7 +56,7 @@ public class TakeDamageInfo : MonoBehaviour, IPointerClickHandler
                     attackSystem.TargetType = 2;
                     attackSystem.Target = Target;
                     attackSystem.TargetMonsterController = Target.GetComponent<MonsterController>();
-                    attackSystem.TargetNpcData = attackSystem.TargetNpcController.NpcData;
+                    attackSystem.TargetNpcData = attackSystem.TargetMonsterController.NpcData;
                 break;
             }
 
