@@ -1446,6 +1446,8 @@ public class SeaMapEnhancer : MonoBehaviour
                 p.y = camCenter.y - halfH;
                 p.x = camCenter.x + Random.Range(-halfW, halfW);
             }
+            else if (p.y < camCenter.y - halfH)
+                p.y = WrapAxis(p.y, camCenter.y, halfH);
             p.z = b.ZPos;
             b.Tr.position = p;
 
