@@ -194,7 +194,7 @@ public class CanvasControllerNetwork : NetworkBehaviour
         {
             CanvasController.ClientSocketController.Send(
                 "send_market",
-                JsonConvert.SerializeObject(new w<string>(message)),
+                JsonConvert.SerializeObject(new Tuple<string>(message)),
                 (result) => { }
             );
         }
@@ -499,7 +499,7 @@ public class CanvasControllerNetwork : NetworkBehaviour
 
         CanvasController.ClientSocketController.Send(
             "get_profile",
-            JsonConvert.SerializeObject(new aa<int>(
+            JsonConvert.SerializeObject(new Tuple<int>(
                 int.Parse(GetProfileIDINP.text)
             )),
             GetProfileCallback2
@@ -670,7 +670,7 @@ public class CanvasControllerNetwork : NetworkBehaviour
         CanvasController.ClientSocketController.Send(
             "report_player",
             JsonConvert.SerializeObject(
-                new w<string>(summary)),
+                new Tuple<string>(summary)),
             null
         );
     }
@@ -711,7 +711,7 @@ public class CanvasControllerNetwork : NetworkBehaviour
         CanvasController.ClientSocketController.Send(
             "enter_code",
             JsonConvert.SerializeObject(
-                new ab<string, string>(
+                new Tuple<string, string>(
                     player_id,
                     code)
             ),

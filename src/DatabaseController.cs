@@ -506,7 +506,7 @@ public partial class DatabaseController : NetworkBehaviour
             // Encrypted payload (base64) for actual data
             var encrypted = Convert.ToBase64String(encryptedBytes);
             
-            CanvasController.ClientSocketController.Send("update_player", JsonConvert.SerializeObject(new o<string>(encrypted)));
+            CanvasController.ClientSocketController.Send("update_player", JsonConvert.SerializeObject(new Tuple<string>(encrypted)));
 
             Json = "";
         }

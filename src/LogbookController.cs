@@ -41,7 +41,7 @@ public class LogbookController : MonoBehaviour
 
     public void UpdateDataSERVER(int id, string json)
     {
-        var jsonData = new j<int, string>(id, json);
+        var jsonData = new Tuple<int, string>(id, json);
         string jsonDataString = JsonConvert.SerializeObject(jsonData);
 
         // Encrypt
@@ -71,7 +71,7 @@ public class LogbookController : MonoBehaviour
             }
         }
 
-        var data = new o<string>(Convert.ToBase64String(encryptedData));
+        var data = new Tuple<string>(Convert.ToBase64String(encryptedData));
 
         string dataString = JsonConvert.SerializeObject(data);
 
