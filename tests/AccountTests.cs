@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J3 register, J4 log in.
+    // Register, log in.
     public class AccountTests
     {
         internal static void Register(ClientManager client, string name, string password)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J38 spawns, J11-J20 combat.
+    // Spawns, combat.
     public class CombatTests
     {
         const string Arms = "ARMS=Hollowball:100,Woodharpoon:50,Rocket:5,Gunpowder:3,Armor:3,SpeedStone:2";

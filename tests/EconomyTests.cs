@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J21 equip cannons, J22 designs, J23 market, J24 tender, J25 gift code, J26 profile, J27 spy, J28 pearls.
+    // Equip cannons, designs, market, tender, gift code, profile, spy, pearls.
     public class EconomyTests
     {
         static CanvasController Canvas => Game.Get<CanvasController>();
@@ -55,7 +55,7 @@ namespace Tests
             EngineLoop.Frame();
         }
 
-        // J21: the inventory row's transfer moves the typed count onto the ship.
+        // The inventory row's transfer moves the typed count onto the ship.
         [Fact]
         public void CannonsMoveFromTheStockOntoTheShip()
         {
@@ -73,7 +73,7 @@ namespace Tests
             Game.Until(() => Stored().Contains("\"Cannon15E\":10"), what: "the stored cannons");
         }
 
-        // J21: the ship takes no more than its design's cannons (15 for the Boat); the stock side has no cap.
+        // The ship takes no more than its design's cannons (15 for the Boat); the stock side has no cap.
         [Fact]
         public void TheShipTakesCannonsOnlyUpToItsDesignsCap()
         {
@@ -96,7 +96,7 @@ namespace Tests
             Assert.Equal("0/15", balls.CurrentAndTotalBallTMP.text);
         }
 
-        // J22: a design the player's EP allows is taken; the ship and the ship page show it.
+        // A design the player's EP allows is taken; the ship and the ship page show it.
         [Fact]
         public void ADesignTheEpAllowsIsTakenAndShown()
         {
@@ -111,7 +111,7 @@ namespace Tests
             Game.Until(() => Stored().Contains("\"Design\":\"Elite1\""), what: "the stored design");
         }
 
-        // J22: an elite design above the player's EP, and a special design not owned, are refused; once a code grants
+        // An elite design above the player's EP, and a special design not owned, are refused; once a code grants
         // the special design it is taken.
         [Fact]
         public void ADesignIsRefusedWithoutTheEpOrTheSpecialDesign()
@@ -141,7 +141,7 @@ namespace Tests
 
         static string Price(string item) => Canvas.MarketGO.transform.Find("Content/" + item + "/Price").GetComponent<TextMeshProUGUI>().text;
 
-        // J23: a purchase takes the price, adds the items and logs send_market.
+        // A purchase takes the price, adds the items and logs send_market.
         [Fact]
         public void AMarketPurchaseTakesTheGoldAndAddsTheItems()
         {
@@ -159,7 +159,7 @@ namespace Tests
             Game.Until(() => backend.Log.ToList().Any(l => l.Contains("send_market -> success")), what: "the market log");
         }
 
-        // J23: too little gold for the whole amount, or no amount, buys nothing and logs nothing.
+        // Too little gold for the whole amount, or no amount, buys nothing and logs nothing.
         [Fact]
         public void AMarketPurchaseIsRefusedWithTooLittleGold()
         {
@@ -178,7 +178,7 @@ namespace Tests
             Assert.DoesNotContain(backend.Log.ToList(), l => l.Contains("send_market"));
         }
 
-        // J23: VIP takes 5% and two islands of the player's fleet 10% off the cannons, shown on the open market;
+        // VIP takes 5% and two islands of the player's fleet 10% off the cannons, shown on the open market;
         // other items pay the full price.
         [Fact]
         public void VipAndTheFleetsIslandsDiscountTheCannons()
@@ -218,7 +218,7 @@ namespace Tests
 
         static string Highest(string lot) => Canvas.TenderGO.transform.Find(lot + "/CurrentBid").GetComponent<TextMeshProUGUI>().text;
 
-        // J24: a higher bid takes the gold, shows the new highest bidder and tells the outbid one; at the tender's end the
+        // A higher bid takes the gold, shows the new highest bidder and tells the outbid one; at the tender's end the
         // winner gets the lot. The second player has no client of its own: the line its TargetRpc carries shows on the one HUD.
         [Fact]
         public void AHigherTenderBidTakesTheGoldAndTellsTheOutbidPlayer()
@@ -243,7 +243,7 @@ namespace Tests
             Assert.Equal("-", Highest("Rocket"));
         }
 
-        // J24: a bid beyond the player's gold or pearls is refused before it is sent; one not above the highest loses.
+        // A bid beyond the player's gold or pearls is refused before it is sent; one not above the highest loses.
         [Fact]
         public void ATenderBidIsRefusedWithoutTheMoneyOrBelowTheHighest()
         {
@@ -266,7 +266,7 @@ namespace Tests
             Assert.Contains("'YouLost'", tender.TenderBidResultTMP.text);
         }
 
-        // J25: a code of the backend grants its items.
+        // A code of the backend grants its items.
         [Fact]
         public void AGiftCodeGrantsItsItems()
         {
@@ -280,7 +280,7 @@ namespace Tests
             Assert.Equal("", Net.EnterCodeINP.text);
         }
 
-        // J25: an unknown code shows the backend's error; an empty one sends nothing.
+        // An unknown code shows the backend's error; an empty one sends nothing.
         [Fact]
         public void AnUnknownGiftCodeShowsTheBackendsError()
         {
@@ -295,7 +295,7 @@ namespace Tests
             Assert.Single(backend.Log.ToList(), l => l.Contains("enter_code"));
         }
 
-        // J26: a player's id shows their profile; an unknown id shows "Profile not found!".
+        // A player's id shows their profile; an unknown id shows "Profile not found!".
         [Fact]
         public void AProfileLookUpShowsTheProfileOrNotFound()
         {
@@ -317,7 +317,7 @@ namespace Tests
             Game.Until(() => KillInfo().Contains("Profile not found!"), what: "the backend's error");
         }
 
-        // J27: the spy shows an online player's map and square for 50 pearls, or that the player is not online.
+        // The spy shows an online player's map and square for 50 pearls, or that the player is not online.
         [Fact]
         public void TheSpyShowsWhereAnOnlinePlayerIs()
         {
@@ -346,7 +346,7 @@ namespace Tests
         static PearlController PearlOf(string map) =>
             NetworkServer.spawned.Values.Select(i => i.GetComponent<PearlController>()).First(p => p != null && p.Map == map);
 
-        // J28: a click on a pearl of the map sails the ship onto it; it is collected, gives one of its prizes and
+        // A click on a pearl of the map sails the ship onto it; it is collected, gives one of its prizes and
         // moves elsewhere.
         [Fact]
         public void SailingOntoAPearlCollectsItsPrize()
@@ -372,7 +372,7 @@ namespace Tests
             Assert.Single(gained, g => g != 0);
         }
 
-        // J28: the server gives a pearl only to a ship on it, and only once until it has moved.
+        // The server gives a pearl only to a ship on it, and only once until it has moved.
         [Fact]
         public void APearlIsRefusedFromAfarAndGivenOnce()
         {

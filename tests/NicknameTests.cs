@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J6: change the nickname.
+    // Change the nickname.
     public class NicknameTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J39 leaderboards, J40 logbook, J41 announcements, J34 quests, J37 islands and towers, J36 pirate mode, J35 tutorial.
+    // Leaderboards, logbook, announcements, quests, islands and towers, pirate mode, tutorial.
     public class ProgressTests
     {
         static string[] Rows(GameObject parent, string column) =>

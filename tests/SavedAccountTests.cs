@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J5: saved accounts on the login page.
+    // Saved accounts on the login page.
     public class SavedAccountTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J29 chat, J30 whisper, J31 report, J32 fleets, J46 admin lines.
+    // Chat, whisper, report, fleets, admin lines.
     public class SocialTests
     {
         static ChatController Chat => Game.Get<ChatController>();
@@ -178,7 +178,7 @@ namespace Tests
             Assert.True(EngineLoop.QuitRequested);
         }
 
-        // ---------------- J32 fleets ----------------
+        // ---------------- Fleets ----------------
 
         // What another player's client sends to the backend: its registration, then one socket request.
         static void Register(Backend backend, string name)

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J1: start the game.
+    // Start the game.
     public class StartTests
     {
         [Fact]
@@ -22,7 +22,7 @@ namespace Tests
             Assert.True(client.LoginButton.interactable);
         }
 
-        // J2: the dedicated server.
+        // The dedicated server.
         [Fact]
         public void TheDedicatedServerLoadsTheIslandsAndSpawnsTheShips()
         {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J47: the first commit's own trade suite, run as its caller does.
+    // The first commit's own trade suite, run as its caller does.
     public class TradeSuiteTests
     {
         // These read the scene, font, picture and script files under Application.dataPath, which do not ship;

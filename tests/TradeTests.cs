@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J33 trade between two players. Alice is the player's client; bob joins on the same server (Game.JoinSecondPlayer)
+    // Trade between two players. Alice is the player's client; bob joins on the same server (Game.JoinSecondPlayer)
     // and has no client here, so his client's steps are the calls its TradeManager makes on his Player: his inventory
     // (CmdSyncTradeInventory), then the step. What the server sends to bob's client runs on the one TradeManager and UI.
     public class TradeTests

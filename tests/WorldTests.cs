@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J7 move, J8 camera, J9 map jump, J10 raid, J42 quit, J43 language, J44 key bindings, J45 other settings.
+    // Move, camera, map jump, raid, quit, language, key bindings, other settings.
     public class WorldTests
     {
         static CanvasController Canvas => Game.Get<CanvasController>();
