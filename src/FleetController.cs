@@ -232,6 +232,7 @@ public class FleetController : NetworkBehaviour
         foreach (Transform child in MEM_MemberParentGO.transform) {
             if (child.gameObject.name != "Draft")
             {
+                child.gameObject.name += " (Destroyed)";
                 Destroy(child.gameObject);
             }
         }
@@ -247,6 +248,8 @@ public class FleetController : NetworkBehaviour
         CanvasController.PPlayerC.NicknameHookLocal();
         
         // Check Permission
+        IsLeader = false;
+        IsCoLeader = false;
         if (fleet.Leader == CanvasController.PPlayerC.Id + ":" + CanvasController.PPlayerC.Name)
         {
             IsLeader = true;

@@ -297,6 +297,21 @@ namespace Tests
             Assert.True(Fleet.NoFleetGO.activeSelf);
             Assert.Equal("", alice.Fleet);
             Game.Until(() => Logged(backend, "leave_fleet -> success"), what: "the leave");
+
+            // Bob's fleet takes her in while she plays: there she is a plain member, and a second load (his co-leader's accept) lists the same rows.
+            Ask(backend, "apply_fleet", new { fleetID = 2, nickname = "1:alice" });
+            Ask(backend, "accept_fleet", new { fleetID = 2, nickname = "1:alice" });
+            Game.JoinSecondPlayer(2, "bob", Vector3.zero);
+            var accept = typeof(FleetController).GetMethod("APP_AcceptPlayerCMD", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            accept.Invoke(Fleet, new object[] { 2, "1:alice" });
+            Game.Until(() => Fleet.INF_FleetTag.text == "CR", what: "the new fleet");
+            Assert.False(Fleet.VisiblityApplicationGO.activeSelf);
+            int loads = backend.Log.ToList().Count(l => l.Contains("fleet_user_data -> success"));
+            accept.Invoke(Fleet, new object[] { 2, "1:alice" });
+            Game.Until(() => backend.Log.ToList().Count(l => l.Contains("fleet_user_data -> success")) > loads, what: "the second load");
+            EngineLoop.Frame();
+            Assert.Equal("2 / 75", Fleet.INF_FleetMembers.text);
+            Assert.True(Shown(Fleet.MEM_MemberParentGO, "1:alice", "RoleUser"));
         }
 
         [Fact]
