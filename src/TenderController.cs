@@ -12,6 +12,9 @@ public class TenderController : NetworkBehaviour
 
     Dictionary<string, int> TenderPrices = new Dictionary<string, int>();
     Dictionary<string, string> TenderCurrentBidsID = new Dictionary<string, string>();
+    Dictionary<string, int> OwnBids = new Dictionary<string, int>();
+    string LastBidName;
+    int LastBidPrice;
 
     [SyncVar]
     public string LastTenderTimer;
@@ -106,6 +109,8 @@ public class TenderController : NetworkBehaviour
             CanvasController.DatabaseController.Pearl -= BidPrice;
             CanvasController.DatabaseController.UpdateValue(ref CanvasController.DatabaseController.Pearl, "Pearl", "PrivateUpdate");
         }        
+        LastBidName = TenderObjectName;
+        LastBidPrice = BidPrice;
         BidToTenderCMD(CanvasController.Player, PlayerName, PlayerId, TenderObjectName, BidPrice);
         tenderObject.Inputfield.text = "";
     }
@@ -177,6 +182,7 @@ public class TenderController : NetworkBehaviour
         {
             item.Value.text = "-";
         }
+        OwnBids.Clear();
     }
 
     [TargetRpc]
@@ -186,24 +192,50 @@ public class TenderController : NetworkBehaviour
         {
             case "S":
                 {
+                    if (LastBidName != null)
+                    {
+                        if (OwnBids.TryGetValue(LastBidName, out int oldPrice))
+                            RefundBid(LastBidName, oldPrice);
+                        OwnBids[LastBidName] = LastBidPrice;
+                    }
                     TenderBidResultTMP.text = CanvasController.Localize("YouWon");
                     TenderBidResultTMP.color = Color.green;
                     break;
                 }
             case "F":
                 {
+                    if (LastBidName != null)
+                        RefundBid(LastBidName, LastBidPrice);
                     TenderBidResultTMP.text = CanvasController.Localize("YouLost");
                     TenderBidResultTMP.color = Color.red;
                     break;
                 }
         }
+        LastBidName = null;
         TenderBidResultGO.SetActive(true);
+    }
+
+    // The bid's gold or pearls go back to the player whose bid lost.
+    void RefundBid(string tenderObjectName, int price)
+    {
+        if (TenderCurrentBidTMPSDict[tenderObjectName].transform.parent.GetComponent<TenderObject>().PriceType == 1)
+        {
+            CanvasController.DatabaseController.Gold += price;
+            CanvasController.DatabaseController.UpdateValue(ref CanvasController.DatabaseController.Gold, "Gold", "PrivateUpdate");
+        }
+        else
+        {
+            CanvasController.DatabaseController.Pearl += price;
+            CanvasController.DatabaseController.UpdateValue(ref CanvasController.DatabaseController.Pearl, "Pearl", "PrivateUpdate");
+        }
     }
 
     [TargetRpc]
     public void TenderBidLost(NetworkConnectionToClient conn, string tenderObjectName)
     {
         CanvasController _canvasController = NetworkClient.localPlayer.GetComponent<Player>().CanvasController;
+        if (OwnBids.Remove(tenderObjectName, out int price))
+            RefundBid(tenderObjectName, price);
         _canvasController.KillInfoTextWriter(_canvasController.Localize("YouLostBid") + _canvasController.Localize(tenderObjectName));
     }
 

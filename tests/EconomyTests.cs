@@ -264,6 +264,7 @@ namespace Tests
             Bid("SpeedStone", "10");
             Assert.Equal("bob", Highest("SpeedStone"));
             Assert.Contains("'YouLost'", tender.TenderBidResultTMP.text);
+            Assert.Equal(10, (long)Db.Pearl);
         }
 
         // A code of the backend grants its items.
