@@ -396,11 +396,16 @@ public partial class AttackSystem : NetworkBehaviour
         CanvasController.SeizeColor1();
     }
 
+    // The server's time of the last repair tick it took: a tick comes each 4 seconds and heals one repair at most.
+    private float _serverLastRepairTime = -99f;
+
     [Command]
     private void RepairServer(GameObject player , int newHp)
     {
         Player self = gameObject.GetComponent<Player>();
         if (self == null || newHp < 0 || newHp > self.FullHp) { return; }
+        if (newHp > self.Hp + VipRepairAmount || Time.time < _serverLastRepairTime + 4f * 0.85f) { return; }
+        _serverLastRepairTime = Time.time;
         self.NetworkHp = newHp;
     }
 }

@@ -198,9 +198,17 @@ public partial class AttackSystem : NetworkBehaviour
     }
 
     
+    // Who seized whom on which day, as the server saw it: "seizerId/targetId/yyyy-MM-dd".
+    static readonly HashSet<string> ServerSeizes = new HashSet<string>();
+
     [Command]
     void SeizeVoidCMD(GameObject player, GameObject target)
     {
+            // The server holds the seize to the client's rules: its own ship, a near player alive at a third of his HP or less, once a day.
+            Player self = gameObject.GetComponent<Player>(), targetPlayer = target != null ? target.GetComponent<Player>() : null;
+            if (player != gameObject || targetPlayer == null || self.Hp <= 0 || targetPlayer.Hp <= 0 || targetPlayer.Hp > targetPlayer.FullHp / 3
+                || Vector2.Distance(transform.position, target.transform.position) >= 0.03f) { return; }
+            if (!ServerSeizes.Add(self.Id + "/" + targetPlayer.Id + "/" + DateTime.UtcNow.ToString("yyyy-MM-dd"))) { return; }
             SeizeVoidGetTargetGold(target.GetComponent<NetworkIdentity>().connectionToClient, player);
     }
     

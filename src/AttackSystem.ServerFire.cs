@@ -104,9 +104,12 @@ public partial class AttackSystem : NetworkBehaviour
 
     #region Cannon
 
-    [Command(requiresAuthority = false)]
+    [Command]
     public void FireControl(GameObject Player, GameObject Target, int Damage, int TargetType, bool isGunpowder, bool isCrit, float dist, int cannon_type)
     {
+        // Only the ship's own client fires it, and no cannon reaches farther than the longest one (CalculateShootableDistance).
+        if (Player != gameObject) return;
+        dist = Mathf.Min(dist, 0.1f + 0.015f);
         
         if (TargetType == 2)
         {
@@ -406,9 +409,11 @@ public partial class AttackSystem : NetworkBehaviour
     #endregion
 
     #region Rocket
-    [Command(requiresAuthority = false)]
+    [Command]
     public void RocketControl(GameObject Player, GameObject Target, int Damage, int TargetType, bool isGunpowder, float dist)
     {
+        if (Player != gameObject) return;
+        dist = Mathf.Min(dist, 0.1f + 0.015f);
         
         if (TargetType != 2)
         {

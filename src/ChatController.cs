@@ -188,8 +188,13 @@ public class ChatController : NetworkBehaviour
     }
 
     [Command(requiresAuthority = false)]
-    void SendMessageCMD(string id, string text, string serverText, bool globalChatBool, bool fleetChatBool, string fleet)
+    void SendMessageCMD(string id, string text, string serverText, bool globalChatBool, bool fleetChatBool, string fleet, NetworkConnectionToClient sender = null)
     {
+        // A line goes out under its sender's own id, name and fleet only; Mirror gives the sender of a command that came from a client.
+        Player senderPlayer = sender != null && sender.identity != null ? sender.identity.GetComponent<Player>() : null;
+        if (sender != null && (senderPlayer == null || id != senderPlayer.Id.ToString() || !serverText.StartsWith(senderPlayer.Name + ":")
+            || (fleetChatBool && fleet != senderPlayer.Fleet)))
+            return;
         SendMessageSERVER(id, text, serverText, globalChatBool, fleetChatBool, fleet);
     }
 

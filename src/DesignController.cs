@@ -341,9 +341,12 @@ public class DesignController : NetworkBehaviour
     }
 
     [Command(requiresAuthority = false)]
-    public void ChangeDesignCMD(GameObject player, string designName, string k)
+    public void ChangeDesignCMD(GameObject player, string designName, string k, NetworkConnectionToClient sender = null)
     {
         if (k != "Private")
+            return;
+        // A client changes its own ship only; Mirror gives the sender of a command that came from a client.
+        if (sender != null && player.GetComponent<NetworkIdentity>().connectionToClient != sender)
             return;
         player.GetComponent<Player>().NetworkDesignName = designName;
     }

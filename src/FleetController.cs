@@ -939,8 +939,10 @@ public class FleetController : NetworkBehaviour
     }
     
     [Command(requiresAuthority = false)]
-    public void MEM_ChangeRoleCMD(int fleetid, string role, string nickname)
+    public void MEM_ChangeRoleCMD(int fleetid, string role, string nickname, NetworkConnectionToClient sender = null)
     {
+        if (!SenderInFleet(sender, fleetid))
+            return;
         MEM_ChangeRoleRPC(fleetid, role, nickname);
     }
 
@@ -1026,8 +1028,10 @@ public class FleetController : NetworkBehaviour
     }
     
     [Command(requiresAuthority = false)]
-    public void MEM_KickPlayerCMD(int fleetid, string nickname, string pid)
+    public void MEM_KickPlayerCMD(int fleetid, string nickname, string pid, NetworkConnectionToClient sender = null)
     {
+        if (!SenderInFleet(sender, fleetid))
+            return;
         MEM_KickPlayerRPC(fleetid, nickname);
     }
     
@@ -1290,8 +1294,10 @@ public class FleetController : NetworkBehaviour
     }
     
     [Command(requiresAuthority = false)]
-    public void DON_SendGoldDonationCMD(int amount, int fleetid, string nickname)
+    public void DON_SendGoldDonationCMD(int amount, int fleetid, string nickname, NetworkConnectionToClient sender = null)
     {
+        if (!SenderInFleet(sender, fleetid, nickname))
+            return;
         DON_SendGoldDonationRPC(fleetid, nickname, amount);
     }
     
@@ -1359,9 +1365,22 @@ public class FleetController : NetworkBehaviour
     }
     
     [Command(requiresAuthority = false)]
-    public void DON_SendPearlDonationCMD(int amount, int fleetid, string nickname)
+    public void DON_SendPearlDonationCMD(int amount, int fleetid, string nickname, NetworkConnectionToClient sender = null)
     {
+        if (!SenderInFleet(sender, fleetid, nickname))
+            return;
         DON_SendPearlDonationRPC(fleetid, nickname, amount);
+    }
+
+    // A fleet command counts only from a player of that fleet, under his own "id:name" where it names one.
+    // Mirror gives the sender of a command that came from a client.
+    private bool SenderInFleet(NetworkConnectionToClient sender, int fleetid, string nickname = null)
+    {
+        if (sender == null)
+            return true;
+        Player player = sender.identity != null ? sender.identity.GetComponent<Player>() : null;
+        return player != null && player.Fleet != null && FleetIDDictionary.TryGetValue(player.Fleet, out int id) && id == fleetid
+            && (nickname == null || nickname == player.Id + ":" + player.Name);
     }
     
     [Server]

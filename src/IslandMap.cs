@@ -166,17 +166,27 @@ public class IslandMap : NetworkBehaviour
     }
 
     [Command(requiresAuthority = false)]
-    public void Upgrade(GameObject player, int upgradeLevel, string towerNumber)
+    public void Upgrade(GameObject player, int upgradeLevel, string towerNumber, NetworkConnectionToClient sender = null)
     {
         var upgradeTime = CanvasController.FleetController.TowerFeatures[upgradeLevel].Time;
         var upgradeCostGold = CanvasController.FleetController.TowerFeatures[upgradeLevel].UpgradeCostGold;
         var upgradeCostPearl = CanvasController.FleetController.TowerFeatures[upgradeLevel].UpgradeCostPearl;
 
-        UpgradeResultRPC(player.GetComponent<NetworkIdentity>().connectionToClient, true);
-
         var towerToUpgrade = GameObject.FindGameObjectsWithTag("Tower")
             .FirstOrDefault(x => x.name == towerNumber && x.GetComponent<TowerController>().NetworkIslandMap == this)
             ?.GetComponent<TowerController>();
+
+        // Only a player of the island's fleet upgrades, from his own client, a tower to a higher level while no upgrade runs.
+        string upgraderFleet = player.GetComponent<Player>().Fleet;
+        if ((sender != null && player.GetComponent<NetworkIdentity>().connectionToClient != sender)
+            || upgraderFleet == null || !CanvasController.FleetController.FleetIDDictionary.TryGetValue(upgraderFleet, out int upgraderFleetId) || upgraderFleetId != FleetId
+            || towerToUpgrade == null || upgradeLevel <= towerToUpgrade.Level || !towerToUpgrade.ControlCanUpgrade())
+        {
+            UpgradeResultRPC(player.GetComponent<NetworkIdentity>().connectionToClient, false);
+            return;
+        }
+
+        UpgradeResultRPC(player.GetComponent<NetworkIdentity>().connectionToClient, true);
 
         towerToUpgrade.NetworkUpgradeLevel = upgradeLevel;
         towerToUpgrade.NetworkUpgradeEndTime = DateTime.UtcNow.AddMinutes(upgradeTime).ToString("dd-MM-yyyy HH:mm:ss");

@@ -35,6 +35,8 @@ public class MapControllerNetwork : NetworkBehaviour
     {
         if (direction != "ABCDEFGHIJKLMOPRST") return;
         if (player == null || player != gameObject) return;
+        // The raid map is entered only through RequestEnterPirateMapCMD, which checks the ticket and the pearls.
+        if (map == (PirateModeConfig.Instance != null ? PirateModeConfig.Instance.PirateMapName : "PirateMap")) return;
         player.GetComponent<Player>().Map = map;
         player.GetComponent<Pathfinding.AILerp>().Teleport(position, true);
         
@@ -108,8 +110,8 @@ public class MapControllerNetwork : NetworkBehaviour
         // Server tarafı denizdeki veriyi mühürler
         ServerSavedSeaMap = !string.IsNullOrEmpty(seaMap) && seaMap != pirateMapNameConst ? seaMap : "1/1";
         ServerSavedSeaPosition = seaPos;
-        ServerSavedSeaFullHp = Mathf.Max(1, seaFullHp);
-        ServerSavedSeaHp = Mathf.Clamp(seaHp, 1, ServerSavedSeaFullHp);
+        ServerSavedSeaFullHp = Mathf.Max(1, player.FullHp);
+        ServerSavedSeaHp = Mathf.Clamp(player.Hp, 1, ServerSavedSeaFullHp);
         
         ServerPirateHollowballDamage = Mathf.Max(100, hollowballDamage);
         ServerVerifiedPearlBalance = clientPearl;
@@ -544,6 +546,7 @@ public class MapControllerNetwork : NetworkBehaviour
     public void RequestExitPirateMapCMD(GameObject playerGO)
     {
         if (playerGO == null || playerGO != gameObject) playerGO = gameObject;
+        if (playerGO.GetComponent<Player>().Map != (PirateModeConfig.Instance != null ? PirateModeConfig.Instance.PirateMapName : "PirateMap")) return;
         RestorePlayerToSeaOnServer(playerGO, false, "");
     }
 

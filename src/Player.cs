@@ -413,6 +413,11 @@ public class Player : NetworkBehaviour
         {
             return;
         }
+        // A ship's full HP is always one of the elite designs' (HpController).
+        if (!UnityEngine.Object.FindObjectOfType<DesignController>().DesignFeaturesDict.Values.Any(design => design.EliteShip && design.Hp == hp))
+        {
+            return;
+        }
 
         NetworkFullHp = hp;
     }

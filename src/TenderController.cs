@@ -116,8 +116,12 @@ public class TenderController : NetworkBehaviour
     }
 
     [Command(requiresAuthority = false)]
-    void BidToTenderCMD(GameObject player, string playerName, string playerId, string tenderObjectName, int price)
+    void BidToTenderCMD(GameObject player, string playerName, string playerId, string tenderObjectName, int price, NetworkConnectionToClient sender = null)
     {
+        // A client bids as its own player only; Mirror gives the sender of a command that came from a client.
+        if (sender != null && (player == null || player.GetComponent<NetworkIdentity>().connectionToClient != sender
+            || player.GetComponent<Player>().Id.ToString() != playerId || player.GetComponent<Player>().Name != playerName))
+            return;
         BidToTenderSERVER(player, playerName, playerId, tenderObjectName, price);
     }
 

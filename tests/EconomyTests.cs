@@ -206,7 +206,7 @@ namespace Tests
         // What the second player's client sends for a bid (it has no UI of its own).
         static void BidAs(Player player, string lot, int price) =>
             typeof(TenderController).GetMethod("BidToTenderCMD", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(Game.Get<TenderController>(), new object[] { player.gameObject, player.Name, player.Id.ToString(), lot, price });
+                .Invoke(Game.Get<TenderController>(), new object[] { player.gameObject, player.Name, player.Id.ToString(), lot, price, null });
 
         static void Bid(string lot, string price)
         {
