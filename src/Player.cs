@@ -390,6 +390,11 @@ public class Player : NetworkBehaviour
         {
             return;
         }
+        // A ship's full HP is always one of the elite designs' (GetDatabaseData), and its HP no more than that.
+        if (!UnityEngine.Object.FindObjectOfType<DesignController>().DesignFeaturesDict.Values.Any(design => design.EliteShip && design.Hp == fullHp) || hp > fullHp)
+        {
+            return;
+        }
 
         NetworkId = id;
         NetworkName = name;

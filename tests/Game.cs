@@ -66,7 +66,7 @@ namespace Tests
             Mirror.NetworkManager.singleton.OnServerAddPlayer(conn, map, position);
             var player = conn.identity.GetComponent<Player>();
             typeof(Player).GetMethod("SetterCMD", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(player, new object[] { id, name, hp, hp, "Boat", map, "PrivateKeyForFunction", 0, false, 0 });
+                .Invoke(player, new object[] { id, name, 20000, hp, "Boat", map, "PrivateKeyForFunction", 0, false, 0 });
             EngineLoop.Frame();
             return player;
         }
