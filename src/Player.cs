@@ -390,8 +390,8 @@ public class Player : NetworkBehaviour
         {
             return;
         }
-        // A ship's full HP is always one of the elite designs' (GetDatabaseData), and its HP no more than that.
-        if (!UnityEngine.Object.FindObjectOfType<DesignController>().DesignFeaturesDict.Values.Any(design => design.EliteShip && design.Hp == fullHp) || hp > fullHp)
+        // The full HP is an elite design's, and the HP no more than it.
+        if (!IsEliteDesignHp(fullHp) || hp > fullHp)
         {
             return;
         }
@@ -418,13 +418,18 @@ public class Player : NetworkBehaviour
         {
             return;
         }
-        // A ship's full HP is always one of the elite designs' (HpController).
-        if (!UnityEngine.Object.FindObjectOfType<DesignController>().DesignFeaturesDict.Values.Any(design => design.EliteShip && design.Hp == hp))
+        if (!IsEliteDesignHp(hp))
         {
             return;
         }
 
         NetworkFullHp = hp;
+    }
+
+    // A ship's full HP is always one of the elite designs' (GetDatabaseData, HpController).
+    private static bool IsEliteDesignHp(int hp)
+    {
+        return UnityEngine.Object.FindObjectOfType<DesignController>().DesignFeaturesDict.Values.Any(design => design.EliteShip && design.Hp == hp);
     }
 
     [Command]
