@@ -237,6 +237,20 @@ public class FleetController : NetworkBehaviour
             }
         }
         
+        foreach (Transform child in DON_MemberParentGO.transform) {
+            if (child.gameObject.name != "Draft")
+            {
+                Destroy(child.gameObject);
+            }
+        }
+        
+        foreach (Transform child in FF_ParentGO.transform) {
+            if (child.gameObject.name != "Draft")
+            {
+                Destroy(child.gameObject);
+            }
+        }
+        
         PlayerFleetData = fleet;
         PlayerFleetData.TotalMemberCount = 0;
         NoFleetGO.SetActive(false);

@@ -410,6 +410,7 @@ public class Player : NetworkBehaviour
         {
             gameObject.tag = "Admin";
         }
+        UnityEngine.Object.FindObjectOfType<TenderController>().GiveUndeliveredItems(gameObject, id.ToString());
     }
 
     [Command] private void SetterHpCMD(int hp, string key)

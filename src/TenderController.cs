@@ -13,6 +13,8 @@ public class TenderController : NetworkBehaviour
     Dictionary<string, int> TenderPrices = new Dictionary<string, int>();
     Dictionary<string, string> TenderCurrentBidsID = new Dictionary<string, string>();
     Dictionary<string, int> OwnBids = new Dictionary<string, int>();
+    // Lots won by a player who was offline when the tender ended, by player id; given when the player logs in again.
+    Dictionary<string, List<KeyValuePair<string, int>>> UndeliveredItems = new Dictionary<string, List<KeyValuePair<string, int>>>();
     string LastBidName;
     int LastBidPrice;
 
@@ -63,6 +65,12 @@ public class TenderController : NetworkBehaviour
                 player.GetComponent<Player>().RpcGiveItem(player.gameObject.GetComponent<NetworkIdentity>().connectionToClient, tenderObjectName, quantity);
                 player = null;
             }
+            if (!isOnServer)
+            {
+                if (!UndeliveredItems.ContainsKey(playerID))
+                    UndeliveredItems[playerID] = new List<KeyValuePair<string, int>>();
+                UndeliveredItems[playerID].Add(new KeyValuePair<string, int>(tenderObjectName, quantity));
+            }
         }
         TenderPrices.Clear();
         TenderCurrentBids.Clear();
@@ -72,6 +80,16 @@ public class TenderController : NetworkBehaviour
         newTime = newTime.AddMinutes(60);
         LastTenderTimer = newTime.ToString();
         ResetTenderRCP();
+    }
+
+    [Server]
+    public void GiveUndeliveredItems(GameObject player, string playerID)
+    {
+        if (!UndeliveredItems.TryGetValue(playerID, out var items))
+            return;
+        UndeliveredItems.Remove(playerID);
+        foreach (var item in items)
+            player.GetComponent<Player>().RpcGiveItem(player.GetComponent<NetworkIdentity>().connectionToClient, item.Key, item.Value);
     }
 
     public void BidToTender(TenderObject tenderObject)

@@ -219,7 +219,7 @@ namespace Tests
         static string Highest(string lot) => Canvas.TenderGO.transform.Find(lot + "/CurrentBid").GetComponent<TextMeshProUGUI>().text;
 
         // A higher bid takes the gold, shows the new highest bidder and tells the outbid one; at the tender's end the
-        // winner gets the lot. The second player has no client of its own: the line its TargetRpc carries shows on the one HUD.
+        // winner gets the lot, or at the next login when offline then. The second player has no client of its own: the line its TargetRpc carries shows on the one HUD.
         [Fact]
         public void AHigherTenderBidTakesTheGoldAndTellsTheOutbidPlayer()
         {
@@ -238,9 +238,18 @@ namespace Tests
             Assert.Contains("'YouLostBid'", KillInfo());
             Assert.NotEqual("", Canvas.TenderGO.GetComponent<TenderTimerController>().TimerTMP.text);
 
+            // Bob wins a lot but is offline when the tender ends: he gets it when he logs in again.
+            BidAs(bob, "SpeedStone", 20);
+            bob.connectionToClient.Disconnect();
+            EngineLoop.Frame();
+            long stones = (long)Db.SpeedStone;
+
             Game.Get<TenderController>().GiveItemsAndResetTender();
             Assert.Equal(10, (long)Db.Rocket);
             Assert.Equal("-", Highest("Rocket"));
+            Assert.Equal(stones, (long)Db.SpeedStone);
+            Game.JoinSecondPlayer(2, "bob", new Vector3(0.2f, 0.2f, 0f));
+            Assert.Equal(stones + 5, (long)Db.SpeedStone);
         }
 
         // A bid beyond the player's gold or pearls is refused before it is sent; one not above the highest loses.

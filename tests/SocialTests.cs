@@ -282,6 +282,7 @@ namespace Tests
             Row(Fleet.FF_ParentGO, "Draft(Clone)").Find("RemoveFriendlyFleet").GetComponent<Button>().onClick.Invoke();
             Game.Until(() => Fleet.FF_ParentGO.transform.childCount == 1, what: "the removal");
             Assert.Equal("", Fleet.PlayerFleetData.FriendlyFleets);
+            Ask(backend, "add_friendly_fleet", new { fleetID = 2, tag = "SD" });
 
             // The announcement goes to the other members; its maker sees only the confirmation.
             Fleet.OpenAnnouncementPage();
@@ -312,6 +313,9 @@ namespace Tests
             EngineLoop.Frame();
             Assert.Equal("2 / 75", Fleet.INF_FleetMembers.text);
             Assert.True(Shown(Fleet.MEM_MemberParentGO, "1:alice", "RoleUser"));
+            // Only this fleet's rows: none of the old fleet's donations, and its one friendly fleet once.
+            Assert.Equal(1, Fleet.DON_MemberParentGO.transform.childCount);
+            Assert.Equal(2, Fleet.FF_ParentGO.transform.childCount);
         }
 
         [Fact]
