@@ -157,7 +157,9 @@ namespace Tests
             var attack = me.GetComponent<AttackSystem>();
             var monster = Spawned<MonsterController>("1/1");
 
-            Game.Click(monster.transform.position);
+            // The monster wanders; a click that misses it is made again, as a player would.
+            for (int clicks = 0; attack.TargetType != 2 && clicks < 5; clicks++)
+                Game.Click(monster.transform.position);
             for (int shots = 0; (long)db.KilledNpc == 0; shots++)
             {
                 Assert.True(shots < 200, "the monster was not sunk");
